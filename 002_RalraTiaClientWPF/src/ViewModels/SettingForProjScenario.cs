@@ -1,0 +1,10 @@
+namespace RalraTia.Client.WPF.ViewModels
+{
+    public class SettingForProjScenario: ViewModelBase
+    {
+        public SettingForProjScenario()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalraTia.Core
+{
+    public enum DBConnectionTypes
+    {
+        MySql,
+        Postgres
+    }
+
+
+}

@@ -1,0 +1,12 @@
+/*
+ * Marks properties that EntityDictionaryPropertyConverter reads and writes.
+ */
+using System;
+
+namespace RalraTia.Model
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class EntityDictionaryConverterAttribute : Attribute
+    {
+    }
+}

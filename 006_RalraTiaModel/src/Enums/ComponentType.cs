@@ -1,0 +1,8 @@
+namespace RalraTia.Model.Enums
+{
+    public enum ComponentType
+    {
+        Scenario,
+        DistributionPrep
+    }
+}
