@@ -166,9 +166,9 @@ namespace RalraTia.Core.Azure
             }
             catch (Exception ex)
             {
-                // Any other failure of the silent call is logged, and result is left null.
+                // Any other failure of the silent call is logged and reaches the caller.
                 Logger.LogError(ex, "GenerateToken() - Error acquiring token");
-                result = null;
+                throw;
             }
             // Store the account details and the token.
             if (result.Account != null)

@@ -91,10 +91,10 @@ namespace  RalraTia.Core.Azure
             else
                 users = new UserTable(config.AdminTableEndPoint, cred);
 
-            var user = new UserSetting().MapFromUserRecord(users.GetRecord(userid));
-            if (user == null) throw new Exception("User not found");
-            
-            return user;
+            UserRecord rec = users.GetRecord(userid);
+            if (rec == null) throw new Exception("User not found");
+
+            return new UserSetting().MapFromUserRecord(rec);
         }
 
         public bool SaveUser(UserSetting userSetting)

@@ -408,11 +408,11 @@ namespace RalraTia.Model
             // so stored IDs written in another form do not match.
             if (deleteByScenario)
             {
-                items = _table.Query<AlertRecord>(x => x.ScenarioID == id.ToString()).AsEnumerable();
+                items = _table.Query(x => x.ScenarioID == id.ToString()).AsEnumerable();
             }
             else
             {
-                items = _table.Query<AlertRecord>(x => x.RunID == id.ToString()).AsEnumerable();
+                items = _table.Query(x => x.RunID == id.ToString()).AsEnumerable();
 
             }
             // Each match is removed with its own Delete call; if one delete throws, the remaining

@@ -6,6 +6,7 @@ using RalraTia.Model.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Azure.Cosmos.Table;
 
 namespace RalraTia.Model
 {

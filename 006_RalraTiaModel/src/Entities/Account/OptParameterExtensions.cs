@@ -1,4 +1,3 @@
-using RalraTia.Model.Proxies.HttpTransport;
 
 namespace RalraTia.Model.Entities.Account;
 

@@ -6,7 +6,6 @@ using Azure;
 using Azure.Core;
 using System.Text.Json;
 using RalraTia.Model.Constants;
-using RalraTia.Model.Proxies.HttpTransport;
 
 namespace RalraTia.Model.Entities.Application
 {
