@@ -99,7 +99,7 @@ namespace RalraTia.Client.WPF.Models
 				if (value != _IsBusy)
 				{
 					_IsBusy = value;
-					OnPropertyChanged(b => b.IsBusy);
+					this.OnPropertyChanged(b => b.IsBusy);
 				}
 			}
 		}
@@ -114,7 +114,7 @@ namespace RalraTia.Client.WPF.Models
 				if (value != _BusyMessage)
 				{
 					_BusyMessage = value;
-					OnPropertyChanged(b => b.BusyMessage);
+					this.OnPropertyChanged(b => b.BusyMessage);
 				}
 			}
 		}

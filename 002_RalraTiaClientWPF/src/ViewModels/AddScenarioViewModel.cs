@@ -53,7 +53,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _ProjectName)
                 {
                     _ProjectName = value;
-                    OnPropertyChanged(b => b.ProjectName);
+                    this.OnPropertyChanged(b => b.ProjectName);
                     SuggestTargetName();
                 }
             }
@@ -70,7 +70,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SourceType)
                 {
                     _SourceType = value;
-                    OnPropertyChanged(b => b.SourceType);
+                    this.OnPropertyChanged(b => b.SourceType);
                 }
             }
         }
@@ -94,7 +94,7 @@ namespace RalraTia.Client.WPF.ViewModels
                         throw new Exception("Scenario Name cannot be longer than 255 characters");
                     }
                     _Name = value;
-                    OnPropertyChanged(b => b.Name);
+                    this.OnPropertyChanged(b => b.Name);
                     SuggestTargetName();
                 }
             }
@@ -111,7 +111,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Description)
                 {
                     _Description = value;
-                    OnPropertyChanged(b => b.Description);
+                    this.OnPropertyChanged(b => b.Description);
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _TargetFile)
                 {
                     _TargetFile = value;
-                    OnPropertyChanged(b => b.TargetFile);
+                    this.OnPropertyChanged(b => b.TargetFile);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SourceFile)
                 {
                     _SourceFile = value;
-                    OnPropertyChanged(b => b.SourceFile);
+                    this.OnPropertyChanged(b => b.SourceFile);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _CloudTemplates)
                 {
                     _CloudTemplates = value;
-                    OnPropertyChanged(b => b.CloudTemplates);
+                    this.OnPropertyChanged(b => b.CloudTemplates);
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedCloudTemplate)
                 {
                     _SelectedCloudTemplate = value;
-                    OnPropertyChanged(b => b.SelectedCloudTemplate);
+                    this.OnPropertyChanged(b => b.SelectedCloudTemplate);
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _AvailableScenarios)
                 {
                     _AvailableScenarios = value;
-                    OnPropertyChanged(b => b.AvailableScenarios);
+                    this.OnPropertyChanged(b => b.AvailableScenarios);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedScenario)
                 {
                     _SelectedScenario = value;
-                    OnPropertyChanged(b => b.SelectedScenario);
+                    this.OnPropertyChanged(b => b.SelectedScenario);
                     if (_SelectedScenario != null)
                     {
                         SourceFile = _SelectedScenario.ExcelFile;

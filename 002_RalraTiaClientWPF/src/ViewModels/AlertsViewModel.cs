@@ -13,7 +13,7 @@ namespace RalraTia.Client.WPF.ViewModels
     public class AlertsViewModel : ViewModelBase
     {
         private bool _IsBusy;
-        public SmartCollection<AlertRecord> Alerts { get => _Alerts; set { if (value != _Alerts) { _Alerts = value; OnPropertyChanged(b => b.Alerts); } } }
+        public SmartCollection<AlertRecord> Alerts { get => _Alerts; set { if (value != _Alerts) { _Alerts = value; this.OnPropertyChanged(b => b.Alerts); } } }
         private SmartCollection<AlertRecord> _Alerts = new SmartCollection<AlertRecord>();
 
         private string _Title = string.Empty;
@@ -30,9 +30,9 @@ namespace RalraTia.Client.WPF.ViewModels
             }
         }
 
-        public bool IsBusy { get => _IsBusy; set { if (value != _IsBusy) { _IsBusy = value; OnPropertyChanged(b => b.IsBusy); } } }
+        public bool IsBusy { get => _IsBusy; set { if (value != _IsBusy) { _IsBusy = value; this.OnPropertyChanged(b => b.IsBusy); } } }
 
-        public string Title { get => _Title; set { if (value != _Title) { _Title = value; OnPropertyChanged(b => b.Title); } } }
+        public string Title { get => _Title; set { if (value != _Title) { _Title = value; this.OnPropertyChanged(b => b.Title); } } }
 
         public async Task LoadDataAsync(string id, AlertSource alertSource)
         {

@@ -44,7 +44,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         private string _Status = string.Empty;
 
-        public string Status { get => _Status; set { if (value != _Status) { _Status = value; OnPropertyChanged(b => b.Status); } } }
+        public string Status { get => _Status; set { if (value != _Status) { _Status = value; this.OnPropertyChanged(b => b.Status); } } }
 
         private void GetTitle(string fileName)
         {
@@ -63,14 +63,14 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Data)
                 {
                     _Data = value;
-                    OnPropertyChanged(b => b.Data);
+                    this.OnPropertyChanged(b => b.Data);
                 }
             }
         }
 
-        public bool IsBusy { get => _IsBusy; set { if (value != _IsBusy) { _IsBusy = value; OnPropertyChanged(b => b.IsBusy); } } }
+        public bool IsBusy { get => _IsBusy; set { if (value != _IsBusy) { _IsBusy = value; this.OnPropertyChanged(b => b.IsBusy); } } }
 
         private string _Title = string.Empty;
-        public string Title { get => _Title; set { if (value != _Title) { _Title = value; OnPropertyChanged(b => b.Title); } } }
+        public string Title { get => _Title; set { if (value != _Title) { _Title = value; this.OnPropertyChanged(b => b.Title); } } }
     }
 }

@@ -17,7 +17,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _ItemToEdit)
                 {
                     _ItemToEdit = value;
-                    OnPropertyChanged(b => b.ItemToEdit);
+                    this.OnPropertyChanged(b => b.ItemToEdit);
                 }
             }
         }

@@ -32,8 +32,8 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _AddingRecord)
                 {
                     _AddingRecord = value;
-                    OnPropertyChanged(b => b.AddingRecord);
-                    OnPropertyChanged(b => b.Title);
+                    this.OnPropertyChanged(b => b.AddingRecord);
+                    this.OnPropertyChanged(b => b.Title);
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Report)
                 {
                     _Report = value;
-                    OnPropertyChanged(b => b.Report);
+                    this.OnPropertyChanged(b => b.Report);
                 }
             }
         }
@@ -101,8 +101,8 @@ namespace RalraTia.Client.WPF.ViewModels
                 {
                     _SelectedType = value;
                     _SelectedType.AssignedReport = Report;
-                    OnPropertyChanged(b => b.SelectedType);
-                    OnPropertyChanged(b => b.TypeSelected);
+                    this.OnPropertyChanged(b => b.SelectedType);
+                    this.OnPropertyChanged(b => b.TypeSelected);
                     Report.Type = _SelectedType.Name;
                 }
             }
@@ -122,7 +122,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _FinalizeLog)
                 {
                     _FinalizeLog = value;
-                    OnPropertyChanged(b => b.FinalizeLog);
+                    this.OnPropertyChanged(b => b.FinalizeLog);
                 }
             }
         }
@@ -135,7 +135,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SetupComplete)
                 {
                     _SetupComplete = value;
-                    OnPropertyChanged(b => b.SetupComplete);
+                    this.OnPropertyChanged(b => b.SetupComplete);
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _FinalizeProgress)
                 {
                     _FinalizeProgress = value;
-                    OnPropertyChanged(b => b.FinalizeProgress);
+                    this.OnPropertyChanged(b => b.FinalizeProgress);
                 }
             }
         }
@@ -161,7 +161,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _AvailableReports)
                 {
                     _AvailableReports = value;
-                    OnPropertyChanged(b => b.AvailableReports);
+                    this.OnPropertyChanged(b => b.AvailableReports);
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _AvailableReportViews)
                 {
                     _AvailableReportViews = value;
-                    OnPropertyChanged(b => b.AvailableReportViews);
+                    this.OnPropertyChanged(b => b.AvailableReportViews);
                 }
             }
         }
@@ -187,7 +187,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != null && value != _SelectedRptViewItem)
                 {
                     _SelectedRptViewItem = value;
-                    OnPropertyChanged(b => b.SelectedRptViewItem);
+                    this.OnPropertyChanged(b => b.SelectedRptViewItem);
                 }
             }
         }

@@ -435,7 +435,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _BorderColor)
                 {
                     _BorderColor = value;
-                    OnPropertyChanged(b => b.BorderColor);
+                    this.OnPropertyChanged(b => b.BorderColor);
                 }
             }
         }
@@ -449,7 +449,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _BorderWidth)
                 {
                     _BorderWidth = value;
-                    OnPropertyChanged(b => b.BorderWidth);
+                    this.OnPropertyChanged(b => b.BorderWidth);
                 }
             }
         }
@@ -463,7 +463,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _DebugMode)
                 {
                     _DebugMode = value;
-                    OnPropertyChanged(b => b.DebugMode);
+                    this.OnPropertyChanged(b => b.DebugMode);
                 }
             }
         }
@@ -511,7 +511,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedNavItem)
                 {
                     _SelectedNavItem = value;
-                    OnPropertyChanged(b => b.SelectedNavItem);
+                    this.OnPropertyChanged(b => b.SelectedNavItem);
                     if (_SelectedNavItem is not null) SelectedContent = _SelectedNavItem.Content;
                 }
             }
@@ -526,7 +526,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedContent)
                 {
                     _SelectedContent = value;
-                    OnPropertyChanged(b => b.SelectedContent);
+                    this.OnPropertyChanged(b => b.SelectedContent);
                 }
             }
         }
@@ -559,8 +559,8 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _UpdateVersion)
                 {
                     _UpdateVersion = value;
-                    OnPropertyChanged(b => b.UpdateVersion);
-                    OnPropertyChanged(b => b.TitleBar);
+                    this.OnPropertyChanged(b => b.UpdateVersion);
+                    this.OnPropertyChanged(b => b.TitleBar);
                 }
             }
         }
@@ -575,7 +575,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _IsBusy)
                 {
                     _IsBusy = value;
-                    OnPropertyChanged(b => b.IsBusy);
+                    this.OnPropertyChanged(b => b.IsBusy);
                 }
             }
         }
@@ -590,7 +590,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _BusyMessage)
                 {
                     _BusyMessage = value;
-                    OnPropertyChanged(b => b.BusyMessage);
+                    this.OnPropertyChanged(b => b.BusyMessage);
                 }
             }
         }
@@ -609,7 +609,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Projects)
                 {
                     _Projects = value;
-                    OnPropertyChanged(b => b.Projects);
+                    this.OnPropertyChanged(b => b.Projects);
                 }
             }
         }
@@ -651,7 +651,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _ApplicationVersion)
                 {
                     _ApplicationVersion = value;
-                    OnPropertyChanged(b => b.ApplicationVersion);
+                    this.OnPropertyChanged(b => b.ApplicationVersion);
                 }
             }
         }
@@ -669,7 +669,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedProject)
                 {
                     _SelectedProject = value;
-                    OnPropertyChanged(b => b.SelectedProject);
+                    this.OnPropertyChanged(b => b.SelectedProject);
                     _CMDDeleteProject?.NotifyCanExecuteChanged();
                     if (_SelectedProject is not null)
                         if (ProjectRoot.SubItems.Where(t => t.Title == _SelectedProject.Name).FirstOrDefault() is NavigationViewItemModel item)

@@ -22,7 +22,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _OptInData)
                 {
                     _OptInData = value;
-                    OnPropertyChanged(b => b.OptInData);
+                    this.OnPropertyChanged(b => b.OptInData);
                 }
             }
         }
@@ -39,7 +39,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _OptOutData)
                 {
                     _OptOutData = value;
-                    OnPropertyChanged(b => b.OptOutData);
+                    this.OnPropertyChanged(b => b.OptOutData);
                 }
             }
         }
@@ -56,7 +56,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _IsBusy)
                 {
                     _IsBusy = value;
-                    OnPropertyChanged(b => b.IsBusy);
+                    this.OnPropertyChanged(b => b.IsBusy);
                 }
             }
         }
@@ -73,7 +73,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _ScenarioId)
                 {
                     _ScenarioId = value;
-                    OnPropertyChanged(b => b.ScenarioId);
+                    this.OnPropertyChanged(b => b.ScenarioId);
                     fileStorage.ContainerName = value;
                     GetTitle();
                     LoadData();
@@ -95,7 +95,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Title)
                 {
                     _Title = value;
-                    OnPropertyChanged(b => b.Title);
+                    this.OnPropertyChanged(b => b.Title);
                 }
             }
         }

@@ -103,7 +103,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _StatusBarHistory)
                 {
                     _StatusBarHistory = value;
-                    OnPropertyChanged(b => b.StatusBarHistory);
+                    this.OnPropertyChanged(b => b.StatusBarHistory);
                 }
             }
         }
@@ -119,7 +119,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _StatusUpdateMessageHistory)
                 {
                     _StatusUpdateMessageHistory = value;
-                    OnPropertyChanged(b => b.StatusUpdateMessageHistory);
+                    this.OnPropertyChanged(b => b.StatusUpdateMessageHistory);
                 }
             }
         }
@@ -135,7 +135,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Log)
                 {
                     _Log = value;
-                    OnPropertyChanged(b => b.Log);
+                    this.OnPropertyChanged(b => b.Log);
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace RalraTia.Client.WPF.ViewModels
             set
             {
                 _SelectedLogLevel = value;
-                OnPropertyChanged(b => b.SelectedLogLevel);
+                this.OnPropertyChanged(b => b.SelectedLogLevel);
                 if (!_firstLogLevelLoad)
                 {
                     //do not kick off this routine when the view model is first created.

@@ -56,7 +56,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _Scenario)
                 {
                     _Scenario = value;
-                    OnPropertyChanged(b => b.Scenario);
+                    this.OnPropertyChanged(b => b.Scenario);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _SelectedTargetType)
                 {
                     _SelectedTargetType = value;
-                    OnPropertyChanged(b => b.SelectedTargetType);
+                    this.OnPropertyChanged(b => b.SelectedTargetType);
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _IsBusy)
                 {
                     _IsBusy = value;
-                    OnPropertyChanged(b => b.IsBusy);
+                    this.OnPropertyChanged(b => b.IsBusy);
                     if (_CMDDownloadReports != null) _CMDDownloadReports.NotifyCanExecuteChanged();
                 }
             }
@@ -96,7 +96,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != _BusyMsg)
                 {
                     _BusyMsg = value;
-                    OnPropertyChanged(b => b.BusyMsg);
+                    this.OnPropertyChanged(b => b.BusyMsg);
                 }
             }
         }
@@ -109,7 +109,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (value != ViewModelLocator.SettingsViewModel.ReportTargetDirectory)
                 {
                     ViewModelLocator.SettingsViewModel.ReportTargetDirectory = value;
-                    OnPropertyChanged(b => b.TargetDirectory);
+                    this.OnPropertyChanged(b => b.TargetDirectory);
                     if (CMDDownloadReports != null) CMDDownloadReports.NotifyCanExecuteChanged();
                 }
             }
