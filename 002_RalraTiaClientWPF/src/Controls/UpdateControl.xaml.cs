@@ -5,7 +5,6 @@
  */
 using RalraTia.Client.WPF.Helpers.AutoUpdate;
 using RalraTia.Client.WPF.Messages;
-using RalraTia.Client.WPF.Views.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

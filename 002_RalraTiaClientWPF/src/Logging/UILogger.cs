@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using RalraTia.Logging;
 using RalraTia.Model;
-using RalraTia.Model.ApiModel;
 using RalraTia.Model.Entities.Application;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace RalraTia.Client.WPF.Models
 {

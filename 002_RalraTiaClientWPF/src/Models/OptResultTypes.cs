@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Newtonsoft.Json;
 using RalraTia.Client.WPF.Helpers;
 using RalraTia.Client.WPF.Messages;
-using RalraTia.Client.WPF.Services;
 
 namespace RalraTia.Client.WPF.Models
 {

@@ -5,8 +5,6 @@ using RalraTia.Logging;
 using RalraTia.Model;
 using RalraTia.Model.Entities.Account;
 using RalraTia.Model.Enums;
-using RalraTia.Model.Optimization;
-using RalraTia.Version;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using RalraTia.Client.WPF.ViewModels;
 using RalraTia.Logging;
-using RalraTia.Version;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

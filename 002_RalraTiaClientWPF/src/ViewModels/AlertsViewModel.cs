@@ -3,7 +3,6 @@ using RalraTia.Core;
 using RalraTia.Model.Entities;
 using RalraTia.Model.Entities.Account;
 using RalraTia.Model.Enums;
-using RalraTia.Model.Family;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

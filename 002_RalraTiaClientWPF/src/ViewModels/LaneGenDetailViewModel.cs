@@ -4,13 +4,12 @@ using RalraTia.Client.WPF.Models;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
 using RalraTia.Model.Entities.Application;
-using RalraTia.Model.Entities.Staging;
 using RalraTia.Model.Enums;
-using RalraTia.Model.Linq;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 

@@ -1,8 +1,6 @@
 namespace RalraTia.Client.WPF.ViewModels
 {
-    using RalraTia.Client.WPF.Interfaces.ViewModels;
     using RalraTia.Client.WPF.Models;
-    using RalraTia.Client.WPF.ViewModels.Utilities;
     using RalraTia.Client.WPF.Views;
     using RalraTia.Core;
     using RalraTia.Model.Entities.Account;

@@ -9,11 +9,8 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Timers;
 using Newtonsoft.Json.Linq;
-using RalraTia.Client.WPF.Toast.Extensions;
-using RalraTia.Client.WPF.Toast.Services;
 using RalraTia.Client.WPF.ViewModels;
 using Squirrel;
-using RalraTia.Core.Azure.Cloud.Client.Services;
 
 namespace RalraTia.Client.WPF.Helpers.AutoUpdate
 {
