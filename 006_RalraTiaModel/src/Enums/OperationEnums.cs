@@ -22,7 +22,8 @@ namespace RalraTia.Model.Enums
     {
         Status,
         Request,
-        Heartbeat
+        Heartbeat,
+        CommandTopic
     }
 
     /// <summary>

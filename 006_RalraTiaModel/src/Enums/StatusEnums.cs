@@ -13,7 +13,8 @@ namespace RalraTia.Model.Enums
         Opt,
         Report,
         WorkerManager,
-        OptManager
+        OptManager,
+        Core
     }
 
     /// <summary>
