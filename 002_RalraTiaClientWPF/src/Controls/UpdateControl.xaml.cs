@@ -1,6 +1,6 @@
 /*
  * Shows the shared UpdateService.Instance as a read-only property grid and a log box, and lets the
- * user start an update check or an update. Both buttons pass userRequested: true, and the same
+ * user start an update check or an update. Both buttons pass ManualCheck/ManualUpdate: true, and the same
  * service object is both the grid item and the DataContext.
  */
 using RalraTia.Client.WPF.Helpers.AutoUpdate;
@@ -25,12 +25,12 @@ namespace RalraTia.Client.WPF.Controls
 
         private void CmdCheckForUpdate_Click(object sender, RoutedEventArgs e)
         {
-            ViewModel.CheckForUpdates(userRequested: true);
+            ViewModel.CheckForUpdates(ManualCheck: true);
         }
 
         private void CmdUpdate_Click(object sender, RoutedEventArgs e)
         {
-            ViewModel.UpdateApplication(userRequested: true);
+            ViewModel.UpdateApplication(ManualUpdate: true);
         }
 
         private void ProcessLog_TextChanged(object sender, TextChangedEventArgs e)

@@ -251,7 +251,7 @@ namespace RalraTia.Client.WPF.Models
 				{
 					DistributionPrepVM.UserID = new Guid(Core.Config.Current.UserID);
 					DistributionPrepVM.Author = ViewModels.ViewModelLocator.SettingsViewModel.UserName;
-					var latestRecord = DistributionPrepTable.Query(filter: t => true, pageSize: 1).OrderByDescending(x => x.Timestamp).Take(1).FirstOrDefault();
+					var latestRecord = DistributionPrepTable.Query(filter: t => true, maxPerPage: 1).OrderByDescending(x => x.Timestamp).Take(1).FirstOrDefault();
 					if (latestRecord != null)
 					{
 						DistributionPrepVM.FromDistributionPrepRecord(latestRecord);

@@ -81,7 +81,7 @@ namespace RalraTia.Client.WPF.Models
             catch (Exception ex)
             { string.Format($"Error on {i} Message: {ex.Message}"); }
 
-            target.ResumeCollectionChangeNotification(suppressedDuringScope: true);
+            target.ResumeCollectionChangeNotification(withNotify: true);
             return i;
         }
 

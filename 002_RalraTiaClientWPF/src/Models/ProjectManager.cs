@@ -281,7 +281,7 @@ namespace RalraTia.Client.WPF.Models
                 try
                 {
                     //Load Projects first
-                    foreach (var page in ProjTable.Query<ProjectRecord>(t => t.ProjectID != Guid.Empty).AsPages())
+                    foreach (var page in ProjTable.Query(t => t.ProjectID != Guid.Empty).AsPages())
                     {
                         foreach (var proj in page.Values)
                         {
@@ -297,7 +297,7 @@ namespace RalraTia.Client.WPF.Models
                         }
                     }
                     //Load Scenarios second and append to Projects
-                    foreach (var page in ScenarioTable.Query<ScenarioRecord>(t => t.ScenarioID != Guid.Empty).AsPages())
+                    foreach (var page in ScenarioTable.Query(t => t.ScenarioID != Guid.Empty).AsPages())
                     {
                         foreach (var s in page.Values)
                         {

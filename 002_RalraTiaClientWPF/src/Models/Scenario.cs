@@ -826,7 +826,7 @@ namespace RalraTia.Client.WPF.Models
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                this.ParentProject?.UpdateProject(updateScenarios: false);
+                this.ParentProject?.UpdateProject(skipSave: false);
             });
         }
 

@@ -19,7 +19,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (_rowLoader == null)
                 {
                     _rowLoader = new MyDataRowLoader(value);
-                    ScenarioName = RalraTia.Client.WPF.ViewModelLocator.MainViewModel.GetScenarioName(value);
+                    ScenarioName = RalraTia.Client.WPF.ViewModels.ViewModelLocator.MainViewModel.GetScenarioName(value);
                 }
                 _rowLoader.Container = value;
             }

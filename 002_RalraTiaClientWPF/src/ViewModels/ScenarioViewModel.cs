@@ -232,7 +232,7 @@ namespace RalraTia.Client.WPF.ViewModels
                         if (projectInMainVM != null)
                         {
                             projectInMainVM.Scenarios.Remove(scenarioToDelete);
-                            projectInMainVM.UpdateProject(notifyOfChange: true);
+                            projectInMainVM.UpdateProject(skipSave: false);
                         }
                         
                         StatusBarManager.Current.StatusMessage = $"Successfully Deleted Scenario \"{scenarioToDelete.Name}\"";
@@ -383,7 +383,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     this.Scenarios.Add(mScenario);
                     Logger.LogDebug($"Adding Scenario: Database Entry Complete for Scenario \"{mScenario.ScenarioID.ToString()}\"");
                     Logger.LogDebug($"Adding Scenario: Updating Project");
-                    this.Project.UpdateProject(notifyOfChange: false);
+                    this.Project.UpdateProject(skipSave: true);
                     Logger.LogDebug($"Adding Scenario: Updating Project - Complete");
                 }
 

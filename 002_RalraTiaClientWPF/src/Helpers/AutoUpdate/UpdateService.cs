@@ -21,7 +21,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
             get 
             {
                 if (this._logger == null)
-                    this._logger = Logging.MyLoggerFactory.CreateLogger(this.GetType().ToString());
+                    this._logger = RalraTia.Logging.MyLoggerFactory.CreateLogger(this.GetType().ToString());
 
                 return this._logger;
             } 
