@@ -289,7 +289,7 @@ namespace RalraTia.Client.WPF.ViewModels
             // The SQL filter passes only messages whose CorrelationId equals the current user ID
             // and whose statussource is not Core. Single quotes in the ID are doubled, so an ID
             // such as o'x is written as 'o''x' in the filter string.
-            ServiceBusMessenger.Current.AddSqlFilterSubscription(subscriptionName, $"sys.CorrelationId = '{Config.Current.UserID?.ToString().Replace("'", "''")}' AND statussource != '{StatusTargets.Core}'").ConfigureAwait(false);
+            await ServiceBusMessenger.Current.AddSqlFilterSubscription(subscriptionName, $"sys.CorrelationId = '{Config.Current.UserID?.ToString().Replace("'", "''")}' AND statussource != '{StatusTargets.Core}'").ConfigureAwait(false);
             Logger.LogDebug("Azure Service Bus Listen: Start Listening");
             await ServiceBusMessenger.Current.StartListening();
             Logger.LogDebug("Azure Service Bus Listen: Start Listening - Complete");
