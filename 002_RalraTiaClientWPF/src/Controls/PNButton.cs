@@ -88,7 +88,7 @@ namespace RalraTia.Client.WPF.Controls
         {
             switch (statusType)
             {
-                case StatusType.NotUploaded:
+                case StatusType.None:
                     faIcon.Foreground = new SolidColorBrush(Colors.Gray);
                     faIcon.AnimationType = AnimationType.None;
                     ToolTip = "File has not been uploaded";

@@ -1,6 +1,6 @@
 /*
  * An icon button whose look follows a StatusType: a spinner overlay for InProgress, a red
- * exclamation badge for Error, and a grey or black icon for Invalid and Valid. Setting Status
+ * exclamation badge for Error, and a grey or black icon for None and Completed. Setting Status
  * fires StatusChangedCallback, which calls UpdateControl to switch the three stacked FontAwesome
  * icons. Clicking the button runs the bound Command. Icon picks the main glyph, and the
  * constructor applies the first status because a default value raises no change callback.
@@ -104,7 +104,7 @@ namespace RalraTia.Client.WPF.Controls
             switch (status)
             {
                 // invalid solution statuses
-                case StatusType.Invalid:
+                case StatusType.None:
                     faError.Visibility = Visibility.Hidden;
                     faIcon.Foreground = new SolidColorBrush(Colors.Gray);
                     faInProgress.Visibility = Visibility.Hidden;
@@ -127,14 +127,14 @@ namespace RalraTia.Client.WPF.Controls
                     break;
 
                 // valid, can operate solution statuses
-                case StatusType.Valid:
+                case StatusType.Completed:
                     faError.Visibility = Visibility.Hidden;
                     faIcon.Foreground = new SolidColorBrush(Colors.Black);
                     faInProgress.Visibility = Visibility.Hidden;
                     faIcon.Opacity = 1;
                     break;
 
-                // Any other StatusType, such as Warning, leaves the current look unchanged.
+                // Any other StatusType, such as PotentialIssue, leaves the current look unchanged.
                 default:
                     break;
             }

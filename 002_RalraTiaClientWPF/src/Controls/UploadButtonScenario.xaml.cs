@@ -1,9 +1,9 @@
 /*
- * The same status-driven icon button as UploadButton, with a fifth state: Warning shows a gold
+ * The same status-driven icon button as UploadButton, with a fifth state: PotentialIssue shows a gold
  * badge on a black icon and replaces the button tooltip with a warning text. OverrideToolTip saves
  * the tooltip before the first override and puts it back when a state without its own text is
  * applied. The two fields below always change together. Every UpdateControl case calls
- * OverrideToolTip, so leaving Warning restores the tooltip.
+ * OverrideToolTip, so leaving PotentialIssue restores the tooltip.
  */
 using RalraTia.Model.Enums;
 using System;
@@ -100,8 +100,8 @@ namespace RalraTia.Client.WPF.Controls
 
         /// <summary>
         /// A non-empty text replaces the tooltip, and an empty or null one restores it. Example:
-        /// with tooltip "Upload", Warning saves "Upload" and shows the warning; a second Warning
-        /// keeps "Upload" saved; Valid then puts "Upload" back and clears the state.
+        /// with tooltip "Upload", PotentialIssue saves "Upload" and shows the warning; a second one
+        /// keeps "Upload" saved; Completed then puts "Upload" back and clears the state.
         /// </summary>
         private void OverrideToolTip(string newTip)
         {
@@ -131,14 +131,14 @@ namespace RalraTia.Client.WPF.Controls
 
         /// <summary>
         /// Every case sets the badge, icon colour, spinner and opacity and calls OverrideToolTip,
-        /// so each state fully replaces the last one; only Warning passes a text.
+        /// so each state fully replaces the last one; only PotentialIssue passes a text.
         /// </summary>
         public void UpdateControl(StatusType status)
         {
             switch (status)
             {
                 // invalid solution statuses
-                case StatusType.Invalid:
+                case StatusType.None:
                     faError.Visibility = Visibility.Hidden;
                     faIcon.Foreground = new SolidColorBrush(Colors.Gray);
                     faInProgress.Visibility = Visibility.Hidden;
@@ -164,7 +164,7 @@ namespace RalraTia.Client.WPF.Controls
                     break;
 
                 // valid, can operate solution statuses
-                case StatusType.Valid:
+                case StatusType.Completed:
                     faError.Visibility = Visibility.Hidden;
                     faIcon.Foreground = new SolidColorBrush(Colors.Black);
                     faInProgress.Visibility = Visibility.Hidden;
@@ -172,9 +172,9 @@ namespace RalraTia.Client.WPF.Controls
                     OverrideToolTip(String.Empty);
                     break;
 
-                // The badge shows in gold while the icon stays black as for Valid, marking a
+                // The badge shows in gold while the icon stays black as for Completed, marking a
                 // solution that can still be used but should be reviewed.
-                case StatusType.Warning:
+                case StatusType.PotentialIssue:
                     // Warning, but can operate.
                     faError.Visibility = Visibility.Visible;
                     faIcon.Foreground = new SolidColorBrush(Colors.Black);

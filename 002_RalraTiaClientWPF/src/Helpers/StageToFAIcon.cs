@@ -16,9 +16,9 @@ namespace RalraTia.Client.WPF.Helpers
                 {
                     case StatusStage.File:
                         return File;
-                    case StatusStage.LaneGeneration:
+                    case StatusStage.LaneGen:
                         return LaneGen;
-                    case StatusStage.Optimization:
+                    case StatusStage.Opt:
                         return Opt;
                     case StatusStage.Report:
                         return Report;

@@ -186,7 +186,7 @@ namespace RalraTia.Client.WPF.Models
 
 		private void MyModerator_StatusUpdateMessage(object sender, StatusUpdateMessage e)
 		{
-			if (e.StatusMessageType != Model.Enums.StatusMessageType.Distribution)
+			if (e.StatusMessageType != Model.Enums.StatusMessageType.DistributionPrep)
 			{
 				return;
 			}
@@ -195,8 +195,8 @@ namespace RalraTia.Client.WPF.Models
 			{
 				switch (e.Stage)
 				{
-					case Model.Enums.StatusStage.Uploading:
-						if (DistributionPrepVM.UploadStatus == Model.Enums.StatusType.Unknown && e.Status != Model.Enums.StatusType.Unknown)
+					case Model.Enums.StatusStage.File:
+						if (DistributionPrepVM.UploadStatus == Model.Enums.StatusType.None && e.Status != Model.Enums.StatusType.None)
 						{
 							Save();
 						}
@@ -206,7 +206,7 @@ namespace RalraTia.Client.WPF.Models
 					case Model.Enums.StatusStage.Processing:
 						DistributionPrepVM.ProcessingStatus = e.Status;
 						break;
-					case Model.Enums.StatusStage.Finalizing:
+					case Model.Enums.StatusStage.Report:
 						DistributionPrepVM.ReportStatus = e.Status;
 
 						if (e.Status == Model.Enums.StatusType.Completed)
@@ -313,7 +313,7 @@ namespace RalraTia.Client.WPF.Models
 				catch (Exception ex)
 				{
 					Logger.LogError(ex, $"Error saving distribution prep to Cloud");
-					DistributionPrepVM.UploadStatus = Model.Enums.StatusType.Failed;
+					DistributionPrepVM.UploadStatus = Model.Enums.StatusType.Error;
 					DistributionPrepVM.EnableUploadFileButton = true;
 				}
 			});
@@ -440,13 +440,13 @@ namespace RalraTia.Client.WPF.Models
 			// Save Specific Inputs
 			List<DistributionPrepFile> distributionPrepFilesTemp = new List<DistributionPrepFile>
 			{
-				new DistributionPrepFile{ File = DistributionPrepVM.CansTemplate, FileType = Model.Enums.DistributionPrepFileTypeEnum.CansTemplate},
-				new DistributionPrepFile{ File = DistributionPrepVM.EndsTemplate, FileType = Model.Enums.DistributionPrepFileTypeEnum.EndsTemplate},
+				new DistributionPrepFile{ File = DistributionPrepVM.CansTemplate, FileType = Model.Enums.DistributionPrepFileTypeEnum.Cans},
+				new DistributionPrepFile{ File = DistributionPrepVM.EndsTemplate, FileType = Model.Enums.DistributionPrepFileTypeEnum.Ends},
 				new DistributionPrepFile{ File = DistributionPrepVM.DistributionTemplate, FileType = Model.Enums.DistributionPrepFileTypeEnum.Distribution, IsDistributionPrepFile = true},
 				new DistributionPrepFile{ File = DistributionPrepVM.LaneRules, FileType = Model.Enums.DistributionPrepFileTypeEnum.LaneRules},
 				new DistributionPrepFile{ File = DistributionPrepVM.WarehouseCosts, FileType = Model.Enums.DistributionPrepFileTypeEnum.WarehouseCosts},
-				new DistributionPrepFile{ File = DistributionPrepVM.ConsolidatedOutput, FileType = Model.Enums.DistributionPrepFileTypeEnum.ConsolidatedOutputs },
-				new DistributionPrepFile{ File = DistributionPrepVM.TransportationCosts, FileType = Model.Enums.DistributionPrepFileTypeEnum.Transportation },
+				new DistributionPrepFile{ File = DistributionPrepVM.ConsolidatedOutput, FileType = Model.Enums.DistributionPrepFileTypeEnum.ConsolidatedOutput },
+				new DistributionPrepFile{ File = DistributionPrepVM.TransportationCosts, FileType = Model.Enums.DistributionPrepFileTypeEnum.TransportationRates },
 			};
 
 			using (ZipArchive archive = ZipFile.Open(targetFile, ZipArchiveMode.Update))
@@ -503,7 +503,7 @@ namespace RalraTia.Client.WPF.Models
 				var request = new WorkerRequestDistributionPrep()
 				{
 					RunID = DistributionPrepVM.RunID.ToString(),
-					Action = Model.Enums.WorkerActionType.Run,
+					Action = Model.Enums.WorkerActionType.Start,
 					Debug = ViewModels.ViewModelLocator.SettingsViewModel.Debug,
 					UserID = RalraTia.Core.Config.Current.UserID,
 					Routed = false,

@@ -46,7 +46,7 @@ namespace RalraTia.Client.WPF.Models
 
         public async Task ProcessExcel()
         {
-            Moderator.Current.OnStatusUpdateMessage(this, new StatusUpdateMessage() { UserID = Config.Current.UserID, ScenarioID = scenario.ScenarioID.ToString(), SentOn = DateTime.Now, Message = "Importing Excel Data", Stage= StatusStage.Pending , Status=StatusType.InProcess, StatusMessageType=StatusMessageType.Verbose, StatusSource= StatusTargets.Local});
+            Moderator.Current.OnStatusUpdateMessage(this, new StatusUpdateMessage() { UserID = Config.Current.UserID, ScenarioID = scenario.ScenarioID.ToString(), SentOn = DateTime.Now, Message = "Importing Excel Data", Stage= StatusStage.Pending , Status=StatusType.InProgress, StatusMessageType=StatusMessageType.Verbose, StatusSource= StatusTargets.Local});
                 Logger.LogDebug("Upload Excel File: Processing Excel File - Clear Working Directory - Awaiting Execution");
                 await Task.Run(() => ClearWorkingDir());
                 Logger.LogDebug("Upload Excel File: Processing Excel File - Clear Working Directory - Complete");

@@ -46,7 +46,7 @@ namespace RalraTia.Client.WPF.Models
         public string FilePath => !string.IsNullOrEmpty(ScenarioID) && !string.IsNullOrEmpty(TableName)
                     ? ResultType switch
         {
-            OptResultTypes.OptIn => Path.Combine("Data", ScenarioID, "OptIn", TableName + ".txt"),
+            OptResultTypes.In => Path.Combine("Data", ScenarioID, "OptIn", TableName + ".txt"),
             _ => Path.Combine("Data", ScenarioID, "OptOut", TableName + ".txt"),
         }
         : string.Empty;
@@ -55,7 +55,7 @@ namespace RalraTia.Client.WPF.Models
         public string CSVFilePath => !string.IsNullOrEmpty(ScenarioID) && !string.IsNullOrEmpty(TableName)
                     ? ResultType switch
         {
-            OptResultTypes.OptIn => Path.Combine(@".\..\Opt\OptIn", ScenarioID, TableName + ".csv"),
+            OptResultTypes.In => Path.Combine(@".\..\Opt\OptIn", ScenarioID, TableName + ".csv"),
             _ => Path.Combine(@".\..\Opt\OptOut", ScenarioID, TableName + ".csv"),
         }
             : string.Empty;

@@ -214,7 +214,7 @@ namespace RalraTia.Client.WPF.Models
 
         private void MyModerator_StatusUpdateMessage(object? sender, StatusUpdateMessage e)
         {
-            if (e.StatusMessageType != StatusMessageType.Single)
+            if (e.StatusMessageType != StatusMessageType.Scenario)
                 return;
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -224,19 +224,19 @@ namespace RalraTia.Client.WPF.Models
                 {
                     switch (e.Stage)
                     {
-                        case StatusStage.UploadFiles:
+                        case StatusStage.File:
                             s.FileUploadStatus = e.Status;
                             break;
-                        case StatusStage.DataValidation:
+                        case StatusStage.Validation:
                             s.ValidationStatus = e.Status;
                             break;
-                        case StatusStage.LaneGeneration:
+                        case StatusStage.LaneGen:
                             s.LaneGenStatus = e.Status;
                             break;
-                        case StatusStage.Optimization:
+                        case StatusStage.Opt:
                             s.OptimizerStatus = e.Status;
                             break;
-                        case StatusStage.ReportChecks:
+                        case StatusStage.Report:
                             if (e.PotentialIssues)
                             {
                                 s.ReportStatus = StatusType.PotentialIssue;

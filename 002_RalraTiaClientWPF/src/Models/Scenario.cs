@@ -562,7 +562,7 @@ namespace RalraTia.Client.WPF.Models
                 {
                     var warnMsg = "The Template '" + ExcelFile + "' could not be found.  Please verify that file exists.";
                     MessageBox.Show(System.Windows.Application.Current.MainWindow, warnMsg, "File Not found for ScenarioID " + Name);
-                    FileUploadStatus = StatusType.Failure;
+                    FileUploadStatus = StatusType.Error;
                     EnableUploadFileButton = true;
                     return;
                 }
@@ -573,13 +573,13 @@ namespace RalraTia.Client.WPF.Models
                 RalraTia.Client.WPF.ViewModels.StatusBarManager.Current.StatusMessage = "Requesting Worker for " + Name;
                 WorkerRequestScenario _wRequest = new WorkerRequestScenario()
                 {
-                    Action = WorkerActionType.AddChange,
+                    Action = WorkerActionType.Start,
                     Debug = ViewModelLocator.SettingsViewModel.Debug,
                     ScenarioID = ScenarioID.ToString(),
                     UserID = Config.Current.UserID,
                     Routed = false,
                     RunOptimizer = runOptimizer,
-                    WorkerType = WorkerType.Any
+                    WorkerType = WorkerType.Scenario
                 };
                 if (ViewModelLocator.SettingsViewModel.Debug)
                 {
@@ -601,7 +601,7 @@ namespace RalraTia.Client.WPF.Models
                     this.Logger.LogError(ioex, "The file '" + Path.GetFileName(ExcelFile) + "' is open in Excel.  Please close the file and try again.");
                 }
                 RalraTia.Client.WPF.ViewModels.StatusBarManager.Current.StatusMessage = "Error reading " + ExcelFile + ", file appears to be open.";
-                FileUploadStatus = StatusType.Failure;
+                FileUploadStatus = StatusType.Error;
                 EnableUploadFileButton = true;
             }
             catch (System.IO.InvalidDataException iex)
@@ -609,12 +609,12 @@ namespace RalraTia.Client.WPF.Models
                 Logger.LogError(iex, "Scenario OnCMDUploadFile");
                 string msg = "Upload failed for " + Path.GetFileName(ExcelFile);
                 RalraTia.Client.WPF.ViewModels.StatusBarManager.Current.StatusMessage = msg;
-                FileUploadStatus = StatusType.Failure;
+                FileUploadStatus = StatusType.Error;
                 EnableUploadFileButton = true;
 
                 AlertManager.Current.ScenarioID = ScenarioID.ToString();
-                AlertManager.Current.SendAlert(AlertLevel.Danger, msg, iex.Message);
-                Moderator.Current.OnStatusUpdateMessage(this, new StatusUpdateMessage() { Message = msg, Stage = StatusStage.None, HasAlerts = true, AlertCount = 1, AlertSeverity = AlertLevel.Danger, ScenarioID = ScenarioID.ToString(), StatusMessageType = StatusMessageType.Alert, Status = StatusType.Failure });
+                AlertManager.Current.SendAlert(AlertLevel.Error, msg, iex.Message);
+                Moderator.Current.OnStatusUpdateMessage(this, new StatusUpdateMessage() { Message = msg, Stage = StatusStage.None, HasAlerts = true, AlertCount = 1, AlertSeverity = AlertLevel.Error, ScenarioID = ScenarioID.ToString(), StatusMessageType = StatusMessageType.Alert, Status = StatusType.Error });
 
                 this.UpdateParentProj();
             }
@@ -752,7 +752,7 @@ namespace RalraTia.Client.WPF.Models
                 WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner
             };
             _alertsView.Show();
-            _alertsView.LoadData(this.ScenarioID.ToString(), AlertSource.ScenarioUpload);
+            _alertsView.LoadData(this.ScenarioID.ToString(), AlertSource.Scenario);
         }
 
         public bool AllowCMDViewAlerts()
@@ -795,7 +795,7 @@ namespace RalraTia.Client.WPF.Models
         }
         public bool AllowCMDViewOptimizerLog()
         {
-            if (this.OptimizerStatus == StatusType.Success || this.OptimizerStatus == StatusType.Failure)
+            if (this.OptimizerStatus == StatusType.Completed || this.OptimizerStatus == StatusType.Error)
             {
                 if (GetOptStatusRunIDFromScenario().HasValue)
                     return true;

@@ -40,7 +40,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 case AlertSource.Scenario:
                     await LoadScenarioDataAsync(id);
                     break;
-                case AlertSource.Prep:
+                case AlertSource.DistributionPrep:
                     await LoadDistributionPrepDataAsync(id);
                     break;
                 default:

@@ -25,7 +25,7 @@ namespace RalraTia.Client.WPF.ViewModels
         private StatusType _ProcessingStatus;
         private StatusType _ReportStatus;
         private int _AlertCount;
-        private AlertLevel? _AlertSeverity = AlertLevel.INFO;
+        private AlertLevel? _AlertSeverity = AlertLevel.Information;
         internal string _CansTemplate;
         internal string _EndsTemplate;
         internal string _DistributionTemplate;
@@ -95,7 +95,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 {
                     _UploadStatus = value;
                     this.OnPropertyChanged(b => b.UploadStatus);
-                    if (_UploadStatus != StatusType.InProcess)
+                    if (_UploadStatus != StatusType.InProgress)
                         EnableUploadFileButton = true;
                 }
             }
@@ -381,38 +381,38 @@ namespace RalraTia.Client.WPF.ViewModels
                     new DistributionPrepFile
                     {
                         File = CansTemplate,
-                        FileType = DistributionPrepFileTypeEnum.CANS_TEMPLATE
+                        FileType = DistributionPrepFileTypeEnum.Cans
                     },
                     new DistributionPrepFile
                     {
                         File = EndsTemplate,
-                        FileType = DistributionPrepFileTypeEnum.ENDS_TEMPLATE
+                        FileType = DistributionPrepFileTypeEnum.Ends
                     },
                     new DistributionPrepFile
                     {
                         File = DistributionTemplate,
-                        FileType = DistributionPrepFileTypeEnum.DISTRIBUTION_TEMPLATE,
+                        FileType = DistributionPrepFileTypeEnum.Distribution,
                         IsDistributionPrepFile = true
                     },
                     new DistributionPrepFile
                     {
                         File = LaneRules,
-                        FileType = DistributionPrepFileTypeEnum.LANE_RULES
+                        FileType = DistributionPrepFileTypeEnum.LaneRules
                     },
                     new DistributionPrepFile
                     {
                         File = WarehouseCosts,
-                        FileType = DistributionPrepFileTypeEnum.WAREHOUSE_COSTS
+                        FileType = DistributionPrepFileTypeEnum.WarehouseCosts
                     },
                     new DistributionPrepFile
                     {
                         File = ConsolidatedOutput,
-                        FileType = DistributionPrepFileTypeEnum.CONSOLIDATED_OUTPUT
+                        FileType = DistributionPrepFileTypeEnum.ConsolidatedOutput
                     },
                     new DistributionPrepFile
                     {
                         File = TransportationCosts,
-                        FileType = DistributionPrepFileTypeEnum.TRANSPORTATION_COSTS
+                        FileType = DistributionPrepFileTypeEnum.TransportationRates
                     }
                 })
             };
@@ -437,25 +437,25 @@ namespace RalraTia.Client.WPF.ViewModels
                     {
                         switch (distributionPrepFile.FileType)
                         {
-                            case DistributionPrepFileTypeEnum.CANS_TEMPLATE:
+                            case DistributionPrepFileTypeEnum.Cans:
                                 CansTemplate = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.ENDS_TEMPLATE:
+                            case DistributionPrepFileTypeEnum.Ends:
                                 EndsTemplate = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.TRANSPORTATION_COSTS:
+                            case DistributionPrepFileTypeEnum.TransportationRates:
                                 TransportationCosts = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.DISTRIBUTION_TEMPLATE:
+                            case DistributionPrepFileTypeEnum.Distribution:
                                 DistributionTemplate = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.LANE_RULES:
+                            case DistributionPrepFileTypeEnum.LaneRules:
                                 LaneRules = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.WAREHOUSE_COSTS:
+                            case DistributionPrepFileTypeEnum.WarehouseCosts:
                                 WarehouseCosts = distributionPrepFile.File;
                                 break;
-                            case DistributionPrepFileTypeEnum.CONSOLIDATED_OUTPUT:
+                            case DistributionPrepFileTypeEnum.ConsolidatedOutput:
                                 ConsolidatedOutput = distributionPrepFile.File;
                                 break;
                             default:
@@ -488,7 +488,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 ProcessingStatus = StatusType.None;
                 ReportStatus = StatusType.None;
                 AlertCount = 0;
-                AlertSeverity = AlertLevel.INFO;
+                AlertSeverity = AlertLevel.Information;
                 CansTemplateHasError = EndsTemplateHasError = DistributionTemplateHasError =
                         LaneRulesHasError = TransportationCostsHasError = WarehouseCostsHasError =
                         ConsolidatedOutputHasError = ReportTargetDirectoryHasError = false;
@@ -544,11 +544,11 @@ namespace RalraTia.Client.WPF.ViewModels
                     new Model.StatusUpdateMessage
                     {
                         Message = statusMsg,
-                        Stage = StatusStage.NONE,
+                        Stage = StatusStage.None,
                         HasAlerts = false,
                         AlertCount = 0,
-                        AlertSeverity = AlertLevel.INFO,
-                        Status = StatusType.InProcess,
+                        AlertSeverity = AlertLevel.Information,
+                        Status = StatusType.InProgress,
                         StatusSource = StatusTargets.Local,
                         StatusMessageType = StatusMessageType.Message
                     });
@@ -560,16 +560,16 @@ namespace RalraTia.Client.WPF.ViewModels
                 EnableUploadFileButton = true;
                 var msg = "Distribution Prep Upload failed";
                 StatusBarManager.Current.StatusMessage = msg;
-                AlertManager.Current.SendAlert(AlertLevel.ERROR, msg, ex.Message);
+                AlertManager.Current.SendAlert(AlertLevel.Error, msg, ex.Message);
                 Moderator.Current.OnStatusUpdateMessage(this,
                 new Model.StatusUpdateMessage
                 {
                     Message = msg,
-                    Stage = StatusStage.NONE,
+                    Stage = StatusStage.None,
                     StatusMessageType = StatusMessageType.Message,
                     HasAlerts = true,
                     AlertCount = 1,
-                    AlertSeverity = AlertLevel.ERROR,
+                    AlertSeverity = AlertLevel.Error,
                     Status = StatusType.Canceled
                 });
             }
@@ -581,7 +581,7 @@ namespace RalraTia.Client.WPF.ViewModels
         }
         public bool AllowCMDViewAlerts()
         {
-            return AlertSeverity > AlertLevel.INFO;
+            return AlertSeverity > AlertLevel.Information;
         }
         private void OnCMDViewAlerts()
         {
@@ -600,13 +600,13 @@ namespace RalraTia.Client.WPF.ViewModels
         }
         public bool AllowCMDViewReports()
         {
-            return ReportStatus == StatusType.Success;
+            return ReportStatus == StatusType.Completed;
         }
         private void OnCMDViewReports()
         {
             if(!Directory.EnumerateFiles(ReportTargetDirectory, "*", SearchOption.AllDirectories).Any())
             {
-                if (UploadStatus == StatusType.Success && ProcessingStatus == StatusType.Success && ReportStatus == StatusType.Success)
+                if (UploadStatus == StatusType.Completed && ProcessingStatus == StatusType.Completed && ReportStatus == StatusType.Completed)
                     _DistributionPrepManager.DownloadDistributionPrepFiles();
             }
             System.Diagnostics.Process.Start(ReportTargetDirectory);

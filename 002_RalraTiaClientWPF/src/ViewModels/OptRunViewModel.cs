@@ -214,11 +214,10 @@ namespace RalraTia.Client.WPF.ViewModels
                     case OptStatusDetailType.Message:
                         AddMessage(e.Message);
                         break;
-                    case OptStatusDetailType.LP:
-                    case OptStatusDetailType.ME:
+                    case OptStatusDetailType.Objective:
                         UpdateObjectiveGraph(e.ObjectiveType, DateTime.Now, e.Value);
                         break;
-                    case OptStatusDetailType.MEM:
+                    case OptStatusDetailType.Memory:
                         UpdateMemoryGraph(e.MemType, DateTime.Now, e.Value);
                         break;
                     case OptStatusDetailType.Status:

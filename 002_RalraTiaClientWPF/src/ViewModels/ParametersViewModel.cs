@@ -51,7 +51,7 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 OptParamRecord r = new OptParamRecord
                 {
-                    Level = OptParameterLevel.GLOBAL,
+                    Level = OptParameterLevel.Default,
                     Name = "Test Parameter",
                     Value = "Some Value",
                     UserEditable = true,
@@ -192,18 +192,18 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 return true;
             }
-            if (p.Level == OptParameterLevel.GLOBAL)
+            if (p.Level == OptParameterLevel.Default)
             {
                 return false;
             }
 
-            if (p.Level == OptParameterLevel.PROJECT)
+            if (p.Level == OptParameterLevel.Project)
             {
                 result = p.ScenarioOrProject != ProjectID;
                 return result;
             }
 
-            if (LoadLevel == OptParameterLevel.PROJECT)
+            if (LoadLevel == OptParameterLevel.Project)
             {
                 return true;
             }
@@ -261,10 +261,10 @@ namespace RalraTia.Client.WPF.ViewModels
 
                 switch (param.Level)
                 {
-                    case OptParameterLevel.SCENARIO:
+                    case OptParameterLevel.Scenario:
                         param.ScenarioOrProject = ScenarioID;
                         break;
-                    case OptParameterLevel.PROJECT:
+                    case OptParameterLevel.Project:
                         param.ScenarioOrProject = ProjectID;
                         break;
                 }
@@ -281,10 +281,10 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             switch (LoadLevel)
             {
-                case OptParameterLevel.SCENARIO:
+                case OptParameterLevel.Scenario:
                     Title = "Edit " + LoadLevel.ToString() + " Parameters - " + ViewModelLocator.MainViewModel.GetScenarioName(ScenarioID);
                     break;
-                case OptParameterLevel.PROJECT:
+                case OptParameterLevel.Project:
                     Title = "Edit " + LoadLevel.ToString() + " Parameters - " + ViewModelLocator.MainViewModel.GetProjectName(ProjectID);
                     break;
                 default:

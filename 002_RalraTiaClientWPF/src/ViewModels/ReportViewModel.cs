@@ -106,7 +106,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         private void Current_StatusUpdateMessage(object? sender, Model.StatusUpdateMessage e)
         {
-            if (e.Stage == StatusStage.Reports && e.Status == StatusType.Completed && e.Message == "Reports are ready for download" && !scenarioIdsToProcess.Contains(e.ScenarioID))
+            if (e.Stage == StatusStage.Report && e.Status == StatusType.Completed && e.Message == "Reports are ready for download" && !scenarioIdsToProcess.Contains(e.ScenarioID))
             {
                 scenarioIdsToProcess.Enqueue(e.ScenarioID);
                 ProcessQueue();
@@ -439,7 +439,7 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 foreach (Report Report in Reports)
                 {
-                    FileCacheManager.Current.LoadFileStatusRecords(ScenarioID, StatusStage.Reports).Wait();
+                    FileCacheManager.Current.LoadFileStatusRecords(ScenarioID, StatusStage.Report).Wait();
                     Report.PrepareToProcessReport();
                     IReportImplementation? reportImplementation = ReportImplementations?.Where((IReportImplementation t) => t.Name == Report.Type).FirstOrDefault();
                     if (reportImplementation == null)
@@ -468,7 +468,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 report.IsBusy = true;
                 report.BusyMessage = "Updating report cache...";
                 Logger.LogDebug("Process Report: Load File Status Records - Awaiting Execution");
-                await FileCacheManager.Current.LoadFileStatusRecords(ScenarioID, StatusStage.Reports);
+                await FileCacheManager.Current.LoadFileStatusRecords(ScenarioID, StatusStage.Report);
                 Logger.LogDebug("Process Report: Load File Status Records - Complete");
                 Logger.LogDebug("Process Report: Loading Files and Scenarios to Process");
                 report.PrepareToProcessReport();

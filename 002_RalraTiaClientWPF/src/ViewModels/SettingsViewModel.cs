@@ -646,7 +646,7 @@ namespace RalraTia.Client.WPF.ViewModels
         private void OnCMDEditParameters()
         {
             var pview = new ParametersView { Owner = Application.Current.MainWindow };
-            pview.ViewModel.LoadParameters(OptParameterLevel.System, string.Empty, string.Empty);
+            pview.ViewModel.LoadParameters(OptParameterLevel.Default, string.Empty, string.Empty);
             pview.ShowDialog();
         }
 

@@ -6,7 +6,8 @@ namespace RalraTia.Model.Enums
     public enum AlertSource
     {
         Scenario,
-        DistributionPrep
+        DistributionPrep,
+        Optimization
     }
 
     /// <summary>

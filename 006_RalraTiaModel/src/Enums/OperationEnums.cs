@@ -12,7 +12,10 @@ namespace RalraTia.Model.Enums
     public enum StatusMessageType
     {
         Scenario,
-        DistributionPrep
+        DistributionPrep,
+        Verbose,
+        Alert,
+        Message
     }
 
     /// <summary>

@@ -14,7 +14,8 @@ namespace RalraTia.Model.Enums
         Report,
         WorkerManager,
         OptManager,
-        Core
+        Core,
+        Local
     }
 
     /// <summary>
@@ -26,7 +27,8 @@ namespace RalraTia.Model.Enums
         InProgress,
         Error,
         Completed,
-        PotentialIssue
+        PotentialIssue,
+        Canceled
     }
 
     /// <summary>
@@ -42,7 +44,14 @@ namespace RalraTia.Model.Enums
         Opt,
         Report,
         Control,
-        Processing
+        Processing,
+        None,
+        Pending,
+        Daily,
+        Weekly,
+        Monthly,
+        Quarterly,
+        Annually
     }
 
 }
