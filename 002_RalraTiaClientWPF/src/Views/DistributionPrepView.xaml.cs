@@ -1,6 +1,6 @@
 /*
- * Page showing a DistributionPrepViewModel: the constructor taking one loads the XAML, keeps the
- * view model in ViewModel and makes it the DataContext for bindings.
+ * Page showing a DistributionPrepViewModel: both constructors load the XAML; the one taking a view
+ * model keeps it in ViewModel and makes it the DataContext for bindings.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -23,7 +23,7 @@ namespace RalraTia.Client.WPF.Views
         }
         public DistributionPrepView()
         {
-
+            InitializeComponent();
         }
     }
 }
