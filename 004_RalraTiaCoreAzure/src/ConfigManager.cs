@@ -158,12 +158,12 @@ namespace  RalraTia.Core.Azure
 
             AccountTable users;
             // The token path needs both a credential and an endpoint, unlike LoadUser, which
-            // checks only the credential. The fallback uses TableConnectionString, not
-            // config.AdminConnectionString.
+            // checks only the credential. The fallback, as in LoadUser, prefers
+            // TableConnectionString over config.AdminConnectionString.
             if (config.TokenCredential !=null && config.AdminTableEndPoint != null)
                 users = new AccountTable(config.AdminTableEndPoint, config.TokenCredential as TokenCredential);
             else
-                users = new AccountTable(this.TableConnectionString);
+                users = new AccountTable(string.IsNullOrEmpty(TableConnectionString) ? config.AdminConnectionString : TableConnectionString);
             var rec = users.GetRecord(RowKey);
             return rec;
         }

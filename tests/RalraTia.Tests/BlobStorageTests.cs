@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using RalraTia.Core;
+using RalraTia.Core.Azure;
+using Xunit;
+
+namespace RalraTia.Tests
+{
+    public class BlobStorageTests
+    {
+        static BlobStorage NewStorage() =>
+            new BlobStorage(new Config { UserConnectionString = Storage.ConnectionString, ContainerName = Storage.UniqueName("c") });
+
+        static string TempFile(string text)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Storage.UniqueName("blob"), "f.csv");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void UploadsListsDownloadsAndClearsADirectory()
+        {
+            var storage = NewStorage();
+            Assert.True(storage.UploadFile("DBIn/a.csv", TempFile("a,b"), true));
+            Assert.True(storage.UploadStream("DBIn/b.csv", new MemoryStream(new byte[] { 49 })));
+            Assert.True(storage.UploadFile("xls/t.xlsm", TempFile("x")));
+
+            Assert.Equal(new[] { "DBIn/a.csv", "DBIn/b.csv" }, storage.GetFileNames("DBIn").OrderBy(n => n));
+            using (var reader = storage.GetFile("DBIn/a.csv"))
+                Assert.Equal("a,b", reader.ReadToEnd());
+            var target = Path.Combine(Path.GetTempPath(), Storage.UniqueName("dl"), "sub", "a.csv");
+            Assert.True(storage.DownloadFile("DBIn/a.csv", target));
+            Assert.Equal("a,b", File.ReadAllText(target));
+
+            storage.ClearDirectoryContents("DBIn");
+            Assert.Equal(new[] { "xls/t.xlsm" }, storage.GetFileNames());
+        }
+
+        [Fact]
+        public void WithoutOverwriteExistingFilesAreKeptAndFalseIsReturned()
+        {
+            var storage = NewStorage();
+            Assert.True(storage.UploadFile("x.csv", TempFile("first")));
+            Assert.False(storage.UploadFile("x.csv", TempFile("second")));
+
+            var local = TempFile("local");
+            Assert.False(storage.DownloadFile("x.csv", local));
+            Assert.Equal("local", File.ReadAllText(local));
+            Assert.True(storage.DownloadFile("x.csv", local, true));
+            Assert.Equal("first", File.ReadAllText(local));
+
+            Assert.False(storage.FileExists("missing.csv"));
+            Assert.Null(storage.GetFile("missing.csv"));
+        }
+    }
+}

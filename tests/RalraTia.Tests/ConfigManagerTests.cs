@@ -1,0 +1,63 @@
+using System;
+using RalraTia.Core;
+using RalraTia.Core.Azure;
+using RalraTia.Model.Entities.Application;
+using Xunit;
+
+namespace RalraTia.Tests
+{
+    public class ConfigManagerTests
+    {
+        /// <summary>A Users row and, unless account is null, its Accounts row.</summary>
+        static UserRecord AddUser(string account, string queue = null)
+        {
+            var user = new UserRecord { ID = Guid.NewGuid(), AccountID = account ?? Storage.UniqueName("none"), CustomerName = "Ann", UserStorageAccount = "annstore", AutoUpdate = false };
+            new UserTable(Storage.ConnectionString).Upsert(user);
+            if (account != null)
+                new AccountTable(Storage.ConnectionString).Upsert(new AccountRecord { AccountID = account, OptimizerQueue = queue });
+            return user;
+        }
+
+        [Fact]
+        public void LoadUserCopiesTheUserOntoTheConfigAndSaveUserWritesItBack()
+        {
+            var user = AddUser(Storage.UniqueName("acct"));
+            var config = new Config { UserID = user.RowKey };
+            var manager = new ConfigManager { TableConnectionString = Storage.ConnectionString };
+
+            var setting = manager.LoadUser(config);
+
+            Assert.Equal((user.ID, "Ann"), (setting.ID, setting.CustomerName));
+            Assert.Equal(("Ann", "annstore", "incoming_optimization"), (config.UserName, config.UserContainerName, config.DefaultOptimizerQueue));
+
+            setting.AutoUpdate = true;
+            Assert.True(manager.SaveUser(setting));
+            Assert.True(new UserTable(Storage.ConnectionString).GetRecord(user.RowKey).AutoUpdate);
+        }
+
+        [Fact]
+        public void LoadUserTakesTheAccountsQueueAndCanReachBothTablesThroughTheAdminConnection()
+        {
+            var user = AddUser(Storage.UniqueName("acct"), "queue7");
+            var config = new Config { UserID = user.RowKey, AdminConnectionString = Storage.ConnectionString };
+
+            new ConfigManager().LoadUser(config);
+
+            Assert.Equal("queue7", config.DefaultOptimizerQueue);
+        }
+
+        [Fact]
+        public void LoadUserRefusesUnknownUsersAndUsersWithoutAnAccount()
+        {
+            var config = new Config { UserID = Guid.NewGuid().ToString(), AdminConnectionString = Storage.ConnectionString };
+            var manager = new ConfigManager { TableConnectionString = Storage.ConnectionString };
+
+            Assert.Equal("User not found", Assert.Throws<Exception>(() => manager.LoadUser(config)).Message);
+            Assert.Equal("User not found", Assert.Throws<Exception>(() => manager.LoadUser(config, config.UserID)).Message);
+
+            config.UserID = AddUser(null).RowKey;
+            Assert.Equal("Account not found", Assert.Throws<Exception>(() => manager.LoadUser(config)).Message);
+            Assert.Null(config.DefaultOptimizerQueue);
+        }
+    }
+}
