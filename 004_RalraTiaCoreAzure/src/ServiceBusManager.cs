@@ -103,7 +103,7 @@ namespace RalraTia.Core.Azure
             {
                 if (_statusSender == null)
                 {
-                    _statusSender = Client.CreateSender(Topics.Status.ToString());
+                    _statusSender = Client.CreateSender(Topic);
                 }
                 return _statusSender;
             }

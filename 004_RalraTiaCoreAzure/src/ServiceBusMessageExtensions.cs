@@ -80,6 +80,8 @@ namespace RalraTia.Core.Azure
             else
             { returnMessage.ApplicationProperties.Add("host", message.Host); }
 
+            returnMessage.ApplicationProperties.Add("statussource", message.StatusSource.ToString());
+
             return returnMessage;
         }
         public static ServiceBusMessage ToSBMessage(this OptStatusDetailGroup message, string correlationID)
