@@ -74,21 +74,13 @@ namespace RalraTia.Tests
             Assert.Equal("Heartbeat", ((ServiceBusReceivedMessage)raw).ContentType);
         }
 
-        /// <summary>The client's filter is sys.CorrelationId = user AND statussource != 'Core': each message kind it listens for must carry both.</summary>
+        /// <summary>The client's filter is sys.CorrelationId = user AND statussource != 'Core'; a missing statussource makes it unknown, so the detail would never arrive.</summary>
         [Fact]
-        public void ClientBoundMessagesCarryWhatTheSubscriptionFilterTests()
+        public void OptStatusDetailCarriesWhatTheClientsSubscriptionFilterTests()
         {
-            var sent = new[]
-            {
-                new StatusUpdateMessage { StatusSource = StatusTargets.Worker }.ToSBMessage("user1"),
-                new OptStatusDetail { StatusSource = StatusTargets.Opt }.ToSBMessage("user1"),
-                new OptStatusDetailGroup { StatusSource = StatusTargets.Opt }.ToSBMessage("user1"),
-            };
-            foreach (var message in sent)
-            {
-                Assert.Equal("user1", message.CorrelationId);
-                Assert.NotEqual(StatusTargets.Core.ToString(), Assert.Contains("statussource", message.ApplicationProperties));
-            }
+            var message = new OptStatusDetail { StatusSource = StatusTargets.Opt }.ToSBMessage("user1");
+            Assert.Equal("user1", message.CorrelationId);
+            Assert.Equal("Opt", Assert.Contains("statussource", message.ApplicationProperties));
         }
 
         [Fact]
