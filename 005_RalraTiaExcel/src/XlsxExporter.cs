@@ -241,7 +241,7 @@ namespace RalraTia.Excel
                     if(InvalidDataTypes.Any(x => row.Contains(x)))
                     {
                         int rowOffset = GetRowFromDefinedNameRefersTo(nr);
-                        string colLetter = ColumnIndexToColumnLetter(GetDelimitPositionForValue(',', row, InvalidDataTypes));
+                        string colLetter = ColumnIndexToColumnLetter(GetDelimitPositionForValue(',', row, InvalidDataTypes) + GetColumnOffsetFromDefinedNameRefersTo(nr));
                         string msg = string.Format(@"Tab ""{0}"" Row({1}) Column({2}) contains an invalid data type or formula.", nr.Name, rowCounter + rowOffset, colLetter);
                         throw new System.IO.InvalidDataException(msg);
 
@@ -272,7 +272,7 @@ namespace RalraTia.Excel
         {
             foreach (DefinedName nr in workbook.Names)
             {
-                if (nr.Name == namedRange) return WriteNamedRangeToFile(nr);
+                if (string.Equals(nr.Name, namedRange, StringComparison.OrdinalIgnoreCase)) return WriteNamedRangeToFile(nr);
             }
             return null;
         }
@@ -337,6 +337,14 @@ namespace RalraTia.Excel
             return row;
         }
         /// <summary>
+        /// Columns before the first one of the defined name, e.g. 1 for =Sheet1!$B$3:$D$9
+        /// </summary>
+        private int GetColumnOffsetFromDefinedNameRefersTo(DefinedName nr)
+        {
+            var parts = nr.RefersTo.Split(':')[0].Split('$');
+            return parts.Length > 2 ? parts[1].Aggregate(0, (n, c) => n * 26 + c - 'A' + 1) - 1 : 0;
+        }
+        /// <summary>
         /// GetDelimitPositionForValue(',', "currentRowInLoop", new []{ "#VALUE!", "#NAME?" })
         /// </summary>
         /// <param name="delimiter"></param>
@@ -345,7 +353,7 @@ namespace RalraTia.Excel
         /// <returns></returns>
         private int GetDelimitPositionForValue(char delimiter, string value, string[] search)
         {
-            int numericPos = 1;
+            int numericPos = 0;
             var values = value.Split(delimiter);
             foreach (string v in values)
             {

@@ -1,7 +1,8 @@
 // Stand-in for the spreadsheet streaming package's exporters: SpreadExporter, the workbook,
 // worksheet, row and cell exporters and ICellExporter. Rows are written to the worksheet part
 // as they come (Open XML SDK's OpenXmlWriter); the styles and workbook parts are written when
-// the workbook exporter is disposed.
+// the workbook exporter is disposed. The package needs a readable, seekable stream: for any
+// other (File.OpenWrite gives a write-only one) it is built in memory and copied out at the end.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,8 @@ namespace Telerik.Documents.SpreadsheetStreaming
 
     public class WorkbookExporter : IDisposable
     {
+        private readonly Stream _output;
+        private readonly Stream _package;
         private readonly SpreadsheetDocument _document;
         private readonly Sheets _sheets = new Sheets();
         // Cell styles by (bold, bottom border style, bottom border colour, number format id); 0 is the default.
@@ -28,7 +31,9 @@ namespace Telerik.Documents.SpreadsheetStreaming
 
         internal WorkbookExporter(Stream stream)
         {
-            _document = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook);
+            _output = stream;
+            _package = stream.CanRead && stream.CanSeek ? stream : new MemoryStream();
+            _document = SpreadsheetDocument.Create(_package, SpreadsheetDocumentType.Workbook);
             _document.AddWorkbookPart();
         }
 
@@ -75,6 +80,11 @@ namespace Telerik.Documents.SpreadsheetStreaming
             stylesPart.Stylesheet = new Stylesheet(fonts, fills, borders, formats);
             _document.WorkbookPart.Workbook = new Workbook(_sheets);
             _document.Dispose();
+            if (_package != _output)
+            {
+                _package.Position = 0;
+                _package.CopyTo(_output);
+            }
         }
     }
 

@@ -16,13 +16,16 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
         }
 
         /// <summary>
-        /// Sets the text as if typed into the cell: kept as text in a text ("@") cell, otherwise
-        /// read as a number or a date (in FormatHelper's culture) where it is one.
+        /// Sets the text as if typed into the cell: empty leaves it blank, a text ("@") cell keeps
+        /// it as text, otherwise it is read as a number or a date (in FormatHelper's culture)
+        /// where it is one.
         /// </summary>
         public void SetValue(string value)
         {
             var culture = FormatHelper.CultureHelper.CultureInfo;
-            if (_cell.Style.NumberFormat.Format == "@")
+            if (string.IsNullOrEmpty(value))
+                _cell.SetValue(Blank.Value);
+            else if (_cell.Style.NumberFormat.Format == "@")
                 _cell.SetValue(value);
             else if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, culture, out double number))
                 _cell.SetValue(number);

@@ -1,7 +1,7 @@
 // Stand-in for the spreadsheet package's DefinedName and the workbook's collection of them.
 // Value is the evaluated array text of the name's range:
-// {"a","b";"c",#VALUE!} - rows split by ';', columns by ',', each value as its cell shows it in
-// FormatHelper's culture, in double quotes (inner quotes doubled), errors bare.
+// {"a","b";"1.5","#VALUE!"} - rows split by ';', columns by ',', each value as its cell shows it
+// in FormatHelper's culture, in double quotes (inner quotes doubled).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,11 +33,7 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
                 if (range == null)
                     return "#REF!";
                 var culture = FormatHelper.CultureHelper.CultureInfo;
-                var rows = range.Rows().Select(r => string.Join(",", r.Cells().Select(c =>
-                {
-                    var value = c.Value;
-                    return value.IsError ? value.ToString(culture) : "\"" + c.GetFormattedString(culture).Replace("\"", "\"\"") + "\"";
-                })));
+                var rows = range.Rows().Select(r => string.Join(",", r.Cells().Select(c => "\"" + c.GetFormattedString(culture).Replace("\"", "\"\"") + "\"")));
                 return "{" + string.Join(";", rows) + "}";
             }
         }
