@@ -98,6 +98,7 @@ namespace RalraTia.Client.WPF.Models
 
         private async Task GetDirtyTabs()
         {
+            await Task.Run(() => excel.RefreshTabsOnOff());
             InputRanges.AddRange
                 (
                     (excel.VisibleTabs.Where(t => t.Visible))
@@ -111,7 +112,7 @@ namespace RalraTia.Client.WPF.Models
             {
                 var outFile = $"DBIn/{Path.GetFileName(dirtyFile)}";
                 uploader.UploadFile(outFile, dirtyFile, true);
-                msg.Files.Add(Path.Combine(outFile, dirty+".csv"));
+                msg.Files.Add(outFile);
             }
         }
         private void SendExcelFile()
