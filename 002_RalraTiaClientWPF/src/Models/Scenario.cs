@@ -485,7 +485,7 @@ namespace RalraTia.Client.WPF.Models
                 }
 
                 ScenarioTable _myScenarioTable = new ScenarioTable(RalraTia.Core.Config.Current.UserTableEndpoint, RalraTia.Core.Config.Current.TokenCredential as Azure.Core.TokenCredential);
-                _myScenarioTable.Delete(_RowKey);
+                _myScenarioTable.Delete(ScenarioID.ToString());
                 this.Logger.LogDebug($"Successfully Deleted Resources for Scenario \"{ScenarioID.ToString()}\".");
                 StatusBarManager.Current.StatusMessage = $"Resources for {Name} deleted.";
             }
@@ -504,7 +504,7 @@ namespace RalraTia.Client.WPF.Models
             if (!File.Exists(ExcelFile))
             {
                 this.Logger.LogDebug("Excel file not found \"" + ExcelFile + "\".");
-                string blobName = ScenarioID.ToString() + ".xlsm";
+                string blobName = ScenarioID.ToString() + Path.GetExtension(ExcelFile);
                 if (this.myBlobStorage.FileExists(blobName))
                 {
                     this.Logger.LogDebug("Excel file found on cloud. Prompting User.");
@@ -688,7 +688,7 @@ namespace RalraTia.Client.WPF.Models
                     MessageBox.Show(System.Windows.Application.Current.MainWindow, warnMsg, "File Not found for ScenarioID " + Name);
                 }
                 else
-                    System.Diagnostics.Process.Start(ExcelFile);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ExcelFile) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
