@@ -69,6 +69,7 @@ namespace RalraTia.Client.WPF.Models
             _ReportStatus = projectItem.ReportStatus;
 
             _BaseDir = Path.Combine(ViewModelLocator.SettingsViewModel.LocalWorkingDirectory, _Name);
+            _Scenarios.CollectionChanged += _Scenarios_CollectionChanged;
         }
 
         #endregion Constructor
@@ -333,7 +334,7 @@ namespace RalraTia.Client.WPF.Models
             pi.Author = Author;
             if (CreatedOn.HasValue)
             {
-                pi.CreatedOn = DateTime.SpecifyKind(CreatedOn.Value, DateTimeKind.Utc);
+                pi.CreatedOn = CreatedOn.Value.ToUniversalTime();
             }
             pi.Description = Description;
             pi.FileUploadStatus = FileUploadStatus;

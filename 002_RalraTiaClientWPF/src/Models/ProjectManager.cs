@@ -214,7 +214,7 @@ namespace RalraTia.Client.WPF.Models
 
         private void MyModerator_StatusUpdateMessage(object? sender, StatusUpdateMessage e)
         {
-            if (e.StatusMessageType != StatusMessageType.Scenario)
+            if (e.StatusMessageType != StatusMessageType.Scenario && e.StatusMessageType != StatusMessageType.Alert)
                 return;
             Application.Current.Dispatcher.Invoke(() =>
             {
