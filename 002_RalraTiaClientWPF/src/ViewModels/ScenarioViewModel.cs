@@ -116,6 +116,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     {
                         s.ParentViewModel = this;
                     }
+                    _Project.Scenarios.CollectionChanged += (sender, e) => { foreach (Scenario s in e.NewItems ?? new List<Scenario>()) s.ParentViewModel = this; };
                     this.OnPropertyChanged(b => b.Project);
                 }
             }
@@ -324,7 +325,7 @@ namespace RalraTia.Client.WPF.ViewModels
                                 if (MessageBox.Show($"Replace existing file {vm.TargetFile}?", "Confirm File Replace", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                 {
                                     Logger.LogDebug($"Adding Scenario: Downloading Template - Replacing \"{vm.SelectedCloudTemplate}\"");
-                                    vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, true);
+                                    isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, true);
                                 }
                                 else
                                 {
@@ -335,11 +336,11 @@ namespace RalraTia.Client.WPF.ViewModels
                             {
 
                                 Logger.LogDebug($"Adding Scenario: Downloading Template - Adding \"{vm.SelectedCloudTemplate}\"");
-                                vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, false);
+                                isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, false);
                             }
                         });
                         Logger.LogDebug($"Adding Scenario: Downloading Template - Complete");
-                        StatusBarManager.Current.StatusMessage = $"Downloaded Template {vm.SelectedCloudTemplate}";
+                        StatusBarManager.Current.StatusMessage = isValid ? $"Downloaded Template {vm.SelectedCloudTemplate}" : $"Template {vm.SelectedCloudTemplate} not downloaded";
                         break;
                     case "copy":
                         Logger.LogDebug($"Adding Scenario: Copy Existing Template - Awaiting Execution");
