@@ -1,13 +1,19 @@
 // Stand-in for Telerik UI for WPF (not served by any registry here): RadGridView as a WPF DataGrid
 // whose rows and cells are GridViewRow and GridViewCell, so that a clicked cell can be found, and
 // whose AutoGeneratingColumn is raised from DataGrid's own (cancelling there cancels the column).
+// As in the grid it stands in for, properties marked [Display(AutoGenerateField = false)] get no
+// column, and rows that are dynamic objects get a column for each of the first row's members.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.Dynamic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
@@ -21,7 +27,16 @@ namespace Telerik.Windows.Controls
             base.OnAutoGeneratingColumn(e);
             var args = new GridViewAutoGeneratingColumnEventArgs(new ItemPropertyInfo(e.PropertyName, e.PropertyType, e.PropertyDescriptor));
             AutoGeneratingColumn?.Invoke(this, args);
-            e.Cancel |= args.Cancel;
+            e.Cancel |= args.Cancel
+                || (e.PropertyDescriptor as PropertyDescriptor)?.Attributes[typeof(DisplayAttribute)] is DisplayAttribute d && d.GetAutoGenerateField() == false;
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            if (AutoGenerateColumns && Columns.Count == 0 && Items.Count > 0 && Items[0] is DynamicObject row)
+                foreach (var name in row.GetDynamicMemberNames())
+                    Columns.Add(new DataGridTextColumn { Header = name, Binding = new Binding("[" + name + "]") { Mode = BindingMode.OneWay } });
         }
 
         protected override DependencyObject GetContainerForItemOverride() => new GridViewRow();
