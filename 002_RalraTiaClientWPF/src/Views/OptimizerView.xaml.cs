@@ -2,6 +2,7 @@
  * Optimizer input and output window for one scenario; the markup supplies its OptimizerViewModel,
  * and setting its ScenarioId loads the data.
  */
+using System.Windows.Data;
 using RalraTia.Client.WPF.ViewModels;
 using Telerik.Windows.Controls;
 
@@ -17,6 +18,9 @@ namespace RalraTia.Client.WPF.Views
         public OptimizerView(string scenarioId)
         {
             InitializeComponent();
+            // The tables are filled and reset on a worker thread.
+            BindingOperations.EnableCollectionSynchronization(ViewModel.OptInData, ViewModel.OptInData);
+            BindingOperations.EnableCollectionSynchronization(ViewModel.OptOutData, ViewModel.OptOutData);
             ViewModel.ScenarioId = scenarioId;
         }
     }

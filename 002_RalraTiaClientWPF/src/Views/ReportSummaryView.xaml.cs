@@ -2,6 +2,7 @@
  * Report files of one scenario; the markup supplies its ReportSummaryViewModel, and the caller sets
  * its ScenarioID.
  */
+using System.Windows.Data;
 using RalraTia.Client.WPF.ViewModels;
 using Telerik.Windows.Controls;
 
@@ -17,6 +18,9 @@ namespace RalraTia.Client.WPF.Views
         public ReportSummaryView()
         {
             InitializeComponent();
+            // The lists are filled and reset on a worker thread.
+            foreach (var list in new[] { ViewModel.Data, ViewModel.PotentialIssues, ViewModel.ZipFiles })
+                BindingOperations.EnableCollectionSynchronization(list, list);
         }
     }
 }
