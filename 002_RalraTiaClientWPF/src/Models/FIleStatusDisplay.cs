@@ -296,7 +296,7 @@ namespace RalraTia.Client.WPF.Models
             await DownloadFile();
             if (IsExcelFile)
             {
-                Process.Start(this.FilePath);
+                Process.Start(new ProcessStartInfo(this.FilePath) { UseShellExecute = true });
             }
             else if (!string.IsNullOrEmpty(this.FieldTypes))
             {
@@ -305,7 +305,7 @@ namespace RalraTia.Client.WPF.Models
                 var converter = new XlsxConversion();
                 converter.CreateDataTypeFromPostgres(this.FieldTypes.Split(this.Delimiter.ToCharArray()).ToList());
                 var exp = await converter.CSVToXlsxStream(this.FilePath, null);
-                if (exp != null) { Process.Start(exp); }
+                if (exp != null) { Process.Start(new ProcessStartInfo(exp) { UseShellExecute = true }); }
             }
             FileDownloading = false;
         }

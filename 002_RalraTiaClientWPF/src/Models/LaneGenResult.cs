@@ -205,7 +205,7 @@ namespace RalraTia.Client.WPF.Models
                 string outname = await conv.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
                 if (outname != null)
                 {
-                    Process.Start(outname);
+                    Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
                 }
             }
             IsRowBusy = false;

@@ -143,7 +143,7 @@ namespace RalraTia.Client.WPF.Models
                 string outname = await conv.CSVToXlsx(CSVFilePath);
                 if (outname != null)
                 {
-                    Process.Start(outname);
+                    Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
                 }
             }
             IsRowBusy = false;

@@ -216,7 +216,7 @@ namespace RalraTia.Client.WPF.Models
 				var xlsFile = await xlsConverter.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
 				if (xlsFile != null)
 				{
-					Process.Start(xlsFile);
+					Process.Start(new ProcessStartInfo(xlsFile) { UseShellExecute = true });
 				}
 			}
 			IsRowBusy = false;
