@@ -215,6 +215,7 @@ namespace RalraTia.Client.WPF.ViewModels
                         AddMessage(e.Message);
                         break;
                     case OptStatusDetailType.Objective:
+                    case OptStatusDetailType.Bound:
                         UpdateObjectiveGraph(e.ObjectiveType, DateTime.Now, e.Value);
                         break;
                     case OptStatusDetailType.Memory:
