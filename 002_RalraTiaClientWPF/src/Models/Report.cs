@@ -196,6 +196,9 @@ namespace RalraTia.Client.WPF.Models
 					? new Model.Entities.Account.ReportTable(Config.Current.UserTableEndpoint, credential)
 					: new Model.Entities.Account.ReportTable(Config.Current.UserConnectionString);
 				_contextReport.Upsert(this.ToReportItem());
+				GetReportIcon(ReportViewPath);
+				OnPropertyChanged(string.Empty);
+				_CMDViewReport?.NotifyCanExecuteChanged();
 			}
 		}
 
@@ -228,6 +231,7 @@ namespace RalraTia.Client.WPF.Models
         public void Renamer(string? newname)
         {
             Name = newname;
+            OnPropertyChanged(nameof(Name));
         }
 
         public bool AllowCMDViewReport()

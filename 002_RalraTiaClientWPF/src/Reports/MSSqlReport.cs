@@ -243,8 +243,8 @@ namespace RalraTia.Client.WPF.Reports
             {
                 var sqlCmd = new SqlCommand($"delete from [dbo].[{tableName.Replace("]", "]]")}] where scenario_name=@scenarioName", conn);
                 sqlCmd.Parameters.AddWithValue("@scenarioName", scenarioName ?? string.Empty);
-                int dataReader = sqlCmd.ExecuteNonQuery();
                 sqlCmd.CommandTimeout = conn.ConnectionTimeout;
+                int dataReader = sqlCmd.ExecuteNonQuery();
                 Logger.LogInformation($"Deleted records from '[dbo].[{tableName}]' for scenario '{scenarioName}', Row count: {dataReader}");
             }
             catch (Exception ex)
@@ -378,9 +378,9 @@ namespace RalraTia.Client.WPF.Reports
 
         public override void SetNote(Report report)
         {
-            if (report.Settings.ContainsKey("Target Directory"))
+            if (report.Settings.ContainsKey(MSSqlReportSettingsControl.CONNECTION_STRING))
             {
-                report.Note = report.Settings["Target Directory"];
+                report.Note = report.Settings[MSSqlReportSettingsControl.CONNECTION_STRING];
             }
             else
             {

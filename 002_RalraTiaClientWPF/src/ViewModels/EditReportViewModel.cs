@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -198,6 +199,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         public EditReportViewModel()
         {
+            WeakReferenceMessenger.Default.Register<Models.ReportFinalizeMessage>(this, OnReportFinalizeReceived);
             ProjectTree = new SmartCollection<Models.ReportProjectTreeItem>();
             if (!IsInDesignMode)
             {
@@ -210,6 +212,7 @@ namespace RalraTia.Client.WPF.ViewModels
         public EditReportViewModel(Models.Report reportToEdit)
         {
             Report = reportToEdit;
+            WeakReferenceMessenger.Default.Register<Models.ReportFinalizeMessage>(this, OnReportFinalizeReceived);
 
             ProjectTree = new SmartCollection<Models.ReportProjectTreeItem>();
             LoadProjectTree();
@@ -264,7 +267,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     parProject.Children.Add(childProject);
                     childProject.Selected = Report.ProjectsOrScenariosToInclude.ContainsKey(s.ScenarioID);
                 }
-                parProject.Selected = Report.ProjectsOrScenariosToInclude.ContainsKey(x.ProjectID);
+                parProject.Selected = Report.ProjectsOrScenariosToInclude.ContainsKey(x.ProjectID) ? true : parProject.Children.Any(t => t.Selected == true) ? null : false;
             }
             ProjectTree.ResumeCollectionChangeNotification(true);
         }

@@ -142,9 +142,9 @@ namespace RalraTia.Client.WPF.ViewModels
             foreach (Report Report in Reports)
             {
                 string? name = Report.Name;
-                if (name == ("CSV File Export of Project " + oldName))
+                if (name == (Report.Type + " Export of Project " + oldName))
                 {
-                    Report.Renamer("CSV File Export of Project " + newName);
+                    Report.Renamer(Report.Type + " Export of Project " + newName);
                 }
             }
             SaveToCloud();
@@ -253,6 +253,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     {
                         NewReport = AddReportWindow.ViewModel.Report;
                         NewReport.ReportID = Guid.NewGuid();
+                        NewReport.CreatedOn = DateTime.Now;
                         Logger.LogDebug("Adding Report: Creating Database Entry");
                         Reports.Add(NewReport);
                         Logger.LogDebug("Adding Report: Database Entry Complete for Report \"" + NewReport.ReportID.ToString() + "\"");
