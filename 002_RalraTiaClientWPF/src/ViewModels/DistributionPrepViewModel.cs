@@ -121,6 +121,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 {
                     _ReportStatus = value;
                     this.OnPropertyChanged(b => b.ReportStatus);
+                    _CMDViewReports?.NotifyCanExecuteChanged();
                 }
             }
         }
@@ -544,13 +545,13 @@ namespace RalraTia.Client.WPF.ViewModels
                     new Model.StatusUpdateMessage
                     {
                         Message = statusMsg,
-                        Stage = StatusStage.None,
+                        Stage = StatusStage.File,
                         HasAlerts = false,
                         AlertCount = 0,
                         AlertSeverity = AlertLevel.Information,
                         Status = StatusType.InProgress,
                         StatusSource = StatusTargets.Local,
-                        StatusMessageType = StatusMessageType.Message
+                        StatusMessageType = StatusMessageType.DistributionPrep
                     });
             }
             catch (System.Exception ex)
@@ -560,13 +561,14 @@ namespace RalraTia.Client.WPF.ViewModels
                 EnableUploadFileButton = true;
                 var msg = "Distribution Prep Upload failed";
                 StatusBarManager.Current.StatusMessage = msg;
+                AlertManager.Current.RunID = RunID.ToString();
                 AlertManager.Current.SendAlert(AlertLevel.Error, msg, ex.Message);
                 Moderator.Current.OnStatusUpdateMessage(this,
                 new Model.StatusUpdateMessage
                 {
                     Message = msg,
                     Stage = StatusStage.None,
-                    StatusMessageType = StatusMessageType.Message,
+                    StatusMessageType = StatusMessageType.DistributionPrep,
                     HasAlerts = true,
                     AlertCount = 1,
                     AlertSeverity = AlertLevel.Error,
@@ -596,7 +598,7 @@ namespace RalraTia.Client.WPF.ViewModels
         private RelayCommand _CMDViewReports;
         public RelayCommand CMDViewReports
         {
-            get { return _CMDViewReports ?? (_CMDViewReports = new RelayCommand(OnCMDViewReports, AllowCMDViewAlerts)); }
+            get { return _CMDViewReports ?? (_CMDViewReports = new RelayCommand(OnCMDViewReports, AllowCMDViewReports)); }
         }
         public bool AllowCMDViewReports()
         {
@@ -609,7 +611,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 if (UploadStatus == StatusType.Completed && ProcessingStatus == StatusType.Completed && ReportStatus == StatusType.Completed)
                     _DistributionPrepManager.DownloadDistributionPrepFiles();
             }
-            System.Diagnostics.Process.Start(ReportTargetDirectory);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ReportTargetDirectory) { UseShellExecute = true });
         }
     }
 }
