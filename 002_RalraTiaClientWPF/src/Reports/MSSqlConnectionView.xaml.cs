@@ -16,6 +16,8 @@ namespace RalraTia.Client.WPF.Reports
             InitializeComponent();
 
             ConnectionBuilder.ConnectionString = connectionString;
+            DataContext = null;
+            DataContext = ConnectionBuilder;
         }
 
         public SqlConnectionStringBuilder ConnectionBuilder
