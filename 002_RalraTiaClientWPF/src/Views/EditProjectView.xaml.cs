@@ -22,5 +22,10 @@ namespace RalraTia.Client.WPF.Views
             this.DataContext = ViewModel;
             Title = isNew ? "Add Project" : "Edit Project";
         }
+
+        private void OK_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }
