@@ -3,8 +3,8 @@
  * from authentication. Once content renders, authentication starts without being awaited, and its
  * result arrives through the Authenticated event. On success, the user goes through the setup
  * wizard when no local working directory is set, and straight to initialisation otherwise.
- * Initialisation loads the user, then starts update checks, then starts navigation, and closing
- * the window stops the Service Bus listener.
+ * Initialisation loads the user, then starts update checks, then starts navigation when the user
+ * holds a valid licence, and closing the window stops the Service Bus listener.
  */
 using System;
 using System.Windows;
@@ -111,15 +111,18 @@ namespace RalraTia.Client.WPF.Views
             ViewModelLocator.MainViewModel.Authenticate().ConfigureAwait(false);
         }
 
-        private void Initialize()
+        private async void Initialize()
         {
 
-            // InitializeUser runs on a thread-pool thread while the UI thread blocks until it
-            // completes, so the update service and navigation below always see a loaded user.
-            System.Threading.Tasks.Task.Run(() => ViewModelLocator.MainViewModel.InitializeUser()).Wait();
+            // InitializeUser is awaited on the UI thread, which shows its licence message, so the
+            // update service and navigation below always see a loaded user.
+            bool licensed = await ViewModelLocator.MainViewModel.InitializeUser();
 
             // start update checks (must be called after InitializeUser so settings are hydrated)
             ViewModelLocator.MainViewModel.InitializeUpdateService();
+
+            // Without a valid licence the client goes no further than the message.
+            if (!licensed) return;
 
             // Navigation starts without being awaited, so Initialize returns while it is still
             // running.

@@ -46,6 +46,7 @@ namespace RalraTia.Client.WPF.Views
         {
             InitializeComponent();
             ViewModel = this.DataContext as SetupWizardViewModel;
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             // The first page is selected only at run time, not in design mode.
             if (!ViewModel.IsInDesignMode)
             {
