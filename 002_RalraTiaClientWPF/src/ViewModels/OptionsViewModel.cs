@@ -176,7 +176,7 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             if (e.DialogResult.GetValueOrDefault() == true)
             {
-                System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+                System.Diagnostics.Process.Start(Environment.ProcessPath);
                 System.Windows.Application.Current.Shutdown();
             }
         }
@@ -227,7 +227,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         private void OnCMDViewLogs()
         {
-            Process.Start(ViewModelLocator.SettingsViewModel.LogFileLocation);
+            Process.Start(new ProcessStartInfo(ViewModelLocator.SettingsViewModel.LogFileLocation) { UseShellExecute = true });
         }
 
         private RelayCommand _CMDPushLogFilesToCloud;

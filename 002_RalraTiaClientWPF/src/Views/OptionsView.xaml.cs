@@ -17,6 +17,8 @@ namespace RalraTia.Client.WPF.Views
     {
         public OptionsView()
         {
+            // Status bar messages are also set from worker threads; the grid takes them on the UI thread.
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(StatusBarManager.Current.History, StatusBarManager.Current.History);
             InitializeComponent();
         }
 

@@ -407,7 +407,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
                 return;
             
             if (!UpdateAvailable & ManualUpdate)
-                await CheckForUpdates();
+                await CheckForUpdates(ManualUpdate);
 
             if (!UpdateAvailable || updateInfo == null)
                 return;
