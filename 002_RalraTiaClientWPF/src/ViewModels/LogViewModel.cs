@@ -25,6 +25,7 @@ private ILogger? _logger;
             {
                 _logType = value;
                 this.OnPropertyChanged(b => b.LogType);
+                this.OnPropertyChanged(b => b.Title);
                 switch (value)
                 {
                     case "optimizer":

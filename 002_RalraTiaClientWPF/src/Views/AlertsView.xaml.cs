@@ -17,6 +17,8 @@ namespace RalraTia.Client.WPF.Views
         public AlertsView()
         {
             InitializeComponent();
+            // The view model fills Alerts on a worker thread; the grid takes its changes on the UI thread.
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ViewModel.Alerts, ViewModel.Alerts);
         }
         public AlertsViewModel ViewModel
         {
