@@ -60,6 +60,8 @@ namespace RalraTia.Client.WPF.ViewModels
                 var level = (LogLevel)i;
                 SelectedLogLevel = level.ToString();
             }
+            // With no saved level nothing was selected above; the user's first pick must still count.
+            _firstLogLevelLoad = false;
         }
 
         private void Current_LogUpdate(object sender, LogItem e)
