@@ -953,8 +953,8 @@ namespace RalraTia.Client.WPF.ViewModels
                     break;
 
                 case Report rpt:
-                    // Only the name property changes here; no save call is made for a report.
-                    rpt.Name = NewName;
+                    rpt.Renamer(NewName);
+                    ViewModelLocator.ReportViewModel.SaveToCloud(rpt).ConfigureAwait(false);
                     ViewR.Close();
                     break;
 

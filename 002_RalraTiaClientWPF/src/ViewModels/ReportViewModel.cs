@@ -397,7 +397,7 @@ namespace RalraTia.Client.WPF.ViewModels
             });
         }
 
-        private async Task SaveToCloud(Report report)
+        public async Task SaveToCloud(Report report)
         {
             await Task.Run(delegate
             {
