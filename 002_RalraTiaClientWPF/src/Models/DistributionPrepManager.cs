@@ -262,6 +262,7 @@ namespace RalraTia.Client.WPF.Models
 					{
 						var viewItem = ViewModels.ViewModelLocator.MainViewModel.NavigationItems.Where(x => x.Content.GetType() == typeof(Views.DistributionPrepView)).First();
 						viewItem.Content = new Views.DistributionPrepView(DistributionPrepVM);
+						if (ViewModels.ViewModelLocator.MainViewModel.SelectedNavItem == viewItem) ViewModels.ViewModelLocator.MainViewModel.SelectedContent = viewItem.Content;
 					});
 					Logger.LogInformation($"Loaded Latest Distribution Prep Record \"{DistributionPrepVM.RunID}\"");
 				}
