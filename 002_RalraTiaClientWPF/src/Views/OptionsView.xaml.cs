@@ -1,5 +1,5 @@
 /*
- * Page with a grid that generates columns from the bound items' properties; the
+ * Page whose status-message grid generates columns from the bound items' properties; the
  * AutoGeneratingColumn handler cancels SentOn and UserID, so every other property gets a column.
  */
 using System.CodeDom.Compiler;
