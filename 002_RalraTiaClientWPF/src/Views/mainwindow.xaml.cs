@@ -148,6 +148,15 @@ namespace RalraTia.Client.WPF.Views
             }
         }
 
+        /// <summary>
+        /// A top-level item's header shows that item's page on every click, also while a sub-item
+        /// or footer page, which the list can't select, is shown.
+        /// </summary>
+        private void NavigationHeader_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModelLocator.MainViewModel.SelectedNavItem = (NavigationViewItemModel)((FrameworkElement)sender).DataContext;
+        }
+
         private void RadTabControl_SelectionChanged(object sender, RadSelectionChangedEventArgs e)
         {
 
