@@ -364,7 +364,7 @@ namespace RalraTia.Core.Azure
             {
                 char sep = '/';
                 var list = GetFiles(sourceDir);
-                VerifyTargetDir(targetDir);
+                Directory.CreateDirectory(targetDir);
                 foreach (var item in list)
                 {
                     string filename = item.Name.Split(sep).Last();

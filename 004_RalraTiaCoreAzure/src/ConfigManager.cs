@@ -99,7 +99,7 @@ namespace  RalraTia.Core.Azure
 
         public bool SaveUser(UserSetting userSetting)
         {
-            return users.Upsert(userSetting);
+            return users.Upsert(userSetting.MapToUserRecord());
         }
         /// <summary>
         /// Load Secrets requires the TenantID, ClientID, ClientSecret, UserVault, UserStorageAccount.  It will retrieve the 

@@ -33,6 +33,9 @@ namespace RalraTia.Tests
             var target = Path.Combine(Path.GetTempPath(), Storage.UniqueName("dl"), "sub", "a.csv");
             Assert.True(storage.DownloadFile("DBIn/a.csv", target));
             Assert.Equal("a,b", File.ReadAllText(target));
+            var folder = Path.Combine(Path.GetTempPath(), Storage.UniqueName("dl"), "DBIn");
+            Assert.True(storage.DownloadFiles("DBIn", folder));
+            Assert.Equal("a,b", File.ReadAllText(Path.Combine(folder, "a.csv")));
 
             storage.ClearDirectoryContents("DBIn");
             Assert.Equal(new[] { "xls/t.xlsm" }, storage.GetFileNames());

@@ -1,4 +1,5 @@
 using System;
+using Azure.Data.Tables;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
 using RalraTia.Model.Entities.Application;
@@ -31,8 +32,12 @@ namespace RalraTia.Tests
             Assert.Equal(("Ann", "annstore", "incoming_optimization"), (config.UserName, config.UserContainerName, config.DefaultOptimizerQueue));
 
             setting.AutoUpdate = true;
+            setting.UserStorageAccountKey = "secret";
             Assert.True(manager.SaveUser(setting));
             Assert.True(new UserTable(Storage.ConnectionString).GetRecord(user.RowKey).AutoUpdate);
+            // The user's secrets stay out of the shared Users table.
+            var row = new TableClient(Storage.ConnectionString, "Users").GetEntity<TableEntity>(user.PartitionKey, user.RowKey).Value;
+            Assert.False(row.ContainsKey(nameof(setting.UserStorageAccountKey)));
         }
 
         [Fact]

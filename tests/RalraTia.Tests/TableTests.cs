@@ -19,6 +19,7 @@ namespace RalraTia.Tests
             var rec = new ScenarioRecord { ScenarioID = Guid.NewGuid(), ProjectID = project, Name = "Base" };
 
             Assert.True(table.Add(rec));
+            Assert.False(table.Add(rec));
             rec.Name = "Renamed";
             rec.ValidationStatus = StatusType.Completed;
             rec.AlertSeverity = AlertLevel.Warning;

@@ -102,16 +102,30 @@ namespace RalraTia.Model.Entities
 		{
 			CreateIfNotExist();
 			if (!tableVerified) return false;
-			var result = Client.AddEntity(record);
-			return result.Status == 204;
+			try
+			{
+				var result = Client.AddEntity(record);
+				return result.Status == 204;
+			}
+			catch (RequestFailedException e) when (e.ErrorCode == "EntityAlreadyExists")
+			{
+				return false;
+			}
 		}
 
 		public async Task<bool> AddAsync( T record)
 		{
 			await CreateIfNotExistAsync();
 			if (!tableVerified) return false;
-			var result = await Client.AddEntityAsync(record);
-			return result.Status == 204;
+			try
+			{
+				var result = await Client.AddEntityAsync(record);
+				return result.Status == 204;
+			}
+			catch (RequestFailedException e) when (e.ErrorCode == "EntityAlreadyExists")
+			{
+				return false;
+			}
 		}
 
 		public bool Upsert( T record)
