@@ -193,7 +193,7 @@ namespace RalraTia.Client.WPF.Models
             }
         }
 
-        private void VerifyDirectory(string projectName)
+        internal void VerifyDirectory(string projectName)
         {
             // Create sub-directory for loading local files.
             string localDir = Path.Combine(ViewModelLocator.SettingsViewModel.LocalWorkingDirectory, projectName);
@@ -333,6 +333,7 @@ namespace RalraTia.Client.WPF.Models
                 foreach (Project item in Projects)
                 {
                     item.UpdateProject(true);
+                    VerifyDirectory(item.Name);
                 }
                 WatchForChanges();
                 ListenToModerator();

@@ -943,12 +943,14 @@ namespace RalraTia.Client.WPF.ViewModels
                     break;
 
                 case Project proj:
-                    // Reports and the navigation item are renamed before proj.Name changes,
-                    // because both look up entries by the old project name.
-                    ViewModelLocator.ReportViewModel.RenameReports(proj.Name, NewName);
-                    RenameNavigationItem(proj.Name, NewName);
+                    // Reports and the navigation item are looked up by the old project name and
+                    // take the name that the project holds once renamed; its folder is made.
+                    string oldName = proj.Name;
                     proj.Name = NewName;
+                    ViewModelLocator.ReportViewModel.RenameReports(oldName, proj.Name);
+                    RenameNavigationItem(oldName, proj.Name);
                     proj.UpdateProject();
+                    _projectManager.VerifyDirectory(proj.Name);
                     ViewR.Close();
                     break;
 

@@ -321,12 +321,12 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
             {
                 if (ViewModelLocator.SettingsViewModel.AutoUpdate !=value)
                 {
-                    if (value == true && ViewModelLocator.SettingsViewModel.AutoUpdate == false && _AutoUpdateTimer == null)
+                    ViewModelLocator.SettingsViewModel.AutoUpdate = value;
+                    if (value == true && _AutoUpdateTimer == null)
                     {
                         int.TryParse(ConfigurationManager.AppSettings["UpdateCheckFreqencyInMinutes"], out _UpdateIntervalInMinFromConfig);
                         this._SetupIntervalAndTimer();
                     }
-                    ViewModelLocator.SettingsViewModel.AutoUpdate = value;
                     this.OnPropertyChanged(b => b.AutoUpdateTimerEnabled);
 
                     if (ViewModelLocator.SettingsViewModel.AutoUpdate)
