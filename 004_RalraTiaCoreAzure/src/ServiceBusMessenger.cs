@@ -6,15 +6,12 @@
  * the Moderator method for its ContentType (the type name ToSBMessage writes); a content type with
  * no method of its own goes to OnServiceBusMessage as the received message itself.
  */
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Azure.Messaging.ServiceBus;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RalraTia.Model;
 using RalraTia.Model.Enums;
-
-[assembly: InternalsVisibleTo("RalraTia.Tests")]
 
 namespace RalraTia.Core.Azure
 {

@@ -1,6 +1,7 @@
 // Stand-in for the Azure.Communication.Email package (not served by any registry here).
 // The email service can't be reached from here: Send delivers each message as a file in the
-// folder that the connection string's endpoint names.
+// folder that the connection string's endpoint names (an http(s) endpoint: a folder named after
+// its host under the temp folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,8 +27,6 @@ namespace Azure.Communication.Email
 
         public EmailSendOperation Send(WaitUntil wait, EmailMessage message)
         {
-            if (message.Recipients.To.Count == 0)
-                throw new RequestFailedException(400, "At least one To recipient is required.", "BadRequest", null);
             Directory.CreateDirectory(_folder);
             var id = Guid.NewGuid().ToString();
             var text = new StringBuilder()
@@ -57,7 +56,7 @@ namespace Azure.Communication.Email
         public EmailSendStatus Status { get; }
     }
 
-    public enum EmailSendStatus { NotStarted, Running, Succeeded, Failed, Canceled }
+    public enum EmailSendStatus { Succeeded }
 
     public class EmailContent
     {

@@ -39,7 +39,7 @@ namespace Squirrel
             string releases;
             using (var reader = new StreamReader(await Open("RELEASES")))
                 releases = await reader.ReadToEndAsync();
-            var running = new ReleaseEntry(null, null, 0, new SemanticVersion(Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(0, 0)));
+            var running = new ReleaseEntry(null, null, new SemanticVersion(Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(0, 0)));
             var newest = releases.Split('\n').Select(ReleaseEntry.ParseReleaseEntry)
                 .Where(e => e != null && !e.IsDelta).OrderBy(e => e.Version).LastOrDefault();
             progress?.Invoke(100);
@@ -138,7 +138,7 @@ namespace Squirrel
 
     public class UpdateInfo
     {
-        public UpdateInfo(ReleaseEntry currentlyInstalledVersion, ReleaseEntry futureReleaseEntry, List<ReleaseEntry> releasesToApply)
+        internal UpdateInfo(ReleaseEntry currentlyInstalledVersion, ReleaseEntry futureReleaseEntry, List<ReleaseEntry> releasesToApply)
         {
             CurrentlyInstalledVersion = currentlyInstalledVersion;
             FutureReleaseEntry = futureReleaseEntry;
@@ -154,29 +154,27 @@ namespace Squirrel
     {
         private static readonly Regex PackageName = new Regex(@"^.+?-(\d+(?:\.\d+)+(?:-[0-9A-Za-z.-]+?)??)(-full|-delta)?\.nupkg$", RegexOptions.IgnoreCase);
 
-        public ReleaseEntry(string sha1, string filename, long filesize, SemanticVersion version, bool isDelta = false)
+        internal ReleaseEntry(string sha1, string filename, SemanticVersion version, bool isDelta = false)
         {
             SHA1 = sha1;
             Filename = filename;
-            Filesize = filesize;
             Version = version;
             IsDelta = isDelta;
         }
 
-        public string SHA1 { get; }
-        public string Filename { get; }
-        public long Filesize { get; }
+        internal string SHA1 { get; }
+        internal string Filename { get; }
         public SemanticVersion Version { get; }
-        public bool IsDelta { get; }
+        internal bool IsDelta { get; }
 
         /// <summary>One RELEASES line, or null when the line is not one.</summary>
-        public static ReleaseEntry ParseReleaseEntry(string line)
+        internal static ReleaseEntry ParseReleaseEntry(string line)
         {
             var parts = line.Trim().TrimStart('\uFEFF').Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             var name = parts.Length == 3 ? PackageName.Match(parts[1]) : Match.Empty;
-            if (!name.Success || !long.TryParse(parts[2], out var size))
+            if (!name.Success || !long.TryParse(parts[2], out _))
                 return null;
-            return new ReleaseEntry(parts[0], parts[1], size, new SemanticVersion(name.Groups[1].Value),
+            return new ReleaseEntry(parts[0], parts[1], new SemanticVersion(name.Groups[1].Value),
                 name.Groups[2].Value.Equals("-delta", StringComparison.OrdinalIgnoreCase));
         }
     }
@@ -185,7 +183,7 @@ namespace Squirrel
     {
         private readonly string _text;
 
-        public SemanticVersion(string version)
+        internal SemanticVersion(string version)
         {
             var dash = version.IndexOf('-');
             var number = Version.Parse(dash < 0 ? version : version.Substring(0, dash));
@@ -194,11 +192,11 @@ namespace Squirrel
             _text = version;
         }
 
-        public SemanticVersion(Version version) : this(version.ToString()) { }
+        internal SemanticVersion(Version version) : this(version.ToString()) { }
 
         public Version Version { get; }
 
-        public string SpecialVersion { get; }
+        internal string SpecialVersion { get; }
 
         /// <summary>By number; a pre-release comes before its release.</summary>
         public int CompareTo(SemanticVersion other)

@@ -3,7 +3,6 @@
 // ParentOfType extension and a read-only-capable property grid. The Telerik XAML namespace maps
 // to these namespaces.
 using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -78,14 +77,11 @@ namespace Telerik.Windows.Controls
                 return;
             foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(Item))
             {
-                var display = property.Attributes[typeof(DisplayAttribute)] as DisplayAttribute;
-                if (!property.IsBrowsable || display?.GetAutoGenerateField() == false)
-                    continue;
                 var value = new TextBox { IsReadOnly = IsReadOnly || property.IsReadOnly };
                 value.SetBinding(TextBox.TextProperty, new Binding(property.Name)
                     { Source = Item, Mode = value.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay });
                 var row = new DockPanel();
-                row.Children.Add(new TextBlock { Text = display?.GetName() ?? property.DisplayName, Width = 180 });
+                row.Children.Add(new TextBlock { Text = property.DisplayName, Width = 180 });
                 row.Children.Add(value);
                 Items.Add(row);
             }

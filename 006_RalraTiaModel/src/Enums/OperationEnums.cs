@@ -14,8 +14,7 @@ namespace RalraTia.Model.Enums
         Scenario,
         DistributionPrep,
         Verbose,
-        Alert,
-        Message
+        Alert
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-
 namespace RalraTia.Model.Entities.Account;
 
 public static class OptParameterExtensions
