@@ -231,7 +231,7 @@ namespace RalraTia.Client.WPF.Models
         public void Renamer(string? newname)
         {
             Name = newname;
-            OnPropertyChanged(nameof(Name));
+            this.OnPropertyChanged(b => b.Name);
         }
 
         public bool AllowCMDViewReport()

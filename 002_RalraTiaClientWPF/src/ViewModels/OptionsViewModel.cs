@@ -60,7 +60,6 @@ namespace RalraTia.Client.WPF.ViewModels
                 var level = (LogLevel)i;
                 SelectedLogLevel = level.ToString();
             }
-            // With no saved level nothing was selected above; the user's first pick must still count.
             _firstLogLevelLoad = false;
         }
 

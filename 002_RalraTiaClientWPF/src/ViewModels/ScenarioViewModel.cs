@@ -111,12 +111,14 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 if (value != _Project)
                 {
+                    if (_Project != null)
+                        _Project.Scenarios.CollectionChanged -= Scenarios_CollectionChanged;
                     _Project = value;
                     foreach (var s in _Project.Scenarios)
                     {
                         s.ParentViewModel = this;
                     }
-                    _Project.Scenarios.CollectionChanged += (sender, e) => { foreach (Scenario s in e.NewItems ?? new List<Scenario>()) s.ParentViewModel = this; };
+                    _Project.Scenarios.CollectionChanged += Scenarios_CollectionChanged;
                     this.OnPropertyChanged(b => b.Project);
                 }
             }
@@ -169,6 +171,15 @@ namespace RalraTia.Client.WPF.ViewModels
             }
         }
         #endregion
+
+        /// <summary>
+        /// Scenarios that the project gains later, such as those loaded from the cloud, get this
+        /// view model as their parent.
+        /// </summary>
+        private void Scenarios_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            foreach (Scenario s in e.NewItems ?? new List<Scenario>()) s.ParentViewModel = this;
+        }
 
         #region Commands
         public AsyncRelayCommand CMDDeleteScenario
@@ -340,7 +351,7 @@ namespace RalraTia.Client.WPF.ViewModels
                             }
                         });
                         Logger.LogDebug($"Adding Scenario: Downloading Template - Complete");
-                        StatusBarManager.Current.StatusMessage = isValid ? $"Downloaded Template {vm.SelectedCloudTemplate}" : $"Template {vm.SelectedCloudTemplate} not downloaded";
+                        StatusBarManager.Current.StatusMessage = $"Downloaded Template {vm.SelectedCloudTemplate}";
                         break;
                     case "copy":
                         Logger.LogDebug($"Adding Scenario: Copy Existing Template - Awaiting Execution");

@@ -4,6 +4,7 @@
  * LoadDataAsync without awaiting it.
  */
 using System.Windows.Controls;
+using System.Windows.Data;
 using RalraTia.Client.WPF.ViewModels;
 using Telerik.Windows.Controls;
 
@@ -18,7 +19,7 @@ namespace RalraTia.Client.WPF.Views
         {
             InitializeComponent();
             // The view model fills Alerts on a worker thread; the grid takes its changes on the UI thread.
-            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ViewModel.Alerts, ViewModel.Alerts);
+            BindingOperations.EnableCollectionSynchronization(ViewModel.Alerts, ViewModel.Alerts);
         }
         public AlertsViewModel ViewModel
         {

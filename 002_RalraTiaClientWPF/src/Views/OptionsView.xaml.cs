@@ -1,9 +1,10 @@
 /*
- * Page whose status-message grid generates columns from the bound items' properties; the
+ * Page with a grid that generates columns from the bound items' properties; the
  * AutoGeneratingColumn handler cancels SentOn and UserID, so every other property gets a column.
  */
 using System.CodeDom.Compiler;
 using System.Windows.Controls;
+using System.Windows.Data;
 using RalraTia.Client.WPF.ViewModels;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
@@ -18,7 +19,7 @@ namespace RalraTia.Client.WPF.Views
         public OptionsView()
         {
             // Status bar messages are also set from worker threads; the grid takes them on the UI thread.
-            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(StatusBarManager.Current.History, StatusBarManager.Current.History);
+            BindingOperations.EnableCollectionSynchronization(StatusBarManager.Current.History, StatusBarManager.Current.History);
             InitializeComponent();
         }
 
