@@ -74,15 +74,6 @@ namespace RalraTia.Tests
             Assert.Equal("Heartbeat", ((ServiceBusReceivedMessage)raw).ContentType);
         }
 
-        /// <summary>The client's filter is sys.CorrelationId = user AND statussource != 'Core'; a missing statussource makes it unknown, so the detail would never arrive.</summary>
-        [Fact]
-        public void OptStatusDetailCarriesWhatTheClientsSubscriptionFilterTests()
-        {
-            var message = new OptStatusDetail { StatusSource = StatusTargets.Opt }.ToSBMessage("user1");
-            Assert.Equal("user1", message.CorrelationId);
-            Assert.Equal("Opt", Assert.Contains("statussource", message.ApplicationProperties));
-        }
-
         [Fact]
         public async Task QueueStorageRaisesMessageReceivedForAQueuedMessage()
         {

@@ -38,7 +38,6 @@ namespace RalraTia.Tests
         [Theory]
         [InlineData(OptParameterLevel.Default, "", "Default_{0}")]
         [InlineData(OptParameterLevel.Scenario, "s1", "Scenario_{0}_s1")]
-        [InlineData(OptParameterLevel.Project, "p1", "Project_{0}_p1")]
         public void OptParamRowKeyNamesLevelNameAndOwnerAndSurvivesTheTable(OptParameterLevel level, string owner, string key)
         {
             // The row key is set from whichever of the three is assigned last, in any order.

@@ -31,7 +31,8 @@ namespace RalraTia.Tests
                 "WorkerRequestScenario", ("routed", "True"), ("host", "h1"), ("action", "Start"));
             AssertMessage(new WorkerRequestDistributionPrep { Action = WorkerActionType.Stop }.ToSBMessage("user-1"),
                 "WorkerRequestDistributionPrep", ("routed", "False"), ("action", "Stop"));
-            AssertMessage(new OptStatusDetail { Host = "h2" }.ToSBMessage("user-1"), "OptStatusDetail", ("host", "h2"));
+            // The client's filter is sys.CorrelationId = user AND statussource != 'Core': without statussource a detail never arrives.
+            AssertMessage(new OptStatusDetail { Host = "h2", StatusSource = StatusTargets.Opt }.ToSBMessage("user-1"), "OptStatusDetail", ("host", "h2"), ("statussource", "Opt"));
             AssertMessage(new OptStatusDetailGroup { StatusSource = StatusTargets.Opt }.ToSBMessage("user-1"),
                 "OptStatusDetailGroup", ("host", Environment.MachineName), ("statussource", "Opt"));
             AssertMessage(new CommandRequest { TargetHost = "h3", ProcessName = "p" }.ToSBMessage("user-1"),

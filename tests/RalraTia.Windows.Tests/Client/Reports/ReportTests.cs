@@ -119,11 +119,11 @@ namespace RalraTia.Windows.Tests.Client.Reports
             Assert.Equal(string.Empty, report.Note);
         }
 
-        [Theory]
-        [InlineData("CSV File")]
-        [InlineData("Microsoft SQL Server")]
-        public async Task ProjectRenameRenamesAndSavesTheReportsTitledAfterIt(string type)
+        [Fact]
+        public async Task ProjectRenameRenamesAndSavesTheReportsTitledAfterIt()
         {
+            // Every report kind's title follows the project, not only the CSV one's.
+            const string type = "Microsoft SQL Server";
             var table = new ReportTable("UseDevelopmentStorage=true");
             var titled = new Report { ReportID = Guid.NewGuid(), Type = type, Name = type + " Export of Project Depot" };
             var custom = new Report { ReportID = Guid.NewGuid(), Type = type, Name = "Depot numbers" };

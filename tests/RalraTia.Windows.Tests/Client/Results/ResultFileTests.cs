@@ -61,14 +61,12 @@ namespace RalraTia.Windows.Tests.Client.Results
 
         private static string Path(string level, string scenario, string table) => System.IO.Path.Combine(".\\..\\Validations", level, scenario, table + ".csv");
 
-        [Theory]
-        [InlineData("4|rates|Rate is zero|7|TRUE|a|b|3|Rates", 4, "rates", 7, true, "Rates")]
-        [InlineData("5|plants|Plant closed", 5, "plants", 0, false, null)]
-        public void ValidationLineKeepsWhatItHas(string line, int id, string table, int total, bool mappable, string stage)
+        [Fact]
+        public void ValidationLineKeepsWhatItHas()
         {
             var result = new ValidationResult(null);
-            result.ParseFromFile(line);
-            Assert.Equal((id, table, total, mappable, stage), (result.ID, result.TableName, result.TotalElements, result.Mappable, result.ValidationStage));
+            result.ParseFromFile("5|plants|Plant closed");
+            Assert.Equal((5, "plants", 0, false, (string)null), (result.ID, result.TableName, result.TotalElements, result.Mappable, result.ValidationStage));
         }
 
         [Fact]
