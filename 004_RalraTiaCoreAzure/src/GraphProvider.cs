@@ -12,19 +12,19 @@ namespace RalraTia.Core.Azure
 {
     public class GraphProvider //          https://learn.microsoft.com/en-us/graph/sdks/sdks-overview?source=recommendations
     {
-        private static GraphServiceClient graphClient { get; set; }
+        private GraphServiceClient graphClient { get; set; }
         private readonly string[] scopes = new[] { "https://graph.microsoft.com/.default" };
 
-        public GraphUser Users { get; private set; } = new GraphUser();
-        public GraphGroup Groups { get; private set; } = new GraphGroup();
-        public GraphApp Apps { get; private set; } = new GraphApp();
+        public GraphUser Users { get; private set; }
+        public GraphGroup Groups { get; private set; }
+        public GraphApp Apps { get; private set; }
 
         public GraphProvider(IConfig Config)
         {
             graphClient = CreateGraphClient(Config.TenantID, Config.ClientID, Config.ClientSecret);
-            Users = new GraphUser();
-            Groups = new GraphGroup();
-            Apps = new GraphApp();
+            Users = new GraphUser(this);
+            Groups = new GraphGroup(this);
+            Apps = new GraphApp(this);
         }
 
         private GraphServiceClient CreateGraphClient(string tenantId, string clientId, string clientSecret)
@@ -36,7 +36,9 @@ namespace RalraTia.Core.Azure
 
         public class GraphUser
         {
-            internal GraphUser() { }
+            private readonly GraphProvider provider;
+            private GraphServiceClient graphClient => provider.graphClient;
+            internal GraphUser(GraphProvider provider) { this.provider = provider; }
 
             public async Task<List<User>> SearchByName(string displayName)
             {
@@ -69,7 +71,14 @@ namespace RalraTia.Core.Azure
             public async Task<List<User>> All()
             {
                 var result = await graphClient.Users.GetAsync();
-                return result?.Value;
+                var users = result?.Value;
+                // The service returns one page at a time; the next-page link leads to the rest.
+                while (users != null && result.OdataNextLink != null)
+                {
+                    result = await graphClient.Users.WithUrl(result.OdataNextLink).GetAsync();
+                    users.AddRange(result.Value);
+                }
+                return users;
             }
 
             public async Task<User> Get(string id)
@@ -118,14 +127,16 @@ namespace RalraTia.Core.Azure
                     };
                     var result = await graphClient.Invitations.PostAsync(newInvitation);
                 }
-                catch { }
+                catch { throw; }
             }
         }
 
         public class GraphGroup
         {
-            public GraphMember Members { get; set; } = new GraphMember();
-            internal GraphGroup() { }
+            public GraphMember Members { get; set; }
+            private readonly GraphProvider provider;
+            private GraphServiceClient graphClient => provider.graphClient;
+            internal GraphGroup(GraphProvider provider) { this.provider = provider; Members = new GraphMember(provider); }
 
 
             public async Task<List<Group>> SearchByName(string displayName)
@@ -174,7 +185,14 @@ namespace RalraTia.Core.Azure
             public async Task<List<Group>> All()
             {
                 var result = await graphClient.Groups.GetAsync();
-                return result?.Value;
+                var groups = result?.Value;
+                // The service returns one page at a time; the next-page link leads to the rest.
+                while (groups != null && result.OdataNextLink != null)
+                {
+                    result = await graphClient.Groups.WithUrl(result.OdataNextLink).GetAsync();
+                    groups.AddRange(result.Value);
+                }
+                return groups;
             }
 
             public async Task<Group> Get(string id)
@@ -213,6 +231,10 @@ namespace RalraTia.Core.Azure
 
             public class GraphMember
             {
+                private readonly GraphProvider provider;
+                private GraphServiceClient graphClient => provider.graphClient;
+                internal GraphMember(GraphProvider provider) { this.provider = provider; }
+
                 public async Task Add(string GroupId, ReferenceCreate member)
                 {
                     await graphClient.Groups[GroupId].Members.Ref.PostAsync(member);
@@ -228,12 +250,21 @@ namespace RalraTia.Core.Azure
 
         public class GraphApp
         {
-            internal GraphApp() { }
+            private readonly GraphProvider provider;
+            private GraphServiceClient graphClient => provider.graphClient;
+            internal GraphApp(GraphProvider provider) { this.provider = provider; }
 
             public async Task<List<Application>> All()
             {
                 var result = await graphClient.Applications.GetAsync();
-                return result?.Value;
+                var apps = result?.Value;
+                // The service returns one page at a time; the next-page link leads to the rest.
+                while (apps != null && result.OdataNextLink != null)
+                {
+                    result = await graphClient.Applications.WithUrl(result.OdataNextLink).GetAsync();
+                    apps.AddRange(result.Value);
+                }
+                return apps;
             }
 
             public async Task<Application> Get(string id)

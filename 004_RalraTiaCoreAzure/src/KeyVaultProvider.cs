@@ -24,10 +24,10 @@ namespace RalraTia.Core.Azure
 		public KeyVaultProvider(IConfig Config)
 		{
 			secretClient = CreateSecretClient(Config.KeyVaultUri, Config.TokenCredential as global::Azure.Core.TokenCredential);
-			Secret = new VaultSecret();
+			Secret = new VaultSecret(this);
 		}
 
-		private static SecretClient secretClient { get; set; }
+		private SecretClient secretClient { get; set; }
 
 		private SecretClient CreateSecretClient(string keyVaultUri, global::Azure.Core.TokenCredential tokenCredential)
 		{
@@ -51,8 +51,12 @@ namespace RalraTia.Core.Azure
 		/// </summary>
 		public class VaultSecret
 		{
-			internal VaultSecret()
+			private readonly KeyVaultProvider provider;
+			private SecretClient secretClient => provider.secretClient;
+
+			internal VaultSecret(KeyVaultProvider provider)
 			{
+				this.provider = provider;
 			}
 
 			public async Task<KeyVaultSecret> Create(string secretName, string secret)

@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using Azure.Data.Tables;
+using Azure.Identity;
+using Azure.Security.KeyVault.Secrets;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
 using RalraTia.Model.Entities.Application;
@@ -63,6 +66,28 @@ namespace RalraTia.Tests
             config.UserID = AddUser(null).RowKey;
             Assert.Equal("Account not found", Assert.Throws<Exception>(() => manager.LoadUser(config)).Message);
             Assert.Null(config.DefaultOptimizerQueue);
+        }
+
+        static object Private<T>(T owner, string name) =>
+            typeof(T).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner);
+
+        [Fact]
+        public void EachKeyVaultProviderKeepsItsOwnVault()
+        {
+            var cred = new ClientSecretCredential("tenant", "client", "secret");
+            var first = new KeyVaultProvider(new Config { KeyVaultUri = "https://first.vault.azure.net/", TokenCredential = cred });
+            new KeyVaultProvider(new Config { KeyVaultUri = "https://second.vault.azure.net/", TokenCredential = cred });
+
+            Assert.Equal(new Uri("https://first.vault.azure.net/"), ((SecretClient)Private(first, "secretClient")).VaultUri);
+        }
+
+        [Fact]
+        public void EachGraphProviderKeepsItsOwnTenantsClient()
+        {
+            var first = new GraphProvider(new Config { TenantID = "tenant1", ClientID = "client", ClientSecret = "secret" });
+            var second = new GraphProvider(new Config { TenantID = "tenant2", ClientID = "client", ClientSecret = "secret" });
+
+            Assert.NotSame(Private(first, "graphClient"), Private(second, "graphClient"));
         }
     }
 }
