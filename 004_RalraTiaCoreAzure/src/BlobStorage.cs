@@ -1,8 +1,9 @@
 /*
  * Treats one blob container as a directory-like file store, supporting listing by name prefix,
  * reading, writing, local downloads and deletion. Clients are created on first use: with a
- * TokenCredential they target StorageEndPoint, which is the base endpoint plus the container name;
- * without one they use StorageConnectionString. Changing ContainerName recomputes StorageEndPoint
+ * TokenCredential the container client targets StorageEndPoint, which is the base endpoint plus the
+ * container name, and the service client the base endpoint; without one they use
+ * StorageConnectionString. Changing ContainerName recomputes StorageEndPoint
  * and drops the cached container client, so the next access rebuilds it. The transfer methods
  * catch exceptions and report failure as false or null, while listing, writing and deletion let
  * exceptions reach the caller.
@@ -116,7 +117,7 @@ namespace RalraTia.Core.Azure
                     }
                     else
                     {
-                        _client = new BlobServiceClient(StorageEndPoint, Token);
+                        _client = new BlobServiceClient(_StorageEndPointBase, Token);
                     }
                 }
                 return _client;
@@ -457,12 +458,12 @@ namespace RalraTia.Core.Azure
         }
         /// <summary>
         /// Takes the parent folder of the given path and creates it, together with any missing
-        /// ancestors.
+        /// ancestors. A plain file name has no parent folder and is written to the current folder.
         /// </summary>
         private void VerifyTargetDir(string targetFile)
         {
             string dir = Path.GetDirectoryName(targetFile);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using Azure.Identity;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
 using Xunit;
@@ -56,6 +58,37 @@ namespace RalraTia.Tests
 
             Assert.False(storage.FileExists("missing.csv"));
             Assert.Null(storage.GetFile("missing.csv"));
+        }
+
+        [Fact]
+        public void DownloadFileToAPlainFileNameWritesItInTheCurrentFolder()
+        {
+            var storage = NewStorage();
+            Assert.True(storage.UploadFile("x.csv", TempFile("first")));
+            var name = Storage.UniqueName("dl") + ".csv";
+            try
+            {
+                Assert.True(storage.DownloadFile("x.csv", name));
+                Assert.Equal("first", File.ReadAllText(name));
+            }
+            finally { File.Delete(name); }
+        }
+
+        [Fact]
+        public void WithATokenTheServiceClientAddressesTheAccountNotTheContainer()
+        {
+            var account = new Uri("https://ann.blob.core.windows.net/");
+            var storage = new BlobStorage(new ClientSecretCredential("tenant", "client", "secret"), account, "c1");
+            Assert.Equal(account, storage.Client.Uri);
+        }
+
+        [Fact]
+        public void WithATokenStorageFollowsTheUserTheConfigNowNames()
+        {
+            var config = new Config { TokenCredential = new ClientSecretCredential("tenant", "client", "secret"), UserContainerName = "ann", ContainerName = "c1" };
+            Assert.Equal(new Uri("https://ann.blob.core.windows.net/c1"), new BlobStorage(config).StorageEndPoint);
+            config.UserContainerName = "bob";
+            Assert.Equal(new Uri("https://bob.blob.core.windows.net/c1"), new BlobStorage(config).StorageEndPoint);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace RalraTia.Core
                 {
                     _userTableEndPoint = new Uri($"{DefaultEndpointsProtocol}://{UserContainerName}.table.{EndpointSuffix}");
                 }
-                catch { }
+                catch { _userTableEndPoint = null; }
 
                 return _userTableEndPoint;
             }
@@ -105,14 +105,12 @@ namespace RalraTia.Core
         {
             get
             {
-                if (_userBlobEndPoint == null)
+                // Built on every read, like UserTableEndpoint, so it follows UserContainerName.
+                try
                 {
-                    try
-                    {
-                        _userBlobEndPoint = new Uri($"{DefaultEndpointsProtocol}://{UserContainerName}.blob.{EndpointSuffix}");
-                    }
-                    catch { }
+                    _userBlobEndPoint = new Uri($"{DefaultEndpointsProtocol}://{UserContainerName}.blob.{EndpointSuffix}");
                 }
+                catch { _userBlobEndPoint = null; }
 
                 return _userBlobEndPoint;
             }
