@@ -35,7 +35,8 @@ namespace RalraTia.Core.Azure
         }
         ~ServiceBusManager()
         {
-            Close().Wait();
+            // Not waited on: blocking the finalizer thread on a network close can hang it.
+            _ = Close();
         }
         public ILogger logger
         {
@@ -236,6 +237,16 @@ namespace RalraTia.Core.Azure
             {
                 await _requestSender.CloseAsync();
                 _requestSender = null;
+            }
+            if (_HeartbeatSender != null)
+            {
+                await _HeartbeatSender.CloseAsync();
+                _HeartbeatSender = null;
+            }
+            if (_client != null)
+            {
+                await _client.DisposeAsync();
+                _client = null;
             }
         }
     }

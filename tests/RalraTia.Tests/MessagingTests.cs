@@ -75,6 +75,19 @@ namespace RalraTia.Tests
         }
 
         [Fact]
+        public async Task CloseClosesTheHeartbeatSenderAndTheConnection()
+        {
+            var manager = new ServiceBusManager(new Config { SBConnectionString = "Endpoint=sb://localhost/;SharedAccessKeyName=k;SharedAccessKey=v" }, null, Topics.Status);
+            var heartbeat = manager.HeartbeatSender;
+            var client = manager.Client;
+
+            await manager.Close();
+
+            Assert.True(heartbeat.IsClosed);
+            Assert.True(client.IsClosed);
+        }
+
+        [Fact]
         public async Task QueueStorageRaisesMessageReceivedForAQueuedMessage()
         {
             string name = Storage.UniqueName("status-");
