@@ -345,17 +345,23 @@ namespace RalraTia.Model
             //Disable this behavior to avoid endless loops
             SendAlertOnChange = false;
 
-            // Because SendAlertOnChange is off at this point, these four assignments do not each
-            // send a record; otherwise one call could produce up to five alerts instead of one.
-            Level = level;
-            Message = message;
-            Details = detail;
-            HasPotentialIssue = potentialIssue;
+            try
+            {
+                // Because SendAlertOnChange is off at this point, these four assignments do not each
+                // send a record; otherwise one call could produce up to five alerts instead of one.
+                Level = level;
+                Message = message;
+                Details = detail;
+                HasPotentialIssue = potentialIssue;
 
-            // Sends one record holding all four values even when none of them changed, then
-            // restores the caller's SendAlertOnChange setting.
-            SendAlert();
-            SendAlertOnChange = OldSendAlertOnChange;
+                // Sends one record holding all four values even when none of them changed, then
+                // restores the caller's SendAlertOnChange setting, also when the write throws.
+                SendAlert();
+            }
+            finally
+            {
+                SendAlertOnChange = OldSendAlertOnChange;
+            }
 
         }
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Azure.Cosmos.Table;
+using Newtonsoft.Json;
 
 namespace RalraTia.Model
 {
@@ -27,20 +28,20 @@ namespace RalraTia.Model
 
         private static string ConvertToString(object input)
         {
-            return "";
+            return JsonConvert.SerializeObject(input);
 
         }
 
         public static void Deserialize<TEntity>(TEntity entity, IDictionary<string, EntityProperty> properties)
         {
             // Each marked property needs an entry under its own name or the indexer throws, and
-            // its text is parsed with Enum.Parse as the property's type.
+            // its text is read back as JSON of the property's type.
             entity
                 .GetType()
                 .GetProperties()
                 .Where(x => x.GetCustomAttributes(typeof(EntityDictionaryConverterAttribute), false).Count() > 0)
                 .ToList()
-                .ForEach(x => x.SetValue(entity, System.Enum.Parse(x.PropertyType, properties[x.Name].StringValue)));
+                .ForEach(x => x.SetValue(entity, JsonConvert.DeserializeObject(properties[x.Name].StringValue, x.PropertyType)));
         }
 
         private static void ConvertToDictionary(object target, string input)

@@ -203,11 +203,16 @@ namespace RalraTia.Model
                     break;
             }
 
-            this.OptStatusTable.Upsert(StatusRecord);
-
-            if (reseumeHeartBeat)
+            try
             {
-                hbTimer.Start();
+                this.OptStatusTable.Upsert(StatusRecord);
+            }
+            finally
+            {
+                if (reseumeHeartBeat)
+                {
+                    hbTimer.Start();
+                }
             }
         }
 

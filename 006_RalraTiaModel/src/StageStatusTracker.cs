@@ -70,6 +70,7 @@ namespace RalraTia.Model
         public static void Reset()
         {
             levels.Clear();
+            potentialIssues.Clear();
             AlertCount = 0;
         }
 

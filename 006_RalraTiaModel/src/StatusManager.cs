@@ -186,11 +186,16 @@ namespace RalraTia.Model
             StatusRecord.Message = statusMessage;
             StatusRecord.LastUpdate = DateTime.UtcNow;
 
-            StatusTable.Upsert(StatusRecord);
-
-            if (reseumeHeartBeat)
+            try
             {
-                _hbTimer.Start();
+                StatusTable.Upsert(StatusRecord);
+            }
+            finally
+            {
+                if (reseumeHeartBeat)
+                {
+                    _hbTimer.Start();
+                }
             }
         }
 
@@ -405,7 +410,7 @@ namespace RalraTia.Model
         {
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
 
-            using (var isoStream = new IsolatedStorageFileStream(PROC_ID_FILE_NAME, System.IO.FileMode.CreateNew, isoStore))
+            using (var isoStream = new IsolatedStorageFileStream(PROC_ID_FILE_NAME, System.IO.FileMode.Create, isoStore))
             {
                 using (System.IO.StreamWriter writer = new System.IO.StreamWriter(isoStream))
                 {

@@ -76,7 +76,7 @@ namespace RalraTia.Model
         public List<UserSetting> MapFromUserRecords(IEnumerable<UserRecord> users)
         {
             List<UserSetting> userList = new List<UserSetting>();
-            userList.AddRange(users.Select(x => MapFromUserRecord(x)).ToList());
+            userList.AddRange(users.Select(x => new UserSetting().MapFromUserRecord(x)).ToList());
             return userList;
         }
         #endregion

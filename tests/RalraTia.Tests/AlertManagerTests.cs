@@ -62,5 +62,18 @@ namespace RalraTia.Tests
             Assert.True(manager.SendAlertOnChange);
             Assert.Empty(Stored(a => a.ScenarioID == scenario));
         }
+
+        [Fact]
+        public void StageStatusTrackerResetForgetsPotentialIssues()
+        {
+            var manager = new AlertManager { SilentMode = true, Stage = StatusStage.Validation };
+            StageStatusTracker.AlertManager = manager;
+            manager.SendAlert(AlertLevel.Warning, "m", "d", potentialIssue: true);
+
+            StageStatusTracker.Reset();
+
+            Assert.False(StageStatusTracker.HasPotentialIssues(StatusStage.Validation));
+            StageStatusTracker.AlertManager = null;
+        }
     }
 }

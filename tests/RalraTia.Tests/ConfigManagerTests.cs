@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using Azure.Data.Tables;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
+using RalraTia.Model;
 using RalraTia.Model.Entities.Application;
 using Xunit;
 
@@ -63,6 +65,14 @@ namespace RalraTia.Tests
             config.UserID = AddUser(null).RowKey;
             Assert.Equal("Account not found", Assert.Throws<Exception>(() => manager.LoadUser(config)).Message);
             Assert.Null(config.DefaultOptimizerQueue);
+        }
+
+        [Fact]
+        public void MapFromUserRecordsKeepsEachUser()
+        {
+            var settings = new UserSetting().MapFromUserRecords(new[] { new UserRecord { CustomerName = "Ann" }, new UserRecord { CustomerName = "Bob" } });
+
+            Assert.Equal(new[] { "Ann", "Bob" }, settings.Select(s => s.CustomerName));
         }
     }
 }

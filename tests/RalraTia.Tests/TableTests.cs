@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using Azure.Core;
 using Microsoft.Azure.Cosmos.Table;
 using RalraTia.Model;
 using RalraTia.Model.Entities.Account;
@@ -66,6 +68,41 @@ namespace RalraTia.Tests
             EntityEnumPropertyConverter.Deserialize(param, props);
             Assert.Equal(StatusStage.LaneGen, perf.Stage);
             Assert.Equal("Project_n", param.RowKey);
+        }
+
+        class Tagged
+        {
+            [EntityDictionaryConverter]
+            public Dictionary<string, int> Counts { get; set; }
+        }
+
+        [Fact]
+        public void DictionaryConverterWritesMarkedDictionariesAndReadsThemBack()
+        {
+            var props = new Dictionary<string, EntityProperty>();
+            EntityDictionaryPropertyConverter.Serialize(new Tagged { Counts = new() { ["NYC"] = 2, ["LA"] = 5 } }, props);
+
+            var back = new Tagged();
+            EntityDictionaryPropertyConverter.Deserialize(back, props);
+            Assert.Equal(new Dictionary<string, int> { ["NYC"] = 2, ["LA"] = 5 }, back.Counts);
+        }
+
+        [Fact]
+        public void StatusTableBuiltFromAConnectionStringIsConfigured()
+        {
+            Assert.True(new StatusTable(Storage.ConnectionString).IsConfigured);
+        }
+
+        [Fact]
+        public void AlertTableBuiltWithACredentialMovesToANewEndpoint()
+        {
+            var credential = DelegatedTokenCredential.Create((_, _) => new AccessToken("t", DateTimeOffset.MaxValue));
+            var table = new AlertTable(new Uri("http://127.0.0.1:10002/devstoreaccount1"), credential);
+
+            table.URIEndPoint = new Uri("http://127.0.0.1:10002/otheraccount");
+
+            var baseTable = typeof(AlertTable).GetField("baseTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(table);
+            Assert.Equal(table.URIEndPoint, baseTable.GetType().GetField("uriEndPoint", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(baseTable));
         }
     }
 }

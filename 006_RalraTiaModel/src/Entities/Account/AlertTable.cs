@@ -16,10 +16,13 @@ namespace RalraTia.Model.Entities.Account
 
         public AlertTable(string connectionString) : this()
         {
+            this.connectionString = connectionString;
             this.baseTable = new($"Alerts", new AlertRecord().PartitionKey, connectionString);
         }
         public AlertTable(Uri uri, TokenCredential tokenCredential) : this()
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new($"Alerts", new AlertRecord().PartitionKey, uri, tokenCredential);
         }
 

@@ -14,10 +14,13 @@ namespace RalraTia.Model.Entities.Account
 
         public FileStatusTable(string connectionString) : this()
         {
+            this.connectionString = connectionString;
             this.baseTable = new($"Files", new FileStatusRecord().PartitionKey,  connectionString);
         }
         public FileStatusTable(Uri uri, TokenCredential tokenCredential) : this()
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new($"Files", new FileStatusRecord().PartitionKey, uri, tokenCredential);
         }
 

@@ -19,11 +19,14 @@ namespace RalraTia.Model.Entities.Application
         public OptStatusTable(){}
         public OptStatusTable(string connectionString)
         {
+            this.connectionString = connectionString;
             this.baseTable = new AzureTable<OptStatusRecord>("OptStatus", new OptStatusRecord().PartitionKey, connectionString);
         }
 
         public OptStatusTable(Uri uri, TokenCredential tokenCredential)
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new AzureTable<OptStatusRecord>("OptStatus", new OptStatusRecord().PartitionKey, uri, tokenCredential);
         }
 

@@ -25,11 +25,14 @@ namespace RalraTia.Model.Entities.Application
         public PerformanceTable(){}
         public PerformanceTable(string connectionString)
         {
+            this.connectionString = connectionString;
             this.baseTable = new AzureTable<PerformanceRecord>("Performance", new PerformanceRecord().PartitionKey, connectionString);
         }
 
         public PerformanceTable(Uri uri, TokenCredential tokenCredential)
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new AzureTable<PerformanceRecord>("Performance", new PerformanceRecord().PartitionKey, uri, tokenCredential);
         }
 

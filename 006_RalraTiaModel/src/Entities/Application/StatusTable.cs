@@ -20,10 +20,13 @@ namespace RalraTia.Model.Entities.Application
 
         public StatusTable(string connectionString) : this()
         {
+            this.connectionString = connectionString;
             this.baseTable = new($"Status", new StatusRecord().PartitionKey,  connectionString);
         }
         public StatusTable(Uri uri, TokenCredential tokenCredential) : this()
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new($"Status", new StatusRecord().PartitionKey, uri, tokenCredential);
         }
 

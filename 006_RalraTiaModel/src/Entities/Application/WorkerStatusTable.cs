@@ -23,10 +23,13 @@ namespace RalraTia.Model.Entities.Application
 
         public WorkerStatusTable(string connectionString) : this()
         {
+            this.connectionString = connectionString;
             this.baseTable = new($"WorkerStatus", new WorkerStatusRecord().PartitionKey,  connectionString);
         }
         public WorkerStatusTable(Uri uri, TokenCredential tokenCredential) : this()
         {
+            this.uri = uri;
+            this.tokenCredential = tokenCredential;
             this.baseTable = new($"WorkerStatus", new WorkerStatusRecord().PartitionKey, uri, tokenCredential);
         }
 
