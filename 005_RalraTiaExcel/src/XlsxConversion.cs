@@ -51,7 +51,7 @@ namespace RalraTia.Excel
                         ColumnDataTypes.Add(counter, "double");
                         break;
                     case { } when dt.Contains("integer") || dt.Contains("smallint") || dt.Contains("bigint"):
-                        ColumnDataTypes.Add(counter, null);
+                        ColumnDataTypes.Add(counter, "int");
                         break;
                     case { } when dt.Contains("date") || dt.Contains("time"):
                         ColumnDataTypes.Add(counter, "datetime");
@@ -255,7 +255,7 @@ namespace RalraTia.Excel
                 case "int":
                     if (!string.IsNullOrEmpty(value))
                     {
-                        cellSelection.SetValue(Convert.ToInt32(value, CultureInfo.InvariantCulture));
+                        cellSelection.SetValue(Convert.ToInt64(value, CultureInfo.InvariantCulture));
                         valueSuccessfullySet = true;
                     }
 
@@ -293,7 +293,7 @@ namespace RalraTia.Excel
                 case "int":
                     if (!string.IsNullOrEmpty(value))
                     {
-                        cellSelection.SetValue(Convert.ToInt32(value, CultureInfo.InvariantCulture));
+                        cellSelection.SetValue(Convert.ToInt64(value, CultureInfo.InvariantCulture));
                         valueSuccessfullySet = true;
                     }
 
