@@ -1,10 +1,12 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Azure.Data.Tables;
 using Azure.Identity;
 using Azure.Security.KeyVault.Secrets;
 using RalraTia.Core;
 using RalraTia.Core.Azure;
+using RalraTia.Model;
 using RalraTia.Model.Entities.Application;
 using Xunit;
 
@@ -88,6 +90,14 @@ namespace RalraTia.Tests
             var second = new GraphProvider(new Config { TenantID = "tenant2", ClientID = "client", ClientSecret = "secret" });
 
             Assert.NotSame(Private(first, "graphClient"), Private(second, "graphClient"));
+        }
+
+        [Fact]
+        public void MapFromUserRecordsKeepsEachUser()
+        {
+            var settings = new UserSetting().MapFromUserRecords(new[] { new UserRecord { CustomerName = "Ann" }, new UserRecord { CustomerName = "Bob" } });
+
+            Assert.Equal(new[] { "Ann", "Bob" }, settings.Select(s => s.CustomerName));
         }
     }
 }
