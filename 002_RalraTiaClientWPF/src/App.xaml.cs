@@ -167,9 +167,9 @@ namespace RalraTia.Client.WPF
             };
         }
         /// <summary>
-        /// Appends a separator, the local time, the assembly name and version, then type, message
-        /// and stack for the exception and each inner exception, outermost first. If this write
-        /// fails, the failure goes to Logger instead.
+        /// Appends a separator, the local time, the assembly name, version and source handler, then
+        /// type, message and stack for the exception and each inner exception, outermost first. If
+        /// this write fails, the failure goes to Logger instead.
         /// </summary>
         private void LogUnhandledException(Exception exception, string source)
         {
@@ -179,7 +179,7 @@ namespace RalraTia.Client.WPF
                 string logFileLocation = GetLogFileLocation();
 
                 System.Reflection.AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                message = string.Format("Unhandled exception in {0} v{1}", assemblyName.Name, assemblyName.Version);
+                message = string.Format("Unhandled exception in {0} v{1} ({2})", assemblyName.Name, assemblyName.Version, source);
 
                 using (StreamWriter writer = new StreamWriter(logFileLocation, true))
                 {

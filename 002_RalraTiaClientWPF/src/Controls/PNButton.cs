@@ -16,17 +16,16 @@ namespace RalraTia.Client.WPF.Controls
     public class PNButton : Button
     {
         /// <summary>
-        /// The callback runs only when the value changes, so the default CloudUpload is never
-        /// copied to the glyph unless Icon is later set to something else.
+        /// The callback runs only when the value changes, so the constructor copies the default
+        /// CloudUpload to the glyph.
         /// </summary>
         public static readonly DependencyProperty IconProperty =
             DependencyProperty.Register(nameof(Icon), typeof(FontAwesomeSolidIcon), typeof(PNButton),
                 new PropertyMetadata(FontAwesomeSolidIcon.CloudUpload, IconChangedCallback));
 
         /// <summary>
-        /// The default Error also fires no callback, so a new button has no tooltip or status
-        /// colour until Status is set to a different value; assigning Error first is likewise a
-        /// no-op.
+        /// The default Error also fires no callback, so the constructor applies it; assigning
+        /// Error first is then a no-op.
         /// </summary>
         public static readonly DependencyProperty StatusProperty =
             DependencyProperty.Register(nameof(Status), typeof(StatusType), typeof(PNButton),
@@ -50,6 +49,8 @@ namespace RalraTia.Client.WPF.Controls
             // The glyph is already created here because property initializers run before the
             // constructor body.
             Content = faIcon;
+            faIcon.SolidIcon = Icon;
+            SetStatus(Status);
         }
 
         private FontAwesomeIcon faIcon { get; set; } = new FontAwesomeIcon();

@@ -148,6 +148,7 @@ namespace RalraTia.Client.WPF.Controls
 
                 case StatusType.Error:
                     faError.Visibility = Visibility.Visible;
+                    faError.Foreground = new SolidColorBrush(Colors.IndianRed);
                     faIcon.Foreground = new SolidColorBrush(Colors.IndianRed);
                     faInProgress.Visibility = Visibility.Hidden;
                     faIcon.Opacity = 1;

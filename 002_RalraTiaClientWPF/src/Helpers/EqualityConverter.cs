@@ -8,7 +8,7 @@ namespace RalraTia.Client.WPF.Helpers
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return value == parameter;
+            return Equals(value, parameter);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -10,7 +10,7 @@ namespace RalraTia.Client.WPF.Helpers
         {
             if (values.Length == 2 && values[0] != DependencyProperty.UnsetValue && values[1] != DependencyProperty.UnsetValue)
             {
-                return values[0] == values[1];
+                return Equals(values[0], values[1]);
             }
             return false;
         }

@@ -156,7 +156,7 @@ namespace RalraTia.Client.WPF.Views
 
         /// <summary>
         /// Searches forward for the first enabled page: with download, Next from page 2 skips
-        /// disabled pages 3 and 4 and lands on 5.
+        /// disabled pages 3 and 4 and lands on 5. With no enabled page after it, it stays put.
         /// </summary>
         private void RadWizard_Next(object sender, NavigationButtonsEventArgs e)
         {
@@ -171,7 +171,7 @@ namespace RalraTia.Client.WPF.Views
                     if (sen.WizardPages[newPage].IsEnabled)
                         break;
                 }
-                e.SelectedPageIndex = newPage;
+                e.SelectedPageIndex = newPage < count ? newPage : currentPage;
 
             }
         }

@@ -37,7 +37,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
 
         public LoggingEvent[] Logs
         {
-            get { return CachedEvents.OrderBy(l => l.TimeStamp).TakeLast(EventCount).ToArray(); }
+            get { lock (_lock) return CachedEvents.OrderBy(l => l.TimeStamp).TakeLast(EventCount).ToArray(); }
         }
 
         protected override void Append(LoggingEvent loggingEvent)
