@@ -142,6 +142,7 @@ namespace RalraTia.Client.WPF.Reports
                     catch (Exception e)
                     {
                         Logger.LogError(e, "WriteReports failed.");
+                        throw;
                     }
                 }
             }

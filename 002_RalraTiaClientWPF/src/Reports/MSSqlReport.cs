@@ -216,7 +216,7 @@ namespace RalraTia.Client.WPF.Reports
                         catch(Exception ex)
                         {
                             Logger.LogError(ex, $"WriteFilesToTable error for TableName: {TableName}");
-
+                            throw;
                         }
 
                         bulkCopy.WriteToServer(dt);
@@ -294,6 +294,8 @@ namespace RalraTia.Client.WPF.Reports
             {
                 Delimiter = FieldSeparator.ToString()
             };
+            // The table converts the text of its other typed columns in the file's culture too.
+            dt.Locale = CultureInfo.InvariantCulture;
 
             Dictionary<string, int> colList = new Dictionary<string, int>();
             int headerOffset = 1;
@@ -349,7 +351,7 @@ namespace RalraTia.Client.WPF.Reports
                                             else
                                             {
                                                 // if it is a double, store that as a double
-                                                rowValues[dtColumn.Ordinal] = Convert.ToDouble(value);
+                                                rowValues[dtColumn.Ordinal] = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                             }                                            
                                         } 
                                         else if (!String.IsNullOrEmpty(value))

@@ -337,6 +337,8 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
                     }
                     else
                     {
+                        if (this._AutoUpdateTimer != null)
+                            this._AutoUpdateTimer.Enabled = false;
                         this._AutoUpdateTimer = null;
                         UpdateLog("Stopping Update services automatic update time.");
                     }

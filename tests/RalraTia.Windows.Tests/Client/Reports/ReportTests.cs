@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -159,6 +160,22 @@ namespace RalraTia.Windows.Tests.Client.Reports
             Assert.Equal(new object[] { "North", "L1", 12.5d, DBNull.Value }, table.Rows[0].ItemArray);
             Assert.Equal(new object[] { "South", "L2", 0d, DBNull.Value }, table.Rows[1].ItemArray);
             Assert.Equal(0, report.LoadFileIntoDataTable(file + ".missing", table));
+        }
+
+        [Fact]
+        public void SqlServerReportReadsFileNumbersAlikeOnADecimalCommaMachine()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory("ralratia-sql").FullName, "Costs.csv");
+            File.WriteAllText(file, "Cost,Rate\n1234.5,0.25\n");
+            var machine = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var table = new DataTable();
+            table.Columns.Add("cost", typeof(double));
+            table.Columns.Add("rate", typeof(decimal));
+            try { new MSSqlReport().LoadFileIntoDataTable(file, table); }
+            finally { CultureInfo.CurrentCulture = machine; }
+
+            Assert.Equal(new object[] { 1234.5d, 0.25m }, table.Rows[0].ItemArray);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace RalraTia.Windows.Tests.Client.Shell
         {
             Directory.CreateDirectory(Feed);
             var config = Path.Combine(Feed, "client.config");
-            File.WriteAllText(config, $"<configuration><appSettings><add key=\"UpdateURL\" value=\"{Feed}\" /><add key=\"DebugUpdate\" value=\"false\" /></appSettings></configuration>");
+            File.WriteAllText(config, $"<configuration><appSettings><add key=\"UpdateURL\" value=\"{Feed}\" /><add key=\"DebugUpdate\" value=\"false\" /><add key=\"UpdateCheckFreqencyInMinutes\" value=\"60\" /></appSettings></configuration>");
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", config);
 
             // SettingsViewModel loads from the Windows registry; here the locator holds one with
@@ -109,6 +109,22 @@ namespace RalraTia.Windows.Tests.Client.Shell
 
             Assert.NotEqual(new Version(998, 0, 0, 0), Service.LatestVersionFromUpdateManager);
             Assert.False(Directory.Exists(Path.Combine(Root, "app-998.0.0")));
+        }
+
+        [Fact]
+        public async Task AutomaticUpdatesTurnedOnInASessionRepeatUntilTurnedOff()
+        {
+            Publish("0.0.1");
+            var field = typeof(UpdateService).GetField("_AutoUpdateTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Service.AutoUpdateTimerEnabled = true;
+            var timer = (System.Timers.Timer)field.GetValue(Service);
+            Service.AutoUpdateTimerEnabled = false;
+            for (int i = 0; i < 50 && Service.CheckingForUpdate; i++)
+                await Task.Delay(100);
+
+            Assert.True(timer.AutoReset);
+            Assert.False(timer.Enabled);
         }
 
         [Fact]
