@@ -57,25 +57,37 @@ namespace RalraTia.Client.WPF.ViewModels
             IsBusy = true;
             await Task.Run(() =>
             {
-                if (!string.IsNullOrEmpty(ScenarioID))
+                try
                 {
-                    Title = "Alerts for - " + ViewModelLocator.MainViewModel.GetScenarioName(ScenarioID);
-
-                    var Table = new AlertTable();
-                    Table.TokenCredential = Config.Current.TokenCredential as Azure.Core.TokenCredential;
-                    Table.URIEndPoint = Config.Current.UserTableEndpoint;
-
-                    Alerts.SuspendCollectionChangeNotification();
-                    foreach (var page in Table.Query(t => t.ScenarioID == ScenarioID).AsPages())
+                    if (!string.IsNullOrEmpty(ScenarioID))
                     {
-                        foreach (var item in page.Values)
+                        Title = "Alerts for - " + ViewModelLocator.MainViewModel.GetScenarioName(ScenarioID);
+
+                        var Table = new AlertTable();
+                        Table.TokenCredential = Config.Current.TokenCredential as Azure.Core.TokenCredential;
+                        Table.URIEndPoint = Config.Current.UserTableEndpoint;
+
+                        Alerts.SuspendCollectionChangeNotification();
+                        try
                         {
-                            Alerts.Add(item);
+                            foreach (var page in Table.Query(t => t.ScenarioID == ScenarioID).AsPages())
+                            {
+                                foreach (var item in page.Values)
+                                {
+                                    Alerts.Add(item);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            Alerts.ResumeCollectionChangeNotification(true);
                         }
                     }
-                    Alerts.ResumeCollectionChangeNotification(true);
                 }
-                IsBusy = false;
+                finally
+                {
+                    IsBusy = false;
+                }
             });
         }
 
@@ -88,25 +100,37 @@ namespace RalraTia.Client.WPF.ViewModels
             IsBusy = true;
             await Task.Run(() =>
             {
-                if (!string.IsNullOrEmpty(RunID))
+                try
                 {
-                    Title = "Alerts for Distribution Prep";
-
-                    var Table = new AlertTable();
-                    Table.TokenCredential = Config.Current.TokenCredential as Azure.Core.TokenCredential;
-                    Table.URIEndPoint = Config.Current.UserTableEndpoint;
-
-                    Alerts.SuspendCollectionChangeNotification();
-                    foreach (var page in Table.Query(t => t.RunID == RunID).AsPages())
+                    if (!string.IsNullOrEmpty(RunID))
                     {
-                        foreach (var item in page.Values)
+                        Title = "Alerts for Distribution Prep";
+
+                        var Table = new AlertTable();
+                        Table.TokenCredential = Config.Current.TokenCredential as Azure.Core.TokenCredential;
+                        Table.URIEndPoint = Config.Current.UserTableEndpoint;
+
+                        Alerts.SuspendCollectionChangeNotification();
+                        try
                         {
-                            Alerts.Add(item);
+                            foreach (var page in Table.Query(t => t.RunID == RunID).AsPages())
+                            {
+                                foreach (var item in page.Values)
+                                {
+                                    Alerts.Add(item);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            Alerts.ResumeCollectionChangeNotification(true);
                         }
                     }
-                    Alerts.ResumeCollectionChangeNotification(true);
                 }
-                IsBusy = false;
+                finally
+                {
+                    IsBusy = false;
+                }
             });
         }
     }

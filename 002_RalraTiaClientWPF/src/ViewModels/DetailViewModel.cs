@@ -30,16 +30,21 @@ namespace RalraTia.Client.WPF.ViewModels
         public async System.Threading.Tasks.Task LoadFromLocal(string FileName)
         {
             IsBusy = true;
-            await System.Threading.Tasks.Task.Run(() =>
+            try
             {
-                StatusBarManager.Current.StatusMessage = "Opening report from cache " + FileName;
-                _rowLoader.FieldHeaderOverride = FieldHeaderOverride;
-                StatusBarManager.Current.StatusMessage = "Field Headers " + FieldHeaderOverride;
-                this.Data = System.Linq.Enumerable.ToList(_rowLoader.ProcessLocalFile(FileName));
-                GetTitle(FileName);
-            });
-
-            IsBusy = false;
+                await System.Threading.Tasks.Task.Run(() =>
+                {
+                    StatusBarManager.Current.StatusMessage = "Opening report from cache " + FileName;
+                    _rowLoader.FieldHeaderOverride = FieldHeaderOverride;
+                    StatusBarManager.Current.StatusMessage = "Field Headers " + FieldHeaderOverride;
+                    this.Data = System.Linq.Enumerable.ToList(_rowLoader.ProcessLocalFile(FileName));
+                    GetTitle(FileName);
+                });
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         private string _Status = string.Empty;

@@ -483,9 +483,9 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             try
             {
-                EnableUploadFileButton = false;
                 RunID = Guid.NewGuid();
                 UploadStatus = StatusType.None;
+                EnableUploadFileButton = false;
                 ProcessingStatus = StatusType.None;
                 ReportStatus = StatusType.None;
                 AlertCount = 0;
@@ -606,6 +606,7 @@ namespace RalraTia.Client.WPF.ViewModels
         }
         private void OnCMDViewReports()
         {
+            Directory.CreateDirectory(ReportTargetDirectory);
             if(!Directory.EnumerateFiles(ReportTargetDirectory, "*", SearchOption.AllDirectories).Any())
             {
                 if (UploadStatus == StatusType.Completed && ProcessingStatus == StatusType.Completed && ReportStatus == StatusType.Completed)

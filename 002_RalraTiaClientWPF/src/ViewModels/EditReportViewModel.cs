@@ -435,6 +435,10 @@ namespace RalraTia.Client.WPF.ViewModels
                                 updateTableauFile = true;
                             }
                         }
+                        else
+                        {
+                            return;
+                        }
                     }
 
                     Core.Azure.BlobStorage reportViewFile = new Core.Azure.BlobStorage(Core.Config.Current);

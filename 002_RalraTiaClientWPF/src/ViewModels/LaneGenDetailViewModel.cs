@@ -45,51 +45,59 @@ namespace RalraTia.Client.WPF.ViewModels
                 Data.SuspendCollectionChangeNotification();
 
                 int rowCount = 0;
-                await Task.Run(() =>
+                try
                 {
-                    var fileName = $"LaneGenOut/Detail/{laneGenResult.TableName}.csv";
-                    if (storage.FileExists(fileName))
+                    await Task.Run(() =>
                     {
-                        bool isHeader = true;
-                        using (var reader = storage.GetFile(fileName))
+                        var fileName = $"LaneGenOut/Detail/{laneGenResult.TableName}.csv";
+                        if (storage.FileExists(fileName))
                         {
-                            var config = new CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = "|" };
-                            using (var csv = new CsvReader(reader, config))
+                            bool isHeader = true;
+                            using (var reader = storage.GetFile(fileName))
                             {
-                                while (csv.Read())
+                                var config = new CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = "|" };
+                                using (var csv = new CsvReader(reader, config))
                                 {
-                                    if (isHeader)
+                                    while (csv.Read())
                                     {
-                                        int fieldsIndex = 0;
-                                        csv.ReadHeader();
-                                        foreach (var s in csv.HeaderRecord)
+                                        if (isHeader)
                                         {
-                                            Fields[fieldsIndex++] = s.ToCamelCase().Replace('_', ' ');
+                                            int fieldsIndex = 0;
+                                            csv.ReadHeader();
+                                            foreach (var s in csv.HeaderRecord)
+                                            {
+                                                Fields[fieldsIndex++] = s.ToCamelCase().Replace('_', ' ');
+                                            }
+                                            isHeader = false;
                                         }
-                                        isHeader = false;
-                                    }
-                                    else
-                                    {
-                                        MyDataRow newRow = new MyDataRow();
-                                        for (int r = 0; r < Fields.Count; r++)
+                                        else
                                         {
-                                            newRow[Fields[r]] = csv.GetField(r);
+                                            MyDataRow newRow = new MyDataRow();
+                                            for (int r = 0; r < Fields.Count; r++)
+                                            {
+                                                newRow[Fields[r]] = csv.GetField(r);
+                                            }
+                                            Data.Add(newRow);
+                                            rowCount++;
                                         }
-                                        Data.Add(newRow);
-                                        rowCount++;
                                     }
                                 }
                             }
                         }
-                    }
-                });
+                    });
 
-                Data.ResumeCollectionChangeNotification(true);
-
-                sw.Stop();
-                Status = $"Loaded {rowCount} records in {sw.Elapsed}";
-
-                IsBusy = false;
+                    sw.Stop();
+                    Status = $"Loaded {rowCount} records in {sw.Elapsed}";
+                }
+                catch (Exception ex)
+                {
+                    Status = $"Loading details failed: {ex.Message}";
+                }
+                finally
+                {
+                    Data.ResumeCollectionChangeNotification(true);
+                    IsBusy = false;
+                }
             }
         }
 

@@ -97,9 +97,16 @@ namespace RalraTia.Client.WPF.ViewModels
         /// </summary>
         public async Task LoadAllData()
         {
-            foreach (var i in blobStorage.GetFileNames("LaneGenOut"))
+            try
             {
-                await ProcessInput(i);
+                foreach (var i in blobStorage.GetFileNames("LaneGenOut"))
+                {
+                    await ProcessInput(i);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                StatusBarManager.Current.StatusMessage = $"Failed to load lane generation results: {ex.Message}";
             }
         }
 
@@ -206,33 +213,39 @@ namespace RalraTia.Client.WPF.ViewModels
 
             target.Clear();
             target.SuspendCollectionChangeNotification();
-            await Task.Run(() =>
+            try
             {
-                var isHeader = true;
-                if (blobStorage.FileExists(fileName))
+                await Task.Run(() =>
                 {
-                    using (var io = blobStorage.GetFile(fileName))
+                    var isHeader = true;
+                    if (blobStorage.FileExists(fileName))
                     {
-                        while (!io.EndOfStream)
+                        using (var io = blobStorage.GetFile(fileName))
                         {
-                            var line = io.ReadLine();
-                            if (isHeader)
+                            while (!io.EndOfStream)
                             {
-                                isHeader = false;
-                            }
-                            else
-                            {
-                                var llr = new LaneGenResult(this);
-                                llr.ParseFromLine(line);
-                                target.Add(llr);
+                                var line = io.ReadLine();
+                                if (isHeader)
+                                {
+                                    isHeader = false;
+                                }
+                                else
+                                {
+                                    var llr = new LaneGenResult(this);
+                                    llr.ParseFromLine(line);
+                                    target.Add(llr);
+                                }
                             }
                         }
                     }
-                }
-            });
-            target.ResumeCollectionChangeNotification(true);
-            IsBusy = false;
-            BusyMessage = DEFAULT_BUSY_MESSAGE;
+                });
+            }
+            finally
+            {
+                target.ResumeCollectionChangeNotification(true);
+                IsBusy = false;
+                BusyMessage = DEFAULT_BUSY_MESSAGE;
+            }
         }
         #endregion Methods
     }

@@ -790,7 +790,7 @@ namespace RalraTia.Client.WPF.ViewModels
                         // project table row. A failure at any step stops the later ones and shows
                         // an error.
                         await projectToDelete.DeleteProjectResources();
-                        ViewModelLocator.ReportViewModel.DeleteProjectFromReports(projectToDelete);
+                        await ViewModelLocator.ReportViewModel.DeleteProjectFromReports(projectToDelete);
                         _projectManager.ProjTable.Delete(projectToDelete.ProjectID.ToString());
 
                         // Removing from Projects must happen on the UI thread, because the

@@ -75,6 +75,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     _ScenarioId = value;
                     this.OnPropertyChanged(b => b.ScenarioId);
                     fileStorage.ContainerName = value;
+                    OptInFileDownloaded = OptOutFileDownloaded = false;
                     GetTitle();
                     LoadData();
                 }
@@ -103,31 +104,42 @@ namespace RalraTia.Client.WPF.ViewModels
         private async Task LoadData()
         {
             IsBusy = true;
-            await Task.Run(() =>
+            try
             {
-                LoadFromCloudTable("OptIn", OptResultTypes.In, OptInData);
-                LoadFromCloudTable("OptOut", OptResultTypes.Out, OptOutData);
-            });
-            IsBusy = false;
+                await Task.Run(() =>
+                {
+                    LoadFromCloudTable("OptIn", OptResultTypes.In, OptInData);
+                    LoadFromCloudTable("OptOut", OptResultTypes.Out, OptOutData);
+                });
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         internal void LoadFromCloudTable(string RelatedTask, OptResultTypes resultType, SmartCollection<OptResult> target)
         {
             target.SuspendCollectionChangeNotification();
-            target.Clear();
-
-            foreach (var page in fileStatusTable.Query(f => f.ScenarioID == ScenarioId && f.RelatedTask == RelatedTask).AsPages())
+            try
             {
-                foreach (var file in page.Values)
+                target.Clear();
+
+                foreach (var page in fileStatusTable.Query(f => f.ScenarioID == ScenarioId && f.RelatedTask == RelatedTask).AsPages())
                 {
-                    OptResult result = new OptResult(this);
-                    result.ResultType = resultType;
-                    OptResultsExtension.ParseFromFileStatus(result, file);
-                    target.Add(result);
+                    foreach (var file in page.Values)
+                    {
+                        OptResult result = new OptResult(this);
+                        result.ResultType = resultType;
+                        OptResultsExtension.ParseFromFileStatus(result, file);
+                        target.Add(result);
+                    }
                 }
             }
-
-            target.ResumeCollectionChangeNotification(true);
+            finally
+            {
+                target.ResumeCollectionChangeNotification(true);
+            }
         }
 
         public async Task LoadDetailView(OptResult record)

@@ -149,43 +149,48 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             IsBusy = true;
 
-            var storage = new BlobStorage(Config.Current);
-            List<string> scenarios = new();
-            scenarios.AddRange(storage.GetContainerNames());
-            await Task.Run(() =>
+            try
             {
-                foreach (var report in AvailableReports)
+                var storage = new BlobStorage(Config.Current);
+                List<string> scenarios = new();
+                scenarios.AddRange(storage.GetContainerNames());
+                await Task.Run(() =>
                 {
-                    bool isFirst = true;
-                    using (StreamWriter newTask = new StreamWriter(Path.Combine(TargetDirectory, report)))
+                    foreach (var report in AvailableReports)
                     {
-                        foreach (string scenario in scenarios)
+                        bool isFirst = true;
+                        using (StreamWriter newTask = new StreamWriter(Path.Combine(TargetDirectory, report)))
                         {
-                            BusyMsg = $"Downloading {report} for scenario {scenario}";
-                            storage.ContainerName = scenario;
-                            StreamReader tmpStream = storage.GetFile($"Report/{report}");
-                            if (tmpStream != null)
+                            foreach (string scenario in scenarios)
                             {
-                                if (isFirst)
+                                BusyMsg = $"Downloading {report} for scenario {scenario}";
+                                storage.ContainerName = scenario;
+                                using StreamReader tmpStream = storage.GetFile($"Report/{report}");
+                                if (tmpStream != null)
                                 {
-                                    newTask.Write(tmpStream.ReadToEnd());
-                                    isFirst = false;
-                                }
-                                else
-                                {
-                                    //Read and discard the header
-                                    tmpStream.ReadLine();
-                                    newTask.Write(tmpStream.ReadToEnd());
+                                    if (isFirst)
+                                    {
+                                        newTask.Write(tmpStream.ReadToEnd());
+                                        isFirst = false;
+                                    }
+                                    else
+                                    {
+                                        //Read and discard the header
+                                        tmpStream.ReadLine();
+                                        newTask.Write(tmpStream.ReadToEnd());
+                                    }
                                 }
                             }
+                            newTask.Flush();
+                            newTask.Close();
                         }
-                        newTask.Flush();
-                        newTask.Close();
                     }
-                }
-            });
-
-            IsBusy = false;
+                });
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
         public bool AllowCMDDownloadReports()
         {

@@ -47,6 +47,11 @@ namespace RalraTia.Client.WPF.ViewModels
         private string _Title = string.Empty;
 
         /// <summary>
+        /// Lets one load at a time fill the collections.
+        /// </summary>
+        private readonly object _loadLock = new object();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ReportSummaryViewModel"/> class.
         /// </summary>
         public ReportSummaryViewModel() : base()
@@ -181,54 +186,66 @@ namespace RalraTia.Client.WPF.ViewModels
 
             IsBusy = true;
 
-            await System.Threading.Tasks.Task.Run(() =>
+            try
             {
-                Data.SuspendCollectionChangeNotification();
-                Data.Clear();
-                PotentialIssues.SuspendCollectionChangeNotification();
-                PotentialIssues.Clear();
-                ZipFiles.Clear();
-                FileStatusTable statusTable = new FileStatusTable(Config.Current.UserTableEndpoint, Config.Current.TokenCredential as Azure.Core.TokenCredential);
-                var Results = statusTable.Query(t => t.RelatedTask == "Report" && t.ScenarioID == ScenarioID).AsPages();
-
-                foreach (var page in Results)
+                await System.Threading.Tasks.Task.Run(() =>
                 {
-                    foreach (var statusRecord in page.Values)
+                    lock (_loadLock)
                     {
-                        if (statusRecord.IsZipFile)
+                        Data.SuspendCollectionChangeNotification();
+                        Data.Clear();
+                        PotentialIssues.SuspendCollectionChangeNotification();
+                        PotentialIssues.Clear();
+                        ZipFiles.Clear();
+                        try
                         {
-                            ZipFiles.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
+                            FileStatusTable statusTable = new FileStatusTable(Config.Current.UserTableEndpoint, Config.Current.TokenCredential as Azure.Core.TokenCredential);
+                            var Results = statusTable.Query(t => t.RelatedTask == "Report" && t.ScenarioID == ScenarioID).AsPages();
+
+                            foreach (var page in Results)
+                            {
+                                foreach (var statusRecord in page.Values)
+                                {
+                                    if (statusRecord.IsZipFile)
+                                    {
+                                        ZipFiles.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
+                                    }
+                                    else
+                                    {
+                                        if (statusRecord.PotentialIssue)
+                                        {
+                                            PotentialIssues.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
+                                        }
+                                        else
+                                        {
+                                            Data.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
+                                        }
+                                    }
+                                }
+                            }
                         }
-                        else
+                        finally
                         {
-                            if (statusRecord.PotentialIssue)
-                            {
-                                PotentialIssues.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
-                            }
-                            else
-                            {
-                                Data.Add(new FileStatusDisplay(statusRecord, FileCacheManager.Current));
-                            }
+                            Data.ResumeCollectionChangeNotification(true);
+                            PotentialIssues.ResumeCollectionChangeNotification(true);
+                        }
+
+                        foreach (var item in Data.Where(t => !String.IsNullOrEmpty(t.ContainingFile)))
+                        {
+                            item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile).FirstOrDefault());
+                        }
+
+                        foreach (var item in PotentialIssues.Where(t => !String.IsNullOrEmpty(t.ContainingFile)))
+                        {
+                            item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile).FirstOrDefault());
                         }
                     }
-                }
-
-                Data.ResumeCollectionChangeNotification(true);
-                PotentialIssues.ResumeCollectionChangeNotification(true);
-
-                foreach (var item in Data.Where(t => !String.IsNullOrEmpty(t.ContainingFile)))
-                {
-                    item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile).FirstOrDefault());
-                }
-
-                foreach (var item in PotentialIssues.Where(t => !String.IsNullOrEmpty(t.ContainingFile)))
-                {
-                    item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile).FirstOrDefault());
-                }
-
-            });
-
-            IsBusy = false;
+                });
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>

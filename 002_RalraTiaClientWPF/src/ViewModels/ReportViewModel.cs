@@ -314,7 +314,10 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 rptTable?.Delete(report.ReportID.ToString());
             });
-            Reports.Remove(report);
+            Application.Current.Dispatcher.Invoke(delegate
+            {
+                Reports.Remove(report);
+            });
         }
 
         public async Task DeleteProjectFromReports(Project project)

@@ -307,104 +307,110 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             IsBusy = true;
 
-            bool isValid = true;
+            try
+            {
+                bool isValid = true;
 
-            AddScenarioView newWindow;
-            if (string.IsNullOrEmpty(filename))
-            {
-                Logger.LogDebug($"Adding Scenario: Create Scenario View for {this.Project.Name}. No File Name");
-                newWindow = new AddScenarioView(this.Project);
-            }
-            else
-            {
-                Logger.LogDebug($"Adding Scenario: Create Scenario View for {this.Project.Name} with file name: {filename}");
-                newWindow = new AddScenarioView(this.Project, filename);
-            }
-            Logger.LogDebug("Adding Scenario: Prompt User for Scenario Details");
-            if (newWindow.ShowDialog() == true)
-            {
-                var vm = newWindow.ViewModel;
-
-                switch (vm.SourceType.ToLower())
+                AddScenarioView newWindow;
+                if (string.IsNullOrEmpty(filename))
                 {
-                    case "download":
-                        Logger.LogDebug($"Adding Scenario: Downloading Template - Awaiting Execution");
-                        await Task.Run(() =>
-                        {
-                            if (System.IO.File.Exists(vm.TargetFile))
+                    Logger.LogDebug($"Adding Scenario: Create Scenario View for {this.Project.Name}. No File Name");
+                    newWindow = new AddScenarioView(this.Project);
+                }
+                else
+                {
+                    Logger.LogDebug($"Adding Scenario: Create Scenario View for {this.Project.Name} with file name: {filename}");
+                    newWindow = new AddScenarioView(this.Project, filename);
+                }
+                Logger.LogDebug("Adding Scenario: Prompt User for Scenario Details");
+                if (newWindow.ShowDialog() == true)
+                {
+                    var vm = newWindow.ViewModel;
+
+                    switch (vm.SourceType.ToLower())
+                    {
+                        case "download":
+                            Logger.LogDebug($"Adding Scenario: Downloading Template - Awaiting Execution");
+                            await Task.Run(() =>
                             {
-                                if (MessageBox.Show($"Replace existing file {vm.TargetFile}?", "Confirm File Replace", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                if (System.IO.File.Exists(vm.TargetFile))
                                 {
-                                    Logger.LogDebug($"Adding Scenario: Downloading Template - Replacing \"{vm.SelectedCloudTemplate}\"");
-                                    isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, true);
+                                    if (MessageBox.Show($"Replace existing file {vm.TargetFile}?", "Confirm File Replace", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                    {
+                                        Logger.LogDebug($"Adding Scenario: Downloading Template - Replacing \"{vm.SelectedCloudTemplate}\"");
+                                        isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, true);
+                                    }
+                                    else
+                                    {
+                                        isValid = false;
+                                    }
                                 }
                                 else
                                 {
-                                    isValid = false;
-                                }
-                            }
-                            else
-                            {
 
-                                Logger.LogDebug($"Adding Scenario: Downloading Template - Adding \"{vm.SelectedCloudTemplate}\"");
-                                isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, false);
-                            }
-                        });
-                        Logger.LogDebug($"Adding Scenario: Downloading Template - Complete");
-                        StatusBarManager.Current.StatusMessage = $"Downloaded Template {vm.SelectedCloudTemplate}";
-                        break;
-                    case "copy":
-                        Logger.LogDebug($"Adding Scenario: Copy Existing Template - Awaiting Execution");
-                        await Task.Run(() =>
-                        {
-                            if (System.IO.File.Exists(vm.TargetFile))
+                                    Logger.LogDebug($"Adding Scenario: Downloading Template - Adding \"{vm.SelectedCloudTemplate}\"");
+                                    isValid = vm.blobStorage.DownloadFile($"xls/{vm.SelectedCloudTemplate}", vm.TargetFile, false);
+                                }
+                            });
+                            Logger.LogDebug($"Adding Scenario: Downloading Template - Complete");
+                            StatusBarManager.Current.StatusMessage = $"Downloaded Template {vm.SelectedCloudTemplate}";
+                            break;
+                        case "copy":
+                            Logger.LogDebug($"Adding Scenario: Copy Existing Template - Awaiting Execution");
+                            await Task.Run(() =>
                             {
-                                if (MessageBox.Show($"Replace existing file {vm.TargetFile}?", "Confirm File Replace", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                if (System.IO.File.Exists(vm.TargetFile))
                                 {
-                                    Logger.LogDebug($"Adding Scenario: Copy Template - Replacing \"{vm.SourceFile}\"");
-                                    System.IO.File.Copy(vm.SourceFile, vm.TargetFile, true);
+                                    if (MessageBox.Show($"Replace existing file {vm.TargetFile}?", "Confirm File Replace", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                    {
+                                        Logger.LogDebug($"Adding Scenario: Copy Template - Replacing \"{vm.SourceFile}\"");
+                                        System.IO.File.Copy(vm.SourceFile, vm.TargetFile, true);
+                                    }
+                                    else
+                                    {
+                                        isValid = false;
+                                    }
                                 }
                                 else
                                 {
-                                    isValid = false;
+
+                                    Logger.LogDebug($"Adding Scenario: Copy Template  - Adding \"{vm.SourceFile}\"");
+                                    System.IO.File.Copy(vm.SourceFile, vm.TargetFile);
                                 }
-                            }
-                            else
-                            {
+                            });
+                            StatusBarManager.Current.StatusMessage = $"Copied {vm.SourceFile} to {System.IO.Path.GetFileName(vm.TargetFile)}";
+                            break;
+                        case "select":
+                            break;
+                    }
 
-                                Logger.LogDebug($"Adding Scenario: Copy Template  - Adding \"{vm.SourceFile}\"");
-                                System.IO.File.Copy(vm.SourceFile, vm.TargetFile);
-                            }
-                        });
-                        StatusBarManager.Current.StatusMessage = $"Copied {vm.SourceFile} to {System.IO.Path.GetFileName(vm.TargetFile)}";
-                        break;
-                    case "select":
-                        break;
+                    if (isValid)
+                    {
+                        var mScenario = new Scenario() { ParentViewModel = this };
+                        mScenario.Author = ViewModelLocator.SettingsViewModel.UserName;
+                        mScenario.Name = vm.Name;
+                        mScenario.Description = vm.Description;
+                        mScenario.ExcelFile = vm.TargetFile;
+
+                        mScenario.ParentProject = this.Project;
+                        Logger.LogDebug($"Adding Scenario: Creating Database Entry");
+                        this.Scenarios.Add(mScenario);
+                        Logger.LogDebug($"Adding Scenario: Database Entry Complete for Scenario \"{mScenario.ScenarioID.ToString()}\"");
+                        Logger.LogDebug($"Adding Scenario: Updating Project");
+                        this.Project.UpdateProject(skipSave: true);
+                        Logger.LogDebug($"Adding Scenario: Updating Project - Complete");
+                    }
+
                 }
-
-                if (isValid)
+                else
                 {
-                    var mScenario = new Scenario() { ParentViewModel = this };
-                    mScenario.Author = ViewModelLocator.SettingsViewModel.UserName;
-                    mScenario.Name = vm.Name;
-                    mScenario.Description = vm.Description;
-                    mScenario.ExcelFile = vm.TargetFile;
-
-                    mScenario.ParentProject = this.Project;
-                    Logger.LogDebug($"Adding Scenario: Creating Database Entry");
-                    this.Scenarios.Add(mScenario);
-                    Logger.LogDebug($"Adding Scenario: Database Entry Complete for Scenario \"{mScenario.ScenarioID.ToString()}\"");
-                    Logger.LogDebug($"Adding Scenario: Updating Project");
-                    this.Project.UpdateProject(skipSave: true);
-                    Logger.LogDebug($"Adding Scenario: Updating Project - Complete");
+                    Logger.LogDebug("Adding Scenario: User Canceled");
                 }
-
             }
-            else
+            finally
             {
-                Logger.LogDebug("Adding Scenario: User Canceled");
+                IsBusy = false;
             }
-            IsBusy = false;
         }
 
     }

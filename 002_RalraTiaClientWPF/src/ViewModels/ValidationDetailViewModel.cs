@@ -55,52 +55,62 @@ namespace RalraTia.Client.WPF.ViewModels
                 Data.SuspendCollectionChangeNotification(); //stop collection from sending UI updates (faster for huge loads)
                 int rowCount = 0;
 
-                await Task.Run(() =>
+                try
                 {
-                    var fileStatus = fileTable.Query(t => t.DBObject == valResult.TableName && t.ScenarioID == scenarioID).AsPages().FirstOrDefault().Values.FirstOrDefault();
-
-                    if (fileStatus != null)
+                    await Task.Run(() =>
                     {
-                        ValidateInstructions = fileStatus.ValidateInstructions;
-                        string path = fileStatus.Directory + "/" + fileStatus.FileName;
+                        var fileStatus = fileTable.Query(t => t.DBObject == valResult.TableName && t.ScenarioID == scenarioID).AsPages().FirstOrDefault().Values.FirstOrDefault();
 
-                        if (storage.FileExists(path))
+                        if (fileStatus != null)
                         {
-                            //first record is the header.
-                            bool isHeader = true;
+                            ValidateInstructions = fileStatus.ValidateInstructions;
+                            string path = fileStatus.Directory + "/" + fileStatus.FileName;
 
-                            using (var details = storage.GetFile(path))
+                            if (storage.FileExists(path))
                             {
-                                while (!details.EndOfStream)
+                                //first record is the header.
+                                bool isHeader = true;
+
+                                using (var details = storage.GetFile(path))
                                 {
-
-                                    string line = details.ReadLine();
-                                    if (isHeader)
-                                    {
-                                        ReadFields(line);
-                                        isHeader = false;
-                                    }
-                                    else
+                                    while (!details.EndOfStream)
                                     {
 
-                                        Data.Add(ParseLine(line));
-                                        rowCount++;
+                                        string line = details.ReadLine();
+                                        if (isHeader)
+                                        {
+                                            ReadFields(line);
+                                            isHeader = false;
+                                        }
+                                        else
+                                        {
+
+                                            Data.Add(ParseLine(line));
+                                            rowCount++;
+                                        }
                                     }
                                 }
                             }
-                        }
 
-                        sw.Stop();
-                        Status = string.Format("Loaded {0} records in {1}", rowCount, sw.Elapsed);
-                    }
-                    else
-                    {
-                        sw.Stop();
-                        Status = "File details for " + valResult.TableName + " not found.";
-                    }
-                });
-                Data.ResumeCollectionChangeNotification(true); //activate UI updates from collection
-                IsBusy = false;
+                            sw.Stop();
+                            Status = string.Format("Loaded {0} records in {1}", rowCount, sw.Elapsed);
+                        }
+                        else
+                        {
+                            sw.Stop();
+                            Status = "File details for " + valResult.TableName + " not found.";
+                        }
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Status = "Loading details failed: " + ex.Message;
+                }
+                finally
+                {
+                    Data.ResumeCollectionChangeNotification(true); //activate UI updates from collection
+                    IsBusy = false;
+                }
             }
         }
 

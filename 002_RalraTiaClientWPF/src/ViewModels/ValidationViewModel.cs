@@ -58,12 +58,22 @@ namespace RalraTia.Client.WPF.ViewModels
                 return;
 
             IsBusy = true;
-            var list = blobStorage.GetFileNames("ValOut");
-            foreach (var file in list)
+            try
             {
-                await ProcessInput(file);
+                var list = blobStorage.GetFileNames("ValOut");
+                foreach (var file in list)
+                {
+                    await ProcessInput(file);
+                }
             }
-            IsBusy = false;
+            catch (Exception ex)
+            {
+                StatusBarManager.Current.StatusMessage = $"Failed to load validation results: {ex.Message}";
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         public bool IsBusy { get => _IsBusy; set { if (value != _IsBusy) { _IsBusy = value; this.OnPropertyChanged(b => b.IsBusy); } } }
@@ -140,7 +150,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 }
                 catch (Exception)
                 {
-
+                    StatusBarManager.Current.StatusMessage = $"Failed to load {fileName}";
                 }
             });
             target.ResumeCollectionChangeNotification(true); //activate UI updates from collection

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading.Tasks;
 using RalraTia.Client.WPF.Models;
 using RalraTia.Client.WPF.ViewModels;
 using RalraTia.Model;
@@ -143,6 +144,36 @@ namespace RalraTia.Windows.Tests.Client.Reports
 
             vm.ReportStatus = StatusType.Completed;
             Assert.True(vm.CMDViewReports.CanExecute(null));
+            Assert.Equal(1, changes);
+        }
+
+        [Fact]
+        public void ViewReportsMakesAReportFolderThatWasNeverMade()
+        {
+            var vm = new DistributionPrepManager().DistributionPrepVM;
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Reports");
+            vm._ReportTargetDirectory = folder;
+
+            // The folder then opens through the shell, which has nothing to open it with here.
+            Record.Exception(() => vm.CMDViewReports.Execute(null));
+
+            Assert.True(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public async Task AlertListThatFailsToLoadGoesIdle()
+        {
+            // AlertsViewModel's constructor asks WPF whether it runs in the designer.
+            var vm = (AlertsViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(AlertsViewModel));
+            vm.Alerts = new RalraTia.Client.WPF.SmartCollection<AlertRecord>();
+
+            // Signed out, the Alerts table cannot be queried.
+            await Assert.ThrowsAnyAsync<Exception>(() => vm.LoadDistributionPrepDataAsync(Guid.NewGuid().ToString()));
+
+            Assert.False(vm.IsBusy);
+            int changes = 0;
+            vm.Alerts.CollectionChanged += (s, e) => changes++;
+            vm.Alerts.Add(new AlertRecord());
             Assert.Equal(1, changes);
         }
     }

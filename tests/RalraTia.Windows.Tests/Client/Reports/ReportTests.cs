@@ -160,5 +160,27 @@ namespace RalraTia.Windows.Tests.Client.Reports
             Assert.Equal(new object[] { "South", "L2", 0d, DBNull.Value }, table.Rows[1].ItemArray);
             Assert.Equal(0, report.LoadFileIntoDataTable(file + ".missing", table));
         }
+
+        [Fact]
+        public async Task DownloadThatFailsFreesTheDownloadCommand()
+        {
+            RalraTia.Core.Config.Current.UserConnectionString = "UseDevelopmentStorage=true";
+            var vm = (ReportProcesserViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ReportProcesserViewModel));
+            vm.AvailableReports = new SmartCollection<string> { "Lanes.csv" };
+            var target = typeof(SettingsViewModel).GetField("_ReportTargetDirectory", BindingFlags.NonPublic | BindingFlags.Instance);
+            var before = target.GetValue(ViewModelLocator.SettingsViewModel);
+            target.SetValue(ViewModelLocator.SettingsViewModel, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+            try
+            {
+                var download = typeof(ReportProcesserViewModel).GetMethod("OnCMDDownloadReports", BindingFlags.NonPublic | BindingFlags.Instance);
+                await Assert.ThrowsAsync<DirectoryNotFoundException>(() => (Task)download.Invoke(vm, null));
+            }
+            finally
+            {
+                target.SetValue(ViewModelLocator.SettingsViewModel, before);
+            }
+
+            Assert.False(vm.IsBusy);
+        }
     }
 }

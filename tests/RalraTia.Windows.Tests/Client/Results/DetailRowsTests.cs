@@ -43,8 +43,10 @@ namespace RalraTia.Windows.Tests.Client.Results
         public async Task MissingFileFailsTheLoad()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
-            var ex = await Assert.ThrowsAsync<Exception>(() => Detail(null).LoadFromLocal(file));
+            var vm = Detail(null);
+            var ex = await Assert.ThrowsAsync<Exception>(() => vm.LoadFromLocal(file));
             Assert.Equal("Local file " + file + " was not found.", ex.Message);
+            Assert.False(vm.IsBusy);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using RalraTia.Client.WPF.Models;
 using RalraTia.Client.WPF.ViewModels;
 using RalraTia.Model.Entities.Account;
@@ -45,6 +46,23 @@ namespace RalraTia.Windows.Tests.Client.Results
             Assert.Equal(Path.Combine("Data", scenario, "OptIn", "demand.txt"), vm.OptInData.Single(r => r.TableName == "demand").FilePath);
             Assert.Equal(Path.Combine("Data", scenario, "OptOut", "flows.txt"), flows.FilePath);
             Assert.Equal(Path.Combine(@".\..\Opt\OptOut", scenario, "flows.csv"), flows.CSVFilePath);
+        }
+
+        [Fact]
+        public async Task FailedTableQueryLeavesTheWindowIdle()
+        {
+            // Signed out, the Files table cannot be queried.
+            var vm = new OptimizerViewModel();
+            typeof(OptimizerViewModel).GetField("_ScenarioId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, Guid.NewGuid().ToString());
+            var load = typeof(OptimizerViewModel).GetMethod("LoadData", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => (Task)load.Invoke(vm, null));
+
+            Assert.False(vm.IsBusy);
+            int changes = 0;
+            vm.OptInData.CollectionChanged += (s, e) => changes++;
+            vm.OptInData.Add(new OptResult(vm));
+            Assert.Equal(1, changes);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Security.Cryptography;
 using System.Text;
 using RalraTia.Client.WPF.Models;
@@ -58,6 +60,23 @@ namespace RalraTia.Windows.Tests.Client.Results
             Assert.True(vm.HasPotentialIssues);
             vm.PotentialIssues.Clear();
             Assert.False(vm.HasPotentialIssues);
+        }
+
+        [Fact]
+        public async Task FailedStatusQueryLeavesTheSummaryIdle()
+        {
+            // Signed out, the Files table cannot be queried.
+            var vm = new ReportSummaryViewModel();
+            typeof(ReportSummaryViewModel).GetField("_ScenarioID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, Guid.NewGuid().ToString());
+            var load = typeof(ReportSummaryViewModel).GetMethod("LoadData", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => (Task)load.Invoke(vm, null));
+
+            Assert.False(vm.IsBusy);
+            int changes = 0;
+            vm.Data.CollectionChanged += (s, e) => changes++;
+            vm.Data.Add(new FileStatusDisplay((FileCacheManager)null));
+            Assert.Equal(1, changes);
         }
     }
 }

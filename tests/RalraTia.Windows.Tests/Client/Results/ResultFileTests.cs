@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Azure.Storage.Blobs;
 using RalraTia.Client.WPF.Models;
 using RalraTia.Client.WPF.ViewModels;
+using RalraTia.Client.WPF;
 using RalraTia.Core;
+using RalraTia.Model.Entities.Account;
 using Xunit;
 
 namespace RalraTia.Windows.Tests.Client.Results
@@ -26,6 +30,14 @@ namespace RalraTia.Windows.Tests.Client.Results
             foreach (var (name, text) in files)
                 container.UploadBlob(name, BinaryData.FromString(text));
             return scenario;
+        }
+
+        /// <summary>Status bar messages set while the returned list is kept.</summary>
+        private static List<string> StatusMessages()
+        {
+            var messages = new List<string>();
+            StatusBarManager.Current.PropertyChanged += (s, e) => { if (e.PropertyName == "StatusMessage") lock (messages) messages.Add(StatusBarManager.Current.StatusMessage); };
+            return messages;
         }
 
         /// <summary>What the ScenarioID setter does besides the title, which needs the main window's project list.</summary>
@@ -87,6 +99,80 @@ namespace RalraTia.Windows.Tests.Client.Results
             Assert.Equal(new[] { "result", "extra" }, vm.ResultingLanes.Select(r => r.TableName));
             Assert.Equal(System.IO.Path.Combine(@".\..\LaneGen", scenario, "extra.csv"), vm.ResultingLanes[1].FilePath);
             Assert.False(vm.IsBusy);
+        }
+
+        [Fact]
+        public async Task UnreadValidationFileIsReported()
+        {
+            var vm = new ValidationViewModel();
+            Open(vm, "_ScenarioID", Upload(("ValOut/other.csv", "id\n")));
+            var messages = StatusMessages();
+
+            await vm.ProcessInput("ValOut/validation1.csv");
+
+            lock (messages) Assert.Contains("Failed to load ValOut/validation1.csv", messages);
+        }
+
+        [Fact]
+        public async Task LaneGenerationLineThatFailsLeavesTheListIdle()
+        {
+            var vm = new LaneGenViewModel();
+            Open(vm, "_scenario", Upload(("LaneGenOut/lanegen1.csv", "id|table_name|description|total_elements\nx|direct|Direct lanes|40\n")));
+
+            await Assert.ThrowsAsync<FormatException>(() => vm.ProcessInput("LaneGenOut/lanegen1.csv"));
+
+            Assert.False(vm.IsBusy);
+            int changes = 0;
+            vm.DirectLanes.CollectionChanged += (s, e) => changes++;
+            vm.DirectLanes.Add(new LaneGenResult(vm));
+            Assert.Equal(1, changes);
+        }
+
+        /// <summary>
+        /// A detail window made without its constructor, which looks the scenario name up in the main window's project
+        /// list; its load is started here instead.
+        /// </summary>
+        private static T Detail<T>(string scenario, string resultProperty, object result)
+        {
+            var vm = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(T).GetField("storage", Private).SetValue(vm, new RalraTia.Core.Azure.BlobStorage(Config.Current) { ContainerName = scenario });
+            typeof(T).GetProperty(resultProperty, Private).SetValue(vm, result);
+            typeof(T).GetProperty("Fields").SetValue(vm, new Dictionary<int, string>());
+            typeof(T).GetProperty("Data").SetValue(vm, new SmartCollection<MyDataRow>());
+            return vm;
+        }
+
+        private static Task Load(object vm) => (Task)vm.GetType().GetMethod("LoadData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
+
+        [Fact]
+        public async Task LaneGenerationDetailThatFailsShowsWhyAndGoesIdle()
+        {
+            var scenario = Upload(("LaneGenOut/Detail/direct.csv", "origin|dest\nNYC\n"));
+            var list = new LaneGenViewModel();
+            Open(list, "_scenario", scenario);
+            var vm = Detail<LaneGenDetailViewModel>(scenario, "laneGenResult", new LaneGenResult(list) { TableName = "direct" });
+
+            await Load(vm);
+
+            Assert.False(vm.IsBusy);
+            Assert.StartsWith("Loading details failed", vm.Status);
+        }
+
+        [Fact]
+        public async Task ValidationDetailThatFailsShowsWhyAndGoesIdle()
+        {
+            var scenario = Upload(("ValOut/Detail/lanes.csv", "origin|dest\nNYC|Austin|extra\n"));
+            var table = new FileStatusTable("UseDevelopmentStorage=true");
+            table.Upsert(new FileStatusRecord { ScenarioID = scenario, DBObject = "lanes", Directory = "ValOut/Detail", FileName = "lanes.csv", LastUpdated = DateTime.UtcNow });
+            var vm = Detail<ValidationDetailViewModel>(scenario, "valResult", new ValidationResult(null) { TableName = "lanes" });
+            typeof(ValidationDetailViewModel).GetField("fileTable", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, table);
+            typeof(ValidationDetailViewModel).GetField("scenarioID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, scenario);
+
+            await Load(vm);
+
+            Assert.False(vm.IsBusy);
+            Assert.StartsWith("Loading details failed", vm.Status);
         }
     }
 }
