@@ -51,7 +51,11 @@ namespace RalraTia.Client.WPF.Models
 
         private void Worker_DoWork(object? sender, DoWorkEventArgs e)
         {
-            FileStatusDisplay? file = requestedFiles.Dequeue();
+            FileStatusDisplay? file;
+            lock (syncObj)
+            {
+                file = requestedFiles.Dequeue();
+            }
 
             if (file != null)
             {
@@ -172,7 +176,10 @@ namespace RalraTia.Client.WPF.Models
         public void QueueCacheFile(FileStatusDisplay? file)
         {
             file.FreshlyDownloaded = false;
-            requestedFiles.Enqueue(file);
+            lock (syncObj)
+            {
+                requestedFiles.Enqueue(file);
+            }
             ProcessQueue();
         }
 
@@ -212,7 +219,7 @@ namespace RalraTia.Client.WPF.Models
             }
             try
             {
-                BlobStorage storage = new BlobStorage(MyConfig, MyConfig.UserBlobEndPoint)
+                BlobStorage storage = new BlobStorage(MyConfig)
                 {
                     ContainerName = file.ScenarioID
                 };
@@ -226,7 +233,7 @@ namespace RalraTia.Client.WPF.Models
                     {
                         foreach (ZipArchiveEntry entry in zip.Entries.Where(t => string.IsNullOrEmpty(t.Name) == false))
                         {
-                            string fullpath = Path.Combine(destination, entry.Name);
+                            string fullpath = Path.Combine(destination, entry.FullName);
                             if (File.Exists(fullpath))
                             {
                                 File.Delete(fullpath);
@@ -256,34 +263,14 @@ namespace RalraTia.Client.WPF.Models
             {
                 ZipFiles.SuspendCollectionChangeNotification();
                 Files.SuspendCollectionChangeNotification();
-                if (string.IsNullOrEmpty(scenarioID))
+                try
                 {
-                    // get all the records
-                    Files.Clear();
-                    ZipFiles.Clear();
-                    foreach (var page in fs.Query(t => true).AsPages())
+                    if (string.IsNullOrEmpty(scenarioID))
                     {
-                        foreach (FileStatusRecord record in page.Values)
-                        {
-                            if (record.IsZipFile)
-                            {
-                                ZipFiles.Add(new FileStatusDisplay(record, this));
-                            }
-                            else
-                            {
-                                Files.Add(new FileStatusDisplay(record, this));
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    if (!stage.HasValue)
-                    {
-                        // delete the cached records for this scenario
-                        DeleteScenarioRecords(scenarioID);
-                        // get all the records for this scenario
-                        foreach (var page in fs.Query(t => t.ScenarioID == scenarioID).AsPages())
+                        // get all the records
+                        Files.Clear();
+                        ZipFiles.Clear();
+                        foreach (var page in fs.Query(t => true).AsPages())
                         {
                             foreach (FileStatusRecord record in page.Values)
                             {
@@ -300,29 +287,56 @@ namespace RalraTia.Client.WPF.Models
                     }
                     else
                     {
-                        DeleteScenarioRecords(scenarioID);
-                        foreach (var page in fs.Query(t => t.ScenarioID == scenarioID && t.RelatedTask == stage.ToString()).AsPages())
+                        if (!stage.HasValue)
                         {
-                            foreach (FileStatusRecord record in page.Values)
+                            // delete the cached records for this scenario
+                            DeleteScenarioRecords(scenarioID);
+                            // get all the records for this scenario
+                            foreach (var page in fs.Query(t => t.ScenarioID == scenarioID).AsPages())
                             {
-                                if (record.IsZipFile)
+                                foreach (FileStatusRecord record in page.Values)
                                 {
-                                    ZipFiles.Add(new FileStatusDisplay(record, this));
+                                    if (record.IsZipFile)
+                                    {
+                                        ZipFiles.Add(new FileStatusDisplay(record, this));
+                                    }
+                                    else
+                                    {
+                                        Files.Add(new FileStatusDisplay(record, this));
+                                    }
                                 }
-                                else
+                            }
+                        }
+                        else
+                        {
+                            DeleteScenarioRecords(scenarioID);
+                            foreach (var page in fs.Query(t => t.ScenarioID == scenarioID && t.RelatedTask == stage.ToString()).AsPages())
+                            {
+                                foreach (FileStatusRecord record in page.Values)
                                 {
-                                    Files.Add(new FileStatusDisplay(record, this));
+                                    if (record.IsZipFile)
+                                    {
+                                        ZipFiles.Add(new FileStatusDisplay(record, this));
+                                    }
+                                    else
+                                    {
+                                        Files.Add(new FileStatusDisplay(record, this));
+                                    }
                                 }
                             }
                         }
                     }
+                    // organize by files by zip file
+                    foreach (var item in Files.Where(t => !string.IsNullOrEmpty(t.ContainingFile)))
+                    {
+                        item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile && t.ScenarioID == item.ScenarioID).FirstOrDefault());
+                    }
                 }
-                // organize by files by zip file
-                foreach (var item in Files.Where(t => !string.IsNullOrEmpty(t.ContainingFile)))
+                finally
                 {
-                    item.SetParent(ZipFiles.Where(t => t.FileName == item.ContainingFile && t.ScenarioID == item.ScenarioID).FirstOrDefault());
+                    Files.ResumeCollectionChangeNotification(true);
+                    ZipFiles.ResumeCollectionChangeNotification(true);
                 }
-                Files.ResumeCollectionChangeNotification(true);
             });
         }
 

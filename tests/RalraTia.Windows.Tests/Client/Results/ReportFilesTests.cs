@@ -1,9 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using Azure.Storage.Blobs;
 using RalraTia.Client.WPF.Models;
 using RalraTia.Client.WPF.ViewModels;
+using RalraTia.Core;
+using RalraTia.Model.Entities.Account;
+using RalraTia.Windows.Tests.Client.Reports;
 using Xunit;
 
 namespace RalraTia.Windows.Tests.Client.Results
@@ -11,10 +20,17 @@ namespace RalraTia.Windows.Tests.Client.Results
     /// <summary>
     /// The report summary's files: a cached copy counts as downloaded only when it is whole and matches the cloud
     /// checksum (otherwise the cache fetches it again), a file inside a zip follows its zip, and the potential issues
-    /// list is flagged when its files hold records.
+    /// list is flagged when its files hold records. The file cache (Azurite) loads a scenario's file records into its
+    /// lists and fetches a zip again over the files it unpacked before.
     /// </summary>
     public class ReportFilesTests
     {
+        public ReportFilesTests()
+        {
+            ReportTests.SettingsWithoutRegistry();
+            Config.Current.UserConnectionString = "UseDevelopmentStorage=true";
+        }
+
         private static string Md5(string text) => Convert.ToBase64String(MD5.HashData(Encoding.UTF8.GetBytes(text)));
 
         [Theory]
@@ -58,6 +74,50 @@ namespace RalraTia.Windows.Tests.Client.Results
             Assert.True(vm.HasPotentialIssues);
             vm.PotentialIssues.Clear();
             Assert.False(vm.HasPotentialIssues);
+        }
+    
+        [Fact]
+        public async Task LoadedFileRecordsReachTheViewsOfBothLists()
+        {
+            var scenario = Guid.NewGuid().ToString();
+            var table = new FileStatusTable("UseDevelopmentStorage=true");
+            var updated = DateTime.UtcNow;
+            table.Upsert(new FileStatusRecord { ScenarioID = scenario, Directory = "Report", FileName = "Report.zip", IsZipFile = true, LastUpdated = updated });
+            table.Upsert(new FileStatusRecord { ScenarioID = scenario, Directory = "Report", FileName = "Lanes.csv", ContainingFile = "Report.zip", LastUpdated = updated });
+            var manager = new FileCacheManager();
+            var changes = new List<string>();
+            manager.Files.CollectionChanged += (s, e) => changes.Add("Files " + e.Action);
+            manager.ZipFiles.CollectionChanged += (s, e) => changes.Add("ZipFiles " + e.Action);
+
+            await manager.LoadFileStatusRecords(scenario);
+
+            Assert.Equal("Report.zip", manager.ZipFiles.Single().FileName);
+            Assert.Same(manager.ZipFiles.Single(), manager.Files.Single().Parent);
+            Assert.Equal(new[] { "Files Reset", "ZipFiles Reset" }, changes.Order());
+        }
+
+        [Fact]
+        public async Task ZipFetchedAgainReplacesTheFilesInItsFolders()
+        {
+            var scenario = Guid.NewGuid().ToString();
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("Lanes/Lanes.csv").Open()))
+                writer.Write("new");
+            zip.Position = 0;
+            var container = new BlobContainerClient(Config.Current.UserConnectionString, scenario);
+            container.CreateIfNotExists();
+            container.UploadBlob("Report/Report.zip", zip);
+            var folder = Directory.CreateTempSubdirectory("ralratia-zip").FullName;
+            Directory.CreateDirectory(Path.Combine(folder, "Lanes"));
+            File.WriteAllText(Path.Combine(folder, "Lanes", "Lanes.csv"), "old");
+            var file = new FileStatusDisplay((FileCacheManager)null)
+            {
+                ScenarioID = scenario, Directory = "Report", FileName = "Report.zip", FilePath = Path.Combine(folder, "Report.zip"), IsZip = true,
+            };
+
+            Assert.True(await new FileCacheManager().CacheFile(file));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "Lanes", "Lanes.csv")));
         }
     }
 }
