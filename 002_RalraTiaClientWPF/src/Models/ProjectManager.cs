@@ -335,12 +335,16 @@ namespace RalraTia.Client.WPF.Models
                     item.UpdateProject(true);
                     VerifyDirectory(item.Name);
                 }
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e, "ProjectManager.LoadFromCloud()");
+            }
+            finally
+            {
                 WatchForChanges();
                 ListenToModerator();
                 disableSave = false;
-            }
-            catch (Exception)
-            {
             }
         }
 
