@@ -79,9 +79,9 @@ namespace RalraTia.Client.WPF.Models
                 }
             }
             catch (Exception ex)
-            { string.Format($"Error on {i} Message: {ex.Message}"); }
-
-            target.ResumeCollectionChangeNotification(withNotify: true);
+            { throw new Exception($"Error on {i} Message: {ex.Message}", ex); }
+            finally
+            { target.ResumeCollectionChangeNotification(withNotify: true); }
             return i;
         }
 
@@ -135,7 +135,7 @@ namespace RalraTia.Client.WPF.Models
                 }
             }
             catch (Exception ex)
-            { string.Format($"Error on {i} Message: {ex.Message}"); }
+            { throw new Exception($"Error on {i} Message: {ex.Message}", ex); }
             return output;
         }
 

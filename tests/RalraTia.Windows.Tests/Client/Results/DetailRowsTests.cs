@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using RalraTia.Client.WPF;
 using RalraTia.Client.WPF.Models;
 using RalraTia.Client.WPF.ViewModels;
 using Xunit;
@@ -11,7 +12,8 @@ namespace RalraTia.Windows.Tests.Client.Results
 {
     /// <summary>
     /// The detail window: a downloaded data file is read into rows keyed by its field names, which come from the
-    /// file's first line or, for optimizer tables, from the field list of the file's record.
+    /// file's first line or, for optimizer tables, from the field list of the file's record. A row short of the
+    /// field names fails the load.
     /// </summary>
     public class DetailRowsTests
     {
@@ -45,6 +47,31 @@ namespace RalraTia.Windows.Tests.Client.Results
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
             var ex = await Assert.ThrowsAsync<Exception>(() => Detail(null).LoadFromLocal(file));
             Assert.Equal("Local file " + file + " was not found.", ex.Message);
+        }
+    
+        private static string ShortRowFile()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, "order_id,ship_to\n1,North\n2\n");
+            return file;
+        }
+
+        [Fact]
+        public async Task ShortRowFailsTheLoad()
+        {
+            var ex = await Assert.ThrowsAsync<Exception>(() => Detail(null).LoadFromLocal(ShortRowFile()));
+            Assert.StartsWith("Error on 2 ", ex.Message);
+        }
+
+        [Fact]
+        public void ShortRowFailsTheLoadIntoACollection()
+        {
+            var target = new SmartCollection<MyDataRow>();
+            var resets = 0;
+            target.CollectionChanged += (s, e) => resets++;
+
+            Assert.Throws<Exception>(() => new MyDataRowLoader(Guid.NewGuid().ToString()).ProcessLocalFile(ShortRowFile(), target));
+            Assert.Equal(1, resets);
         }
     }
 }
