@@ -293,21 +293,27 @@ namespace RalraTia.Client.WPF.Models
         private async Task OnCMDOpenInExcel()
         {
             FileDownloading = true;
-            await DownloadFile();
-            if (IsExcelFile)
+            try
             {
-                Process.Start(new ProcessStartInfo(this.FilePath) { UseShellExecute = true });
+                await DownloadFile();
+                if (IsExcelFile)
+                {
+                    Process.Start(new ProcessStartInfo(this.FilePath) { UseShellExecute = true });
+                }
+                else if (!string.IsNullOrEmpty(this.FieldTypes))
+                {
+                    FileDownloading = true;
+                    BusyMessage = "Converting";
+                    var converter = new XlsxConversion();
+                    converter.CreateDataTypeFromPostgres(this.FieldTypes.Split(this.Delimiter.ToCharArray()).ToList());
+                    var exp = await converter.CSVToXlsxStream(this.FilePath, null);
+                    if (exp != null) { Process.Start(new ProcessStartInfo(exp) { UseShellExecute = true }); }
+                }
             }
-            else if (!string.IsNullOrEmpty(this.FieldTypes))
+            finally
             {
-                FileDownloading = true;
-                BusyMessage = "Converting";
-                var converter = new XlsxConversion();
-                converter.CreateDataTypeFromPostgres(this.FieldTypes.Split(this.Delimiter.ToCharArray()).ToList());
-                var exp = await converter.CSVToXlsxStream(this.FilePath, null);
-                if (exp != null) { Process.Start(new ProcessStartInfo(exp) { UseShellExecute = true }); }
+                FileDownloading = false;
             }
-            FileDownloading = false;
         }
 
         AsyncRelayCommand _CMDSaveAs;
@@ -324,7 +330,14 @@ namespace RalraTia.Client.WPF.Models
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 await DownloadFile();
-                File.Copy(this.FilePath, dialog.FileName, true);
+                if (File.Exists(this.FilePath))
+                {
+                    File.Copy(this.FilePath, dialog.FileName, true);
+                }
+                else
+                {
+                    MessageBox.Show("The file '" + this.FileName + "' is not available.", "File Not Found");
+                }
             }
         }
     }

@@ -196,19 +196,24 @@ namespace RalraTia.Client.WPF.Models
         private async Task OnCMDOpenInExcel()
         {
             IsRowBusy = true;
-
-            _DownloadFile();
-            if (!String.IsNullOrEmpty(FieldTypes))
+            try
             {
-                XlsxConversion conv = new();
-                conv.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
-                string outname = await conv.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
-                if (outname != null)
+                _DownloadFile();
+                if (!String.IsNullOrEmpty(FieldTypes))
                 {
-                    Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
+                    XlsxConversion conv = new();
+                    conv.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
+                    string outname = await conv.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
+                    if (outname != null)
+                    {
+                        Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
+                    }
                 }
             }
-            IsRowBusy = false;
+            finally
+            {
+                IsRowBusy = false;
+            }
         }
 
         private RelayCommand _CMDSaveAs;
@@ -233,7 +238,14 @@ namespace RalraTia.Client.WPF.Models
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 _DownloadFile();
-                File.Copy(FilePath, saveFileDialog.FileName, true);
+                if (File.Exists(FilePath))
+                {
+                    File.Copy(FilePath, saveFileDialog.FileName, true);
+                }
+                else
+                {
+                    MessageBox.Show("The file '" + Path.GetFileName(FilePath) + "' is not available.", "File Not Found");
+                }
             }
         }
     }

@@ -134,19 +134,24 @@ namespace RalraTia.Client.WPF.Models
         private async Task OnCMDOpenInExcel()
         {
             IsRowBusy = true;
-
-            _ConvertTxtToCSV();
-            if (!string.IsNullOrEmpty(FieldTypes))
+            try
             {
-                XlsxConversion conv = new XlsxConversion();
-                conv.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
-                string outname = await conv.CSVToXlsx(CSVFilePath);
-                if (outname != null)
+                _ConvertTxtToCSV();
+                if (!string.IsNullOrEmpty(FieldTypes))
                 {
-                    Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
+                    XlsxConversion conv = new XlsxConversion();
+                    conv.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
+                    string outname = await conv.CSVToXlsx(CSVFilePath);
+                    if (outname != null)
+                    {
+                        Process.Start(new ProcessStartInfo(outname) { UseShellExecute = true });
+                    }
                 }
             }
-            IsRowBusy = false;
+            finally
+            {
+                IsRowBusy = false;
+            }
         }
 
         private RelayCommand _CMDSaveAs;
@@ -171,7 +176,14 @@ namespace RalraTia.Client.WPF.Models
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 _ConvertTxtToCSV();
-                File.Copy(CSVFilePath, saveFileDialog.FileName, true);
+                if (File.Exists(CSVFilePath))
+                {
+                    File.Copy(CSVFilePath, saveFileDialog.FileName, true);
+                }
+                else
+                {
+                    MessageBox.Show("The file '" + Path.GetFileName(CSVFilePath) + "' is not available.", "File Not Found");
+                }
             }
         }
   

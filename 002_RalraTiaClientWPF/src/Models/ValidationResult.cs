@@ -208,18 +208,24 @@ namespace RalraTia.Client.WPF.Models
 		private async Task OnCMDOpenInExcel()
 		{
 			IsRowBusy = true;
-			_DownloadFile();
-			if (!string.IsNullOrEmpty(FieldTypes))
+			try
 			{
-				XlsxConversion xlsConverter = new XlsxConversion();
-				xlsConverter.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
-				var xlsFile = await xlsConverter.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
-				if (xlsFile != null)
+				_DownloadFile();
+				if (!string.IsNullOrEmpty(FieldTypes))
 				{
-					Process.Start(new ProcessStartInfo(xlsFile) { UseShellExecute = true });
+					XlsxConversion xlsConverter = new XlsxConversion();
+					xlsConverter.CreateDataTypeFromPostgres(FieldTypes.Split(Delimiter.ToCharArray()).ToList());
+					var xlsFile = await xlsConverter.CSVToXlsx(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FilePath));
+					if (xlsFile != null)
+					{
+						Process.Start(new ProcessStartInfo(xlsFile) { UseShellExecute = true });
+					}
 				}
 			}
-			IsRowBusy = false;
+			finally
+			{
+				IsRowBusy = false;
+			}
 		}
 
 		//Command for SaveAs
@@ -243,7 +249,14 @@ namespace RalraTia.Client.WPF.Models
 			{
 				//make sure the file is current
 				_DownloadFile();
-				System.IO.File.Copy(FilePath, dlg.FileName, true);
+				if (System.IO.File.Exists(FilePath))
+				{
+					System.IO.File.Copy(FilePath, dlg.FileName, true);
+				}
+				else
+				{
+					System.Windows.Forms.MessageBox.Show("The file '" + Path.GetFileName(FilePath) + "' is not available.", "File Not Found");
+				}
 			}
 		}
 
