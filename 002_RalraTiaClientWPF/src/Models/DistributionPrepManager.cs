@@ -126,7 +126,14 @@ namespace RalraTia.Client.WPF.Models
 			{
 				if (_distributionPrepTable == null)
 				{
-					_distributionPrepTable = new DistributionPrepTable(Core.Config.Current.UserTableEndpoint, Core.Config.Current.TokenCredential as TokenCredential);
+					if (Core.Config.Current.TokenCredential is TokenCredential token)
+					{
+						_distributionPrepTable = new DistributionPrepTable(Core.Config.Current.UserTableEndpoint, token);
+					}
+					else
+					{
+						_distributionPrepTable = new DistributionPrepTable(Core.Config.Current.UserConnectionString);
+					}
 				}
 
 				return _distributionPrepTable;

@@ -484,7 +484,15 @@ namespace RalraTia.Client.WPF.Models
                     Directory.Delete(_folderPath, true);
                 }
 
-                ScenarioTable _myScenarioTable = new ScenarioTable(RalraTia.Core.Config.Current.UserTableEndpoint, RalraTia.Core.Config.Current.TokenCredential as Azure.Core.TokenCredential);
+                ScenarioTable _myScenarioTable;
+                if (Config.Current.TokenCredential is Azure.Core.TokenCredential _scenarioTokencred)
+                {
+                    _myScenarioTable = new ScenarioTable(Config.Current.UserTableEndpoint, _scenarioTokencred);
+                }
+                else
+                {
+                    _myScenarioTable = new ScenarioTable(Config.Current.UserConnectionString);
+                }
                 _myScenarioTable.Delete(ScenarioID.ToString());
                 this.Logger.LogDebug($"Successfully Deleted Resources for Scenario \"{ScenarioID.ToString()}\".");
                 StatusBarManager.Current.StatusMessage = $"Resources for {Name} deleted.";
