@@ -184,6 +184,8 @@ namespace RalraTia.Client.WPF.Models
 
             this.OnPropertyChanged(t => t.Name);
             this.OnPropertyChanged(t => t.Value);
+            this.OnPropertyChanged(t => t.Description);
+            this.OnPropertyChanged(t => t.UserEditable);
             this.OnPropertyChanged(t => t.Level);
             this.OnPropertyChanged(t => t.AllowDelete);
             this.OnPropertyChanged(t => t.ParamType);
