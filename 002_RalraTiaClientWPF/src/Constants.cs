@@ -34,8 +34,8 @@ namespace RalraTia.Client.WPF
 
         public const string CALLBACK_OBJECTIVE_IDENTIFIER = "LPOBJX";
 
-        public const string FORMAT_DATE_TIME = "dd-MMM-yyyy hh:mm:ss";
-        public const string FORMAT_TIME = "hh:mm:ss";
+        public const string FORMAT_DATE_TIME = "dd-MMM-yyyy HH:mm:ss";
+        public const string FORMAT_TIME = "HH:mm:ss";
         public const string FORMAT_MINUTES = "00:mm:ss";
         /// <summary>
         /// Grouped with two decimals in the current culture; for example 1234.5 gives 1,234.50

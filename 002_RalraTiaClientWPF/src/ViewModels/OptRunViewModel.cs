@@ -385,7 +385,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         public string StartTime
         {
-            get => StartTimeValue.ToString("dd-MMM-yyyy hh:mm:ss");
+            get => StartTimeValue.ToString("dd-MMM-yyyy HH:mm:ss");
         }
 
         private DateTime StartTimeValue
@@ -404,7 +404,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
         public string CurrentTime
         {
-            get => CurrentTimeValue.ToString("dd-MMM-yyyy hh:mm:ss");
+            get => CurrentTimeValue.ToString("dd-MMM-yyyy HH:mm:ss");
         }
 
         private DateTime CurrentTimeValue
