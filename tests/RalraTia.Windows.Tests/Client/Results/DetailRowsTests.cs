@@ -50,7 +50,7 @@ namespace RalraTia.Windows.Tests.Client.Results
             Assert.Equal("Local file " + file + " was not found.", ex.Message);
             Assert.False(vm.IsBusy);
         }
-    
+
         private static string ShortRowFile()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
