@@ -242,7 +242,7 @@ namespace RalraTia.Client.WPF.Models
 				}
 			});
 
-			SaveDistributionPrepRecord();
+			SaveDistributionPrepRecord().ContinueWith(t => Logger.LogError(t.Exception, "Error saving distribution prep record"), TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		/// <summary>

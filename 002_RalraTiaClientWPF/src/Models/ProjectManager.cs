@@ -361,13 +361,13 @@ namespace RalraTia.Client.WPF.Models
                 int scenarioCount = 0;
                 try
                 {
-                    foreach (Project item in Projects)
+                    foreach (Project item in Projects.ToList())
                     {
                         Logger.LogDebug("Saving To Cloud - Updating Project \"" + item.ProjectID.ToString() + "\"");
                         ProjTable.Upsert(item.ToProjectItem());
                         projCount++;
 
-                        foreach (Scenario s in item.Scenarios)
+                        foreach (Scenario s in item.Scenarios.ToList())
                         {
                             Logger.LogDebug("Saving To Cloud - Updating Scenario \"" + s.ScenarioID.ToString() + "\"");
                             ScenarioTable.Upsert(s.ToScenarioItem());

@@ -280,8 +280,9 @@ namespace RalraTia.Client.WPF.Models
 				var stageInt = fields[i++];
 				vr.ValidationStage = fields[i++];
 			}
-			catch
+			catch (Exception ex)
 			{
+				throw new FormatException($"Invalid validation line '{input}'", ex);
 			}
 			finally
 			{

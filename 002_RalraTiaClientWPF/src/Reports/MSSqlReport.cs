@@ -141,7 +141,7 @@ namespace RalraTia.Client.WPF.Reports
                     catch (System.Exception ex)
                     {
                         Logger.LogError(ex, "ProcessReport Error");
-
+                        throw;
                     }
                 }
                 conn.Close();
@@ -183,7 +183,7 @@ namespace RalraTia.Client.WPF.Reports
                         catch (Exception ex)
                         {
                             Logger.LogError(ex, "ProcessReport Error");
-
+                            throw;
                         }
                     }
 

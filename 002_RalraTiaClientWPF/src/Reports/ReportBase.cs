@@ -103,6 +103,7 @@ namespace RalraTia.Client.WPF.Reports
             catch (Exception ex)
             {
                 Logger.LogError(ex, "ProcessReport Error");
+                StatusBarManager.Current.StatusMessage = $"Report {report.Name} failed: {ex.Message}";
             }
             finally
             {

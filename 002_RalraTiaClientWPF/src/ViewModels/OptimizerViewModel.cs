@@ -77,7 +77,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     fileStorage.ContainerName = value;
                     OptInFileDownloaded = OptOutFileDownloaded = false;
                     GetTitle();
-                    LoadData();
+                    LoadData().ContinueWith(t => StatusBarManager.Current.StatusMessage = $"Failed to load optimizer details: {t.Exception.InnerException.Message}", TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
         }

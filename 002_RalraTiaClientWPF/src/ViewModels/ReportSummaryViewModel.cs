@@ -89,7 +89,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     _ScenarioID = value;
                     this.OnPropertyChanged(b => b.ScenarioID);
                     Title = "Reports - " + ViewModelLocator.MainViewModel.GetScenarioName(_ScenarioID);
-                    LoadData().ConfigureAwait(false);
+                    LoadData().ContinueWith(t => StatusBarManager.Current.StatusMessage = $"Failed to load report files: {t.Exception.InnerException.Message}", System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
         }

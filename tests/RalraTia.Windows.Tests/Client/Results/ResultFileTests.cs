@@ -74,11 +74,9 @@ namespace RalraTia.Windows.Tests.Client.Results
         private static string Path(string level, string scenario, string table) => System.IO.Path.Combine(".\\..\\Validations", level, scenario, table + ".csv");
 
         [Fact]
-        public void ValidationLineKeepsWhatItHas()
+        public void ValidationLineShortOfItsFieldsFails()
         {
-            var result = new ValidationResult(null);
-            result.ParseFromFile("5|plants|Plant closed");
-            Assert.Equal((5, "plants", 0, false, (string)null), (result.ID, result.TableName, result.TotalElements, result.Mappable, result.ValidationStage));
+            Assert.Throws<FormatException>(() => new ValidationResult(null).ParseFromFile("5|plants|Plant closed"));
         }
 
         [Fact]
