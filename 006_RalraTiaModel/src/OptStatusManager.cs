@@ -10,6 +10,7 @@ namespace RalraTia.Model
     {
 
         private Timer hbTimer;
+        private readonly object statusLock = new object();
 
         private static OptStatusManager _current;
 
@@ -94,10 +95,13 @@ namespace RalraTia.Model
         private void HbTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 
-            StatusRecord.LastUpdate = DateTime.UtcNow;
+            lock (statusLock)
+            {
+                StatusRecord.LastUpdate = DateTime.UtcNow;
 
-            // Don'e do anyting if rowkey does not have a value
-            if(!String.IsNullOrEmpty(StatusRecord.RowKey)) OptStatusTable.Upsert(StatusRecord);
+                // Don'e do anyting if rowkey does not have a value
+                if(!String.IsNullOrEmpty(StatusRecord.RowKey)) OptStatusTable.Upsert(StatusRecord);
+            }
             return;
         }
 
@@ -178,40 +182,43 @@ namespace RalraTia.Model
                 hbTimer.Stop();
             }
 
-            StatusRecord.Status = optStatus;
-            StatusRecord.LastUpdate = DateTime.UtcNow;
-
-            switch (optStatus.ToLower())
+            lock (statusLock)
             {
-                // Set Processing Start Time when the status is Starting
-                case "starting":
-                    {
-                        StatusRecord.StartTime = DateTime.UtcNow;
-                        break;
-                    }
+                StatusRecord.Status = optStatus;
+                StatusRecord.LastUpdate = DateTime.UtcNow;
 
-                // Set End time on one of the following statuses. Those indicate the optimization run is over.
-                case "optimal":
-                case "infeasible":
-                case "unfinished":
-                case "failed":
-                    {
-                        StatusRecord.EndTime = DateTime.UtcNow;
-                        break;
-                    }
-                default:
-                    break;
-            }
-
-            try
-            {
-                this.OptStatusTable.Upsert(StatusRecord);
-            }
-            finally
-            {
-                if (reseumeHeartBeat)
+                switch (optStatus.ToLower())
                 {
-                    hbTimer.Start();
+                    // Set Processing Start Time when the status is Starting
+                    case "starting":
+                        {
+                            StatusRecord.StartTime = DateTime.UtcNow;
+                            break;
+                        }
+
+                    // Set End time on one of the following statuses. Those indicate the optimization run is over.
+                    case "optimal":
+                    case "infeasible":
+                    case "unfinished":
+                    case "failed":
+                        {
+                            StatusRecord.EndTime = DateTime.UtcNow;
+                            break;
+                        }
+                    default:
+                        break;
+                }
+
+                try
+                {
+                    this.OptStatusTable.Upsert(StatusRecord);
+                }
+                finally
+                {
+                    if (reseumeHeartBeat)
+                    {
+                        hbTimer.Start();
+                    }
                 }
             }
         }
