@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using RalraTia.Logging;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -94,7 +95,11 @@ namespace RalraTia.Core
                 {
                     _userTableEndPoint = new Uri($"{DefaultEndpointsProtocol}://{UserContainerName}.table.{EndpointSuffix}");
                 }
-                catch { _userTableEndPoint = null; }
+                catch (Exception ex)
+                {
+                    _userTableEndPoint = null;
+                    MyLoggerFactory.CreateLogger(nameof(Config)).LogWarning(ex, "No user table endpoint for container '{0}'", UserContainerName);
+                }
 
                 return _userTableEndPoint;
             }
@@ -110,7 +115,11 @@ namespace RalraTia.Core
                 {
                     _userBlobEndPoint = new Uri($"{DefaultEndpointsProtocol}://{UserContainerName}.blob.{EndpointSuffix}");
                 }
-                catch { _userBlobEndPoint = null; }
+                catch (Exception ex)
+                {
+                    _userBlobEndPoint = null;
+                    MyLoggerFactory.CreateLogger(nameof(Config)).LogWarning(ex, "No user blob endpoint for container '{0}'", UserContainerName);
+                }
 
                 return _userBlobEndPoint;
             }
