@@ -184,10 +184,9 @@ namespace RalraTia.Excel
                                             {
                                                 using (var cell = rowExporter.CreateCellExporter())                                                 
                                                 {
-                                                    var format1 = new Telerik.Documents.SpreadsheetStreaming.SpreadCellFormat();
-                                                    format1.BottomBorder = new Telerik.Documents.SpreadsheetStreaming.SpreadBorder(Telerik.Documents.SpreadsheetStreaming.SpreadBorderStyle.Thin, Telerik.Documents.SpreadsheetStreaming.SpreadThemableColor.FromRgb(255,255,255));
-                                                    format1.IsBold = true;
-                                                    var format = format1;
+                                                    var format = new Telerik.Documents.SpreadsheetStreaming.SpreadCellFormat();
+                                                    format.BottomBorder = new Telerik.Documents.SpreadsheetStreaming.SpreadBorder(Telerik.Documents.SpreadsheetStreaming.SpreadBorderStyle.Thin, Telerik.Documents.SpreadsheetStreaming.SpreadThemableColor.FromRgb(255,255,255));
+                                                    format.IsBold = true;
                                                     cell.SetFormat(format); 
                                                     cell.SetValue(header.Key);
                                                 }

@@ -234,7 +234,7 @@ namespace RalraTia.Excel
             }
             int rowCounter = 0;
             var fullPath = Path.Combine(OutputDirectory, $"{nr.Name}.csv");
-            using (var comparisonFile = new StreamWriter(fullPath, append: false))
+            using (var csvFile = new StreamWriter(fullPath, append: false))
             {
                 foreach (string row in dataRows)
                 {
@@ -248,11 +248,11 @@ namespace RalraTia.Excel
                     }
                     string search = "\"\"|\"\"";
                     var processed = row.Replace("\",\"", search).Replace("\"", "").Replace("\n", "").Replace("\r", "");
-                    comparisonFile.WriteLine(processed);
+                    csvFile.WriteLine(processed);
                     rowCounter++;
                 }
-                comparisonFile.Flush();
-                comparisonFile.Close();
+                csvFile.Flush();
+                csvFile.Close();
             }
             Logger.LogInformation(string.Format("Wrote {0} rows to {1}", rowCounter, fullPath));
             return fullPath;
@@ -329,7 +329,7 @@ namespace RalraTia.Excel
                     {
                         var parts = rows[0].Split('$');
                         // Should be a value that can convert to an int like $A$1
-                        var convert = int.TryParse(parts[2], out row);
+                        int.TryParse(parts[2], out row);
                     }            
                 }
             }
@@ -380,7 +380,7 @@ namespace RalraTia.Excel
             {
                 mod = (div - 1) % 26;
                 colLetter = (char)(65 + mod) + colLetter;
-                div = (int)((div - mod) / 26);
+                div = (div - mod) / 26;
             }
             return colLetter;
         }
