@@ -127,17 +127,17 @@ namespace  RalraTia.Core.Azure
                 throw new Exception("ClientSecret not set.");
             }
 
-            ClientSecretCredential client1 = new ClientSecretCredential(TenantID, ClientID, ClientSecret);
+            ClientSecretCredential credential = new ClientSecretCredential(TenantID, ClientID, ClientSecret);
             SecretClient secretClient;
             if (KeyVaultUri!=null)
             {
 
-                secretClient = new SecretClient(KeyVaultUri, client1);
+                secretClient = new SecretClient(KeyVaultUri, credential);
 
             }
             else
             {
-                secretClient = new SecretClient(new Uri($"https://{KeyVaultName}.vault.azure.net/"), client1);
+                secretClient = new SecretClient(new Uri($"https://{KeyVaultName}.vault.azure.net/"), credential);
 
             }
             // The storage key must be set before GetUserStorageConnectionString runs on the next
@@ -156,16 +156,15 @@ namespace  RalraTia.Core.Azure
         private AccountRecord LoadAccount(IConfig config, string RowKey)
         {
 
-            AccountTable users;
+            AccountTable accounts;
             // The token path needs both a credential and an endpoint, unlike LoadUser, which
             // checks only the credential. The fallback, as in LoadUser, prefers
             // TableConnectionString over config.AdminConnectionString.
             if (config.TokenCredential !=null && config.AdminTableEndPoint != null)
-                users = new AccountTable(config.AdminTableEndPoint, config.TokenCredential as TokenCredential);
+                accounts = new AccountTable(config.AdminTableEndPoint, config.TokenCredential as TokenCredential);
             else
-                users = new AccountTable(string.IsNullOrEmpty(TableConnectionString) ? config.AdminConnectionString : TableConnectionString);
-            var rec = users.GetRecord(RowKey);
-            return rec;
+                accounts = new AccountTable(string.IsNullOrEmpty(TableConnectionString) ? config.AdminConnectionString : TableConnectionString);
+            return accounts.GetRecord(RowKey);
         }
     }
 }
