@@ -79,8 +79,7 @@ namespace RalraTia.Core.Azure
         {
             // Blocks on the async path through .Result, so a failure reaches the caller wrapped in
             // an AggregateException.
-            var x = GetTokenAsync(requestContext, cancellationToken).Result;
-            return x;
+            return GetTokenAsync(requestContext, cancellationToken).Result;
         }
         public override async ValueTask<AccessToken> GetTokenAsync(TokenRequestContext requestContext, CancellationToken cancellationToken)
         {

@@ -42,7 +42,7 @@ namespace RalraTia.Core.Azure
             var blobClient = client.GetBlobClient(blobName);
             // The second argument is true, so an existing blob is replaced rather than causing an
             // error.
-            var result = blobClient.Upload(fileName, true);
+            blobClient.Upload(fileName, true);
         }
     }
 }

@@ -268,8 +268,7 @@ namespace RalraTia.Core.Azure
         public bool DeleteFile(string filename)
         {
             var client = Container.GetBlobClient(filename);
-            var result =  client.DeleteIfExists();
-            return result;
+            return client.DeleteIfExists();
         }
         public bool DeleteContainer()
         {
@@ -306,8 +305,7 @@ namespace RalraTia.Core.Azure
         public bool FileExists(string filename)
         {
             var client = Container.GetBlobClient(filename);
-            var result = client.Exists();
-            return result;
+            return client.Exists();
 
         }
 
@@ -321,8 +319,7 @@ namespace RalraTia.Core.Azure
             {
                 var client = Container.GetBlobClient(filename);
                 var result = client.Download();
-                StreamReader reader = new StreamReader(result.Value.Content);
-                return reader;
+                return new StreamReader(result.Value.Content);
             }
             catch (Exception ex)
             {
@@ -345,7 +342,7 @@ namespace RalraTia.Core.Azure
                     }
 
                 var blockBlob = Container.GetBlobClient(sourceName);
-                var resp = blockBlob.DownloadTo(targetFile);
+                blockBlob.DownloadTo(targetFile);
             }
             catch (Exception ex)
             {
@@ -374,7 +371,7 @@ namespace RalraTia.Core.Azure
                         if (File.Exists(targetFile))
                             continue;
                     var blockBlob = Container.GetBlobClient(item.Name);
-                    var resp = blockBlob.DownloadTo(targetFile);
+                    blockBlob.DownloadTo(targetFile);
                 }
             }
             catch
@@ -402,7 +399,7 @@ namespace RalraTia.Core.Azure
                     }
 
                 var blob = Container.GetBlobClient(sourceName);
-                var r = await blob.DownloadToAsync(targetFile);
+                await blob.DownloadToAsync(targetFile);
             }
             catch (Exception ex)
             {
@@ -423,7 +420,7 @@ namespace RalraTia.Core.Azure
                 
                 BlobClient blob = Container.GetBlobClient(targetFileName);
                 
-                var r = blob.Upload(sourceFilePath, overwrite);
+                blob.Upload(sourceFilePath, overwrite);
 
             }
             catch (Exception ex)
@@ -445,7 +442,7 @@ namespace RalraTia.Core.Azure
 
                 BlobClient blob = Container.GetBlobClient(targetFileName);
 
-                var r = blob.Upload(stream, overwrite);
+                blob.Upload(stream, overwrite);
 
 
             }

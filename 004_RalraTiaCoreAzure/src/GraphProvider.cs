@@ -83,14 +83,12 @@ namespace RalraTia.Core.Azure
 
             public async Task<User> Get(string id)
             {
-                var result = await graphClient.Users[id].GetAsync();
-                return result;
+                return await graphClient.Users[id].GetAsync();
             }
 
             public async Task<Invitation> CreateExternal(Invitation invitation)
             {
-                var result = await graphClient.Invitations.PostAsync(invitation);
-                return result;
+                return await graphClient.Invitations.PostAsync(invitation);
             }
 
             public async Task Update(User user)
@@ -125,7 +123,7 @@ namespace RalraTia.Core.Azure
                             CustomizedMessageBody = message
                         }
                     };
-                    var result = await graphClient.Invitations.PostAsync(newInvitation);
+                    await graphClient.Invitations.PostAsync(newInvitation);
                 }
                 catch { throw; }
             }
@@ -197,14 +195,12 @@ namespace RalraTia.Core.Azure
 
             public async Task<Group> Get(string id)
             {
-                var result = await graphClient.Groups[id].GetAsync();
-                return result;
+                return await graphClient.Groups[id].GetAsync();
             }
 
             public async Task<Group> Create(Group group)
             {
-                var result = await graphClient.Groups.PostAsync(group);
-                return result;
+                return await graphClient.Groups.PostAsync(group);
             }
 
             public async Task<List<Group>> Create(List<Group> groups)
@@ -212,8 +208,7 @@ namespace RalraTia.Core.Azure
                 List<Group> returnGroupList = new List<Group>();
                 foreach (var group in groups)
                 {
-                    var result = await Create(group);
-                    returnGroupList.Add(result);
+                    returnGroupList.Add(await Create(group));
                 }
                 return returnGroupList;
             }
@@ -269,8 +264,7 @@ namespace RalraTia.Core.Azure
 
             public async Task<Application> Get(string id)
             {
-                var result = await graphClient.Applications[id].GetAsync();
-                return result;
+                return await graphClient.Applications[id].GetAsync();
             }
 
             public async Task<Application> GetByName(string app)

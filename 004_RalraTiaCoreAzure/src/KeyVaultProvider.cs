@@ -31,10 +31,9 @@ namespace RalraTia.Core.Azure
 
 		private SecretClient CreateSecretClient(string keyVaultUri, global::Azure.Core.TokenCredential tokenCredential)
 		{
-			SecretClient secretClient = new SecretClient(
+			return new SecretClient(
 				new Uri(keyVaultUri),
 				tokenCredential);
-			return secretClient;
 		}
 
 		public string GenerateSecret(int secretLength)
@@ -42,8 +41,7 @@ namespace RalraTia.Core.Azure
 			RandomNumberGenerator provider = new RNGCryptoServiceProvider();
 			byte[] secretBytes = new byte[secretLength];
 			provider.GetBytes(secretBytes);
-			string b64secret = Convert.ToBase64String(secretBytes);
-			return b64secret;
+			return Convert.ToBase64String(secretBytes);
 		}
 
 		/// <summary>
@@ -61,8 +59,7 @@ namespace RalraTia.Core.Azure
 
 			public async Task<KeyVaultSecret> Create(string secretName, string secret)
 			{
-				Response<KeyVaultSecret> keyVaultSecretRes = await secretClient.SetSecretAsync(secretName, secret);
-				return keyVaultSecretRes;
+				return await secretClient.SetSecretAsync(secretName, secret);
 			}
 
 			/// <summary>
