@@ -907,16 +907,16 @@ namespace RalraTia.Client.WPF.ViewModels
             }
         }
 
-        public RenameView ViewR { get; set; }
+        public RenameView RenameDialog { get; set; }
 
         /// <summary>
-        /// A new RenameView is created each time and kept in ViewR so the confirm command can close
+        /// A new RenameView is created each time and kept in RenameDialog so the confirm command can close
         /// it; ShowDialog blocks until it closes.
         /// </summary>
         public void ShowRename()
         {
-            ViewR = new();
-            ViewR.ShowDialog();
+            RenameDialog = new();
+            RenameDialog.ShowDialog();
         }
 
         private RelayCommand
@@ -939,7 +939,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     // A scenario is saved through its parent project, since the project's update
                     // is what stores it.
                     sc.ParentProject.UpdateProject();
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 case Project proj:
@@ -951,13 +951,13 @@ namespace RalraTia.Client.WPF.ViewModels
                     RenameNavigationItem(oldName, proj.Name);
                     proj.UpdateProject();
                     _projectManager.VerifyDirectory(proj.Name);
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 case Report rpt:
                     rpt.Renamer(NewName);
                     ViewModelLocator.ReportViewModel.SaveToCloud(rpt).ConfigureAwait(false);
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 default: break;
