@@ -168,12 +168,12 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 Header = "Action Requires Restart",
                 Content = "Changing the log level requires you restart you application.",
-                Closed = PromptUserForRestartComfirmed
+                Closed = PromptUserForRestartConfirmed
             };
             RadWindow.Alert(p);
         }
 
-        private void PromptUserForRestartComfirmed(object sender, WindowClosedEventArgs e)
+        private void PromptUserForRestartConfirmed(object sender, WindowClosedEventArgs e)
         {
             if (e.DialogResult.GetValueOrDefault() == true)
             {
