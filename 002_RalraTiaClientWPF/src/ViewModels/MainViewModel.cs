@@ -734,7 +734,7 @@ namespace RalraTia.Client.WPF.ViewModels
             Logger.LogDebug("Adding Project");
             Project proj = new() { Author = ViewModelLocator.SettingsViewModel.UserName };
             var view = new EditProjectView(ref proj, true)
-            { Owner = Application.Current.MainWindow as ContentControl };
+            { Owner = Application.Current.MainWindow };
             if (view.ShowDialog() is true)
             {
                 proj.CreatedOn = DateTime.Now;
@@ -833,7 +833,7 @@ namespace RalraTia.Client.WPF.ViewModels
             var param = new DialogParameters()
             {
                 Content = message,
-                Owner = Application.Current.MainWindow as ContentControl
+                Owner = Application.Current.MainWindow
             };
             param.Closed += (sender, e) => { DialogResult = e.DialogResult == true; };
 

@@ -79,7 +79,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 Moderator.Current.OptStatusDetailMessage += Current_OptStatusDetailMessage;
                 Moderator.Current.OptStatusDetailGroupMessage += Current_OptStatusDetailGroupMessage;
 
-                myTimer.Interval = Convert.ToDouble(1000);
+                myTimer.Interval = 1000;
                 myTimer.Elapsed += new ElapsedEventHandler(myTimer_Elapsed);
                 myTimer.Start();
                 IsListening = true;
@@ -722,7 +722,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     break;
 
                 case "Objective":
-                    Objective = Convert.ToDouble(Value);
+                    Objective = Value;
                     break;
 
             }

@@ -248,7 +248,7 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             AddNewParameterView popup = new AddNewParameterView();
 
-            popup.Owner = (ContentControl)Application.Current.MainWindow;
+            popup.Owner = Application.Current.MainWindow;
 
             if (popup.ShowDialog().GetValueOrDefault())
             {

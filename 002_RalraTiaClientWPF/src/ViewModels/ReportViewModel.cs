@@ -58,7 +58,7 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 Catalogs =
                 {
-                    (ComposablePartCatalog)new AssemblyCatalog(typeof(IReportImplementation).Assembly)
+                    new AssemblyCatalog(typeof(IReportImplementation).Assembly)
                 }
             }), this);
             if (!IsInDesignMode)
