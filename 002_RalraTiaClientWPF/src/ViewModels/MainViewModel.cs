@@ -639,7 +639,6 @@ namespace RalraTia.Client.WPF.ViewModels
         /// </summary>
         public string GetProjectName(string projectId)
         {
-            string projectName = string.Empty;
             return Projects.Where(t => t.ProjectID.ToString() == projectId).Select(t => t.Name).FirstOrDefault();
         }
         private string _ApplicationVersion = string.Empty;

@@ -46,7 +46,6 @@ namespace RalraTia.Client.WPF.ViewModels
                 (int)LogLevel.Warning,
                 (int)LogLevel.Error
             };
-            var levels = Enum.GetValues(typeof(LogLevel));
             foreach (LogLevel l in Enum.GetValues(typeof(LogLevel)))
             {
                 if (LevelPicks.Contains((int)l)){

@@ -187,7 +187,6 @@ namespace RalraTia.Client.WPF.ViewModels
         /// <returns>The <see cref="bool"/>.</returns>
         private bool IgnoreRecord(OptParamRecord p)
         {
-            bool result = true;
             if (!p.VisibleToUser)
             {
                 return true;
@@ -199,8 +198,7 @@ namespace RalraTia.Client.WPF.ViewModels
 
             if (p.Level == OptParameterLevel.Project)
             {
-                result = p.ScenarioOrProject != ProjectID;
-                return result;
+                return p.ScenarioOrProject != ProjectID;
             }
 
             if (LoadLevel == OptParameterLevel.Project)
@@ -208,8 +206,7 @@ namespace RalraTia.Client.WPF.ViewModels
                 return true;
             }
 
-            result = p.ScenarioOrProject != ScenarioID;
-            return result;
+            return p.ScenarioOrProject != ScenarioID;
         }
 
         /// <summary>

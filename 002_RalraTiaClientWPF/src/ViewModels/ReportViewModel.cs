@@ -141,8 +141,7 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             foreach (Report Report in Reports)
             {
-                string? name = Report.Name;
-                if (name == (Report.Type + " Export of Project " + oldName))
+                if (Report.Name == (Report.Type + " Export of Project " + oldName))
                 {
                     Report.Renamer(Report.Type + " Export of Project " + newName);
                 }
@@ -158,8 +157,7 @@ namespace RalraTia.Client.WPF.ViewModels
             }
             set
             {
-                string? title = _Title;
-                if (value != title)
+                if (value != _Title)
                 {
                     _Title = value;
                     this.OnPropertyChanged((ReportViewModel b) => b.Title);
@@ -175,8 +173,7 @@ namespace RalraTia.Client.WPF.ViewModels
             }
             set
             {
-                bool isBusy = _IsBusy;
-                if (value == isBusy)
+                if (value == _IsBusy)
                 {
                     return;
                 }
