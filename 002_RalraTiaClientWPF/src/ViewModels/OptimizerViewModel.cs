@@ -181,9 +181,9 @@ namespace RalraTia.Client.WPF.ViewModels
         {
             try
             {
-                string dlFilenm = Path.GetDirectoryName(filename);
+                string dlFolderName = Path.GetDirectoryName(filename);
                 string dlFileLoc = Path.Combine("Data", ScenarioId, Path.GetFileName(filename));
-                string dlFolderLoc = Path.Combine("Data", ScenarioId, dlFilenm);
+                string dlFolderLoc = Path.Combine("Data", ScenarioId, dlFolderName);
                 if (Directory.Exists(dlFolderLoc)) Directory.Delete(dlFolderLoc, true);
                 fileStorage.DownloadFile(filename, dlFileLoc, true);
                 ZipFile.ExtractToDirectory(dlFileLoc, dlFolderLoc);

@@ -159,7 +159,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     foreach (var report in AvailableReports)
                     {
                         bool isFirst = true;
-                        using (StreamWriter newTask = new StreamWriter(Path.Combine(TargetDirectory, report)))
+                        using (StreamWriter writer = new StreamWriter(Path.Combine(TargetDirectory, report)))
                         {
                             foreach (string scenario in scenarios)
                             {
@@ -170,19 +170,19 @@ namespace RalraTia.Client.WPF.ViewModels
                                 {
                                     if (isFirst)
                                     {
-                                        newTask.Write(tmpStream.ReadToEnd());
+                                        writer.Write(tmpStream.ReadToEnd());
                                         isFirst = false;
                                     }
                                     else
                                     {
                                         //Read and discard the header
                                         tmpStream.ReadLine();
-                                        newTask.Write(tmpStream.ReadToEnd());
+                                        writer.Write(tmpStream.ReadToEnd());
                                     }
                                 }
                             }
-                            newTask.Flush();
-                            newTask.Close();
+                            writer.Flush();
+                            writer.Close();
                         }
                     }
                 });

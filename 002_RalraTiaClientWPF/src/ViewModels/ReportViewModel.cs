@@ -286,9 +286,9 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 if (SelectedReport != null)
                 {
-                    string? objA = SelectedReport.ReportID.ToString();
+                    string? reportID = SelectedReport.ReportID.ToString();
 
-                    Logger.LogDebug("Delete Report \"" + objA + "\" - Awaiting Execution");
+                    Logger.LogDebug("Delete Report \"" + reportID + "\" - Awaiting Execution");
                     await DeleteReport(SelectedReport);
                     Logger.LogDebug("Delete Report - Complete");
                     SelectedReport = null;
