@@ -639,7 +639,6 @@ namespace RalraTia.Client.WPF.ViewModels
         /// </summary>
         public string GetProjectName(string projectId)
         {
-            string projectName = string.Empty;
             return Projects.Where(t => t.ProjectID.ToString() == projectId).Select(t => t.Name).FirstOrDefault();
         }
         private string _ApplicationVersion = string.Empty;
@@ -734,7 +733,7 @@ namespace RalraTia.Client.WPF.ViewModels
             Logger.LogDebug("Adding Project");
             Project proj = new() { Author = ViewModelLocator.SettingsViewModel.UserName };
             var view = new EditProjectView(ref proj, true)
-            { Owner = Application.Current.MainWindow as ContentControl };
+            { Owner = Application.Current.MainWindow };
             if (view.ShowDialog() is true)
             {
                 proj.CreatedOn = DateTime.Now;
@@ -833,7 +832,7 @@ namespace RalraTia.Client.WPF.ViewModels
             var param = new DialogParameters()
             {
                 Content = message,
-                Owner = Application.Current.MainWindow as ContentControl
+                Owner = Application.Current.MainWindow
             };
             param.Closed += (sender, e) => { DialogResult = e.DialogResult == true; };
 
@@ -907,16 +906,16 @@ namespace RalraTia.Client.WPF.ViewModels
             }
         }
 
-        public RenameView ViewR { get; set; }
+        public RenameView RenameDialog { get; set; }
 
         /// <summary>
-        /// A new RenameView is created each time and kept in ViewR so the confirm command can close
+        /// A new RenameView is created each time and kept in RenameDialog so the confirm command can close
         /// it; ShowDialog blocks until it closes.
         /// </summary>
         public void ShowRename()
         {
-            ViewR = new();
-            ViewR.ShowDialog();
+            RenameDialog = new();
+            RenameDialog.ShowDialog();
         }
 
         private RelayCommand
@@ -939,7 +938,7 @@ namespace RalraTia.Client.WPF.ViewModels
                     // A scenario is saved through its parent project, since the project's update
                     // is what stores it.
                     sc.ParentProject.UpdateProject();
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 case Project proj:
@@ -951,13 +950,13 @@ namespace RalraTia.Client.WPF.ViewModels
                     RenameNavigationItem(oldName, proj.Name);
                     proj.UpdateProject();
                     _projectManager.VerifyDirectory(proj.Name);
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 case Report rpt:
                     rpt.Renamer(NewName);
                     ViewModelLocator.ReportViewModel.SaveToCloud(rpt).ConfigureAwait(false);
-                    ViewR.Close();
+                    RenameDialog.Close();
                     break;
 
                 default: break;

@@ -46,7 +46,6 @@ namespace RalraTia.Client.WPF.ViewModels
                 (int)LogLevel.Warning,
                 (int)LogLevel.Error
             };
-            var levels = Enum.GetValues(typeof(LogLevel));
             foreach (LogLevel l in Enum.GetValues(typeof(LogLevel)))
             {
                 if (LevelPicks.Contains((int)l)){
@@ -168,12 +167,12 @@ namespace RalraTia.Client.WPF.ViewModels
             {
                 Header = "Action Requires Restart",
                 Content = "Changing the log level requires you restart you application.",
-                Closed = PromptUserForRestartComfirmed
+                Closed = PromptUserForRestartConfirmed
             };
             RadWindow.Alert(p);
         }
 
-        private void PromptUserForRestartComfirmed(object sender, WindowClosedEventArgs e)
+        private void PromptUserForRestartConfirmed(object sender, WindowClosedEventArgs e)
         {
             if (e.DialogResult.GetValueOrDefault() == true)
             {
