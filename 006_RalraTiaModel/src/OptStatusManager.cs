@@ -174,11 +174,11 @@ namespace RalraTia.Model
                 throw new Exception("StatusManager has not been configured before calling UpdateStatus please provide a connection string or Endpoint URL and Token");
             }
 
-            Boolean reseumeHeartBeat = false;
+            Boolean resumeHeartBeat = false;
 
             if (hbTimer.Enabled)
             {
-                reseumeHeartBeat = true;
+                resumeHeartBeat = true;
                 hbTimer.Stop();
             }
 
@@ -215,7 +215,7 @@ namespace RalraTia.Model
                 }
                 finally
                 {
-                    if (reseumeHeartBeat)
+                    if (resumeHeartBeat)
                     {
                         hbTimer.Start();
                     }

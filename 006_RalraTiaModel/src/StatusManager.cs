@@ -175,11 +175,11 @@ namespace RalraTia.Model
                 throw new Exception("StatusManager has not been configured before calling UpdateStatus please provide a connection string or Endpoint URL and Token");
             }
 
-            bool reseumeHeartBeat = false;
+            bool resumeHeartBeat = false;
 
             if (_hbTimer.Enabled)
             {
-                reseumeHeartBeat = true;
+                resumeHeartBeat = true;
                 _hbTimer.Stop();
             }
 
@@ -192,7 +192,7 @@ namespace RalraTia.Model
             }
             finally
             {
-                if (reseumeHeartBeat)
+                if (resumeHeartBeat)
                 {
                     _hbTimer.Start();
                 }
