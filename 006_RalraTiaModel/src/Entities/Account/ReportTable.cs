@@ -45,16 +45,12 @@ namespace RalraTia.Model.Entities.Account
 
         public ReportTable(string connectionString)
         {
-            var tbl = new ReportRecord();
-
-            baseTable = new AzureTable<ReportRecord>("Reports", tbl.PartitionKey, connectionString);
+            baseTable = new AzureTable<ReportRecord>("Reports", new ReportRecord().PartitionKey, connectionString);
         }
 
         public ReportTable(Uri uri, TokenCredential tokenCredential)
         {
-            var tbl = new ReportRecord();
-
-            baseTable = new AzureTable<ReportRecord>("Reports", tbl.PartitionKey, uri, tokenCredential);
+            baseTable = new AzureTable<ReportRecord>("Reports", new ReportRecord().PartitionKey, uri, tokenCredential);
         }
         public ReportRecord GetRecord(string rowKey) => baseTable.GetRecord(rowKey);
 

@@ -53,16 +53,12 @@ namespace RalraTia.Model.Entities.Account
 
         public ScenarioTable(string connectionString)
         {
-            var tbl = new ScenarioRecord();
-
-            baseTable = new AzureTable<ScenarioRecord>("Scenarios", tbl.PartitionKey, connectionString);
+            baseTable = new AzureTable<ScenarioRecord>("Scenarios", new ScenarioRecord().PartitionKey, connectionString);
         }
 
         public ScenarioTable(Uri uri, TokenCredential tokenCredential)
         {
-            var tbl = new ScenarioRecord();
-
-            baseTable = new AzureTable<ScenarioRecord>("Scenarios", tbl.PartitionKey, uri, tokenCredential);
+            baseTable = new AzureTable<ScenarioRecord>("Scenarios", new ScenarioRecord().PartitionKey, uri, tokenCredential);
         }
 
         public ScenarioRecord GetRecord(string rowKey) => baseTable.GetRecord(rowKey);
