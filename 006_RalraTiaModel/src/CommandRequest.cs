@@ -32,17 +32,13 @@ namespace RalraTia.Model
     {
         public static string Serialize( this CommandRequest command )
         {
-            string output = JsonConvert.SerializeObject(command); 
-
-            return output;
+            return JsonConvert.SerializeObject(command);
         }
 
         public static CommandRequest Deserialize( this CommandRequest cr, string input)
         {
             // Ignores the instance it is called on and returns a new object.
-            CommandRequest command = JsonConvert.DeserializeObject<CommandRequest>( input );
-
-            return command;
+            return JsonConvert.DeserializeObject<CommandRequest>( input );
         }
 
     }

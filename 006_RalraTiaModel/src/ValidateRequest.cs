@@ -23,8 +23,7 @@ namespace RalraTia.Model
         {
             get
             {
-                Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-                return assembly.GetName().Version.ToString();
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
         } //track the message version to ensure structure matches
     }

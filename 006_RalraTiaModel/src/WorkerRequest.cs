@@ -18,8 +18,7 @@ namespace RalraTia.Model
         {
             get
             {
-                Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-                return assembly.GetName().Version.ToString();
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
         } //track the message version to ensure structure matches
         public bool Routed { get; set; } = false;
@@ -43,14 +42,12 @@ namespace RalraTia.Model
 
         public static string Serialize(this WorkerRequestScenario optReq)
         {
-            string output = JsonConvert.SerializeObject(optReq);
-            return output;
+            return JsonConvert.SerializeObject(optReq);
         }
 
         public static WorkerRequestScenario Deserialize(this WorkerRequestScenario or, string input)
         {
-            WorkerRequestScenario output = JsonConvert.DeserializeObject<WorkerRequestScenario>(input);
-            return output;
+            return JsonConvert.DeserializeObject<WorkerRequestScenario>(input);
         }
 
     }
