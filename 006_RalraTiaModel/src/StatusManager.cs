@@ -114,8 +114,7 @@ namespace RalraTia.Model
         {
             try
             {
-                var domainVer = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
-                return domainVer;
+                return System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
             catch
             {
