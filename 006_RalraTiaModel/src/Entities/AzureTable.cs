@@ -183,8 +183,7 @@ namespace RalraTia.Model.Entities
 			List<TableTransactionAction> batch = new List<TableTransactionAction>();
 			foreach (var rk in rowKeys)
 			{
-				var oe = new TableEntity() { PartitionKey = this.partitionKey, RowKey = rk, };
-				batch.Add(new TableTransactionAction(TableTransactionActionType.Delete, oe));
+				batch.Add(new TableTransactionAction(TableTransactionActionType.Delete, new TableEntity() { PartitionKey = this.partitionKey, RowKey = rk, }));
 			}
 			try
 			{
