@@ -159,8 +159,7 @@ namespace RalraTia.Model
             {
                 return null;
             }
-            OptimizerRequest optimizerRequest = new OptimizerRequest();
-            return optimizerRequest.Deserialize(StatusRecord.OptimizerRequest);
+            return new OptimizerRequest().Deserialize(StatusRecord.OptimizerRequest);
 
         }
 
