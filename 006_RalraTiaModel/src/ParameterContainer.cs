@@ -15,10 +15,10 @@ namespace RalraTia.Model
     }
     public static class ParameterContainerExtensions
     {
-        public static string SerializeParameters(this ParameterContainer optReq)
+        public static string SerializeParameters(this ParameterContainer container)
         {
 
-            return JsonConvert.SerializeObject(optReq);
+            return JsonConvert.SerializeObject(container);
         }
 
         public static ParameterContainer DeserializeParameters(this ParameterContainer or, string input)
