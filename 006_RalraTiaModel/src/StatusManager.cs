@@ -114,8 +114,7 @@ namespace RalraTia.Model
         {
             try
             {
-                var domainVer = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
-                return domainVer;
+                return System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
             catch
             {
@@ -175,11 +174,11 @@ namespace RalraTia.Model
                 throw new Exception("StatusManager has not been configured before calling UpdateStatus please provide a connection string or Endpoint URL and Token");
             }
 
-            bool reseumeHeartBeat = false;
+            bool resumeHeartBeat = false;
 
             if (_hbTimer.Enabled)
             {
-                reseumeHeartBeat = true;
+                resumeHeartBeat = true;
                 _hbTimer.Stop();
             }
 
@@ -192,7 +191,7 @@ namespace RalraTia.Model
             }
             finally
             {
-                if (reseumeHeartBeat)
+                if (resumeHeartBeat)
                 {
                     _hbTimer.Start();
                 }
