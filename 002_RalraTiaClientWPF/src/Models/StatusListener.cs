@@ -13,11 +13,11 @@ namespace RalraTia.Client.WPF.Models
         {
             queue = new QueueStorage<StatusUpdateMessage>(Config.Current, "client-status-update");
             queue.QueueConnString = Config.Current.UserConnectionString;
-            queue.MessageReceived += Queue_MessageRecieved;
+            queue.MessageReceived += Queue_MessageReceived;
             queue.StartListening();
         }
 
-        void Queue_MessageRecieved(object sender, StatusUpdateMessage e)
+        void Queue_MessageReceived(object sender, StatusUpdateMessage e)
         {
             WeakReferenceMessenger.Default.Send(e);
         }
