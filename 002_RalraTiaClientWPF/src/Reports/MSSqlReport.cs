@@ -233,8 +233,8 @@ namespace RalraTia.Client.WPF.Reports
         internal void TruncateTable(string tableName, SqlConnection conn)
         {
             var sqlCmd = new SqlCommand($"TRUNCATE TABLE [dbo].[{tableName.Replace("]", "]]")}]", conn);
-            var dataReader = sqlCmd.ExecuteNonQuery();
-            Logger.LogInformation($"Truncated table '[dbo].[{tableName}]', Row count: {dataReader}" );
+            var rowsAffected = sqlCmd.ExecuteNonQuery();
+            Logger.LogInformation($"Truncated table '[dbo].[{tableName}]', Row count: {rowsAffected}" );
         }
 
         internal void DeleteFromTable(string tableName, string scenarioName, SqlConnection conn)
@@ -244,8 +244,8 @@ namespace RalraTia.Client.WPF.Reports
                 var sqlCmd = new SqlCommand($"delete from [dbo].[{tableName.Replace("]", "]]")}] where scenario_name=@scenarioName", conn);
                 sqlCmd.Parameters.AddWithValue("@scenarioName", scenarioName ?? string.Empty);
                 sqlCmd.CommandTimeout = conn.ConnectionTimeout;
-                int dataReader = sqlCmd.ExecuteNonQuery();
-                Logger.LogInformation($"Deleted records from '[dbo].[{tableName}]' for scenario '{scenarioName}', Row count: {dataReader}");
+                int rowsAffected = sqlCmd.ExecuteNonQuery();
+                Logger.LogInformation($"Deleted records from '[dbo].[{tableName}]' for scenario '{scenarioName}', Row count: {rowsAffected}");
             }
             catch (Exception ex)
             {
