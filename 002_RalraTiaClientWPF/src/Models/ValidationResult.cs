@@ -109,9 +109,7 @@ namespace RalraTia.Client.WPF.Models
 					var filePath = fs.Directory + "/" + fs.FileName;
 					if (storage.FileExists(filePath))
 					{
-						var CurrentFileStatus = storage.GetFile(filePath);
-
-						using (StreamReader sr = CurrentFileStatus)
+						using (StreamReader sr = storage.GetFile(filePath))
 						{
 							Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
 							if (File.Exists(FilePath))
