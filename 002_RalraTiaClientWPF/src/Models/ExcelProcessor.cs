@@ -88,11 +88,11 @@ namespace RalraTia.Client.WPF.Models
         }
         private void ClearWorkingDir()
         {
-            var ixprtDir = excel.OutputDirectory;
-            if (Directory.Exists(ixprtDir))
+            var outputDirectory = excel.OutputDirectory;
+            if (Directory.Exists(outputDirectory))
             {
-                Directory.Delete(ixprtDir, true);
-                Logger.LogInformation($"Cleared working Directory '{ixprtDir}'");
+                Directory.Delete(outputDirectory, true);
+                Logger.LogInformation($"Cleared working Directory '{outputDirectory}'");
             }
         }
 
