@@ -186,7 +186,7 @@ namespace RalraTia.Client.WPF.Models
 		{
 			EditReportView reportv = new EditReportView(this)
 			{
-				Owner = (Window)Application.Current.MainWindow
+				Owner = Application.Current.MainWindow
 			};
 			reportv.ShowDialog();
 
