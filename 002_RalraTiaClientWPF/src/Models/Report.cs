@@ -316,13 +316,13 @@ namespace RalraTia.Client.WPF.Models
 		/// </summary>
 		internal void LoadFilesToProcess()
 		{
-			bool incspecrep = ReportsToInclude.Count > 0;
+			bool includeSpecificReports = ReportsToInclude.Count > 0;
 			FilesToProcess.Clear();
 			foreach (var scenario in ScenariosToProcess)
 			{
 				foreach (var file in MyFileCacheManager.Files.Where(t => t.ScenarioID == scenario.ScenarioID.ToString() && t.SourceType == "Report" && t.IsZip == false))
 				{
-					if (incspecrep)
+					if (includeSpecificReports)
 					{
 						if (ReportsToInclude.Contains(file.FileName))
 						{
