@@ -62,7 +62,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
         private string _DebugUpdate = ConfigurationManager.AppSettings["DebugUpdate"];
         private string __SimulateUpdateAvailable = ConfigurationManager.AppSettings["SimulateUpdateAvailable"];
 
-        private const string _c_Default_UpdateURL = "https://updates.example/";
+        private const string DEFAULT_UPDATE_URL = "https://updates.example/";
 
         private Version _CurrentVersion;
         private string _UpdateHistory;
@@ -222,7 +222,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
                 if (!string.IsNullOrWhiteSpace(_UpdateURLFromConfig))
                     return _UpdateURLFromConfig;
 
-                return UpdateService._c_Default_UpdateURL;
+                return UpdateService.DEFAULT_UPDATE_URL;
             }
         }
 
