@@ -60,7 +60,7 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
         private string _Status = string.Empty;
         private string _UpdateURLFromConfig = ConfigurationManager.AppSettings["UpdateURL"];
         private string _DebugUpdate = ConfigurationManager.AppSettings["DebugUpdate"];
-        private string __SimulateUpdateAvailable = ConfigurationManager.AppSettings["SimulateUpdateAvailable"];
+        private string _SimulateUpdateAvailableFromConfig = ConfigurationManager.AppSettings["SimulateUpdateAvailable"];
 
         private const string DEFAULT_UPDATE_URL = "https://updates.example/";
 
@@ -242,8 +242,8 @@ namespace RalraTia.Client.WPF.Helpers.AutoUpdate
             {
                 return
                 this.DebugUpdate &&
-                !string.IsNullOrWhiteSpace(this.__SimulateUpdateAvailable) &&
-                this.__SimulateUpdateAvailable.Equals("TRUE", StringComparison.InvariantCultureIgnoreCase);
+                !string.IsNullOrWhiteSpace(this._SimulateUpdateAvailableFromConfig) &&
+                this._SimulateUpdateAvailableFromConfig.Equals("TRUE", StringComparison.InvariantCultureIgnoreCase);
             }
         }
         #endregion
