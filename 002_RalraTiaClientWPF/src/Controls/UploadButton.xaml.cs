@@ -144,7 +144,7 @@ namespace RalraTia.Client.WPF.Controls
         /// Runs Command with the clicked RadButton as its parameter; CanExecute is not checked, and
         /// a null Command makes the click do nothing.
         /// </summary>
-        private void myButton_Click(object sender, RoutedEventArgs e)
+        private void Button_Click(object sender, RoutedEventArgs e)
         {
             if (Command != null)
             {

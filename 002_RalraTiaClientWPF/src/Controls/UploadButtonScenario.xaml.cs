@@ -109,7 +109,7 @@ namespace RalraTia.Client.WPF.Controls
             {
                 if (_isToolTipOverridden)
                 {
-                    myButton.ToolTip = _originalToolTip;
+                    button.ToolTip = _originalToolTip;
                     _isToolTipOverridden = false;
                     _originalToolTip = string.Empty;
                 }
@@ -119,13 +119,13 @@ namespace RalraTia.Client.WPF.Controls
                 if (!_isToolTipOverridden)
                 {
                     // A tooltip that is not a string is saved as null.
-                    _originalToolTip = myButton.ToolTip as string;
+                    _originalToolTip = button.ToolTip as string;
                     _isToolTipOverridden = true;
                 }
 
-                // Writing myButton.ToolTip sets a local value that replaces the one-time XAML
+                // Writing button.ToolTip sets a local value that replaces the one-time XAML
                 // binding.
-                myButton.ToolTip = newTip;
+                button.ToolTip = newTip;
             }
         }
 
@@ -196,7 +196,7 @@ namespace RalraTia.Client.WPF.Controls
         /// Runs Command with the RadButton as its parameter, without checking CanExecute; nothing
         /// happens when Command is null.
         /// </summary>
-        private void myButton_Click(object sender, RoutedEventArgs e)
+        private void Button_Click(object sender, RoutedEventArgs e)
         {
             if (Command != null)
             {
