@@ -81,9 +81,9 @@ namespace RalraTia.Client.WPF.Views
             }
             set 
             { 
-                if ( ((FrameworkElement) this).DataContext != value)
+                if (this.DataContext != value)
                 { 
-                    ((FrameworkElement) this).DataContext  = value; 
+                    this.DataContext = value; 
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace RalraTia.Client.WPF.Views
         private void RadRadioButton_Checked(object sender, RoutedEventArgs e)
         {
             // The Uid names the source type and matches the cases in ProcessSourceTypeChange.
-            ViewModel.SourceType = (sender as RadRadioButton).Uid as string;
+            ViewModel.SourceType = (sender as RadRadioButton).Uid;
             ProcessSourceTypeChange();
 
         }
