@@ -40,9 +40,9 @@ namespace RalraTia.Model
     public static class WorkerRequestExtensions
     {
 
-        public static string Serialize(this WorkerRequestScenario optReq)
+        public static string Serialize(this WorkerRequestScenario request)
         {
-            return JsonConvert.SerializeObject(optReq);
+            return JsonConvert.SerializeObject(request);
         }
 
         public static WorkerRequestScenario Deserialize(this WorkerRequestScenario or, string input)
